@@ -1,0 +1,22 @@
+using Godot;
+using System.Web;
+using System.Collections.Concurrent;
+using System.Runtime.CompilerServices;
+using System.Net.Http;
+using System.Text.Json;
+
+public partial class SBMFR_Team : Node
+{
+	/// <summary>
+	/// Carries the details of one land mine detonation on a tile.
+	/// </summary>
+	public struct EventInfo_OndetonateLandMines
+	{
+		public SBMFR_Team Team;
+		public SBMFR_Tile Tile;
+		/// <summary>
+		/// Count of mines involved; the name stands as given.
+		/// </summary>
+		public int n;
+	}
+}

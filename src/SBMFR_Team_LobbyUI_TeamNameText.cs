@@ -1,0 +1,71 @@
+using Godot;
+using System;
+using System.Collections.Generic;
+using SBMFR;
+
+public partial class SBMFR_Team_LobbyUI_TeamNameText : Node
+{
+    [Export] bool debugging;
+    [Export] SBMFR_Team my_Team;
+    [Export] Godot.Collections.Array<Label> my_Texts = new Godot.Collections.Array<Label>();
+    private List<string> default_names { get { return SBMFR_Team.default_names; } }
+    private string team_name
+    {
+        get
+        {
+            var player = SBMFR_HumanPlayer.GET_HumanPlayer(my_Team);
+            if (player == null)
+            {
+                // A team ID past the end of the default name list shows a marker string instead of
+                // throwing.
+                if(my_Team.team_ID.value >= default_names.Count)
+                {
+                    return "UI ERROR?!?!";
+                }
+                return default_names[my_Team.team_ID.value];
+            }
+            return player.player_name.value;
+        }
+
+    }
+
+    void updateTexts()
+    {
+        foreach (var item in my_Texts)
+        {
+            // The first null label stops the loop, so labels after it keep their old text.
+            if(item == null) { return; }
+            // team_name is looked up again for each label, with the same player lookup every time.
+            item.Text = team_name;
+        }
+    }
+
+
+    public override void _EnterTree ()
+    {
+        SBMFR_HumanPlayer.OnVariableUpdate_my_Team_ID_STATIC += EventReceiver_OnVariableUpdate_my_Team_ID_STATIC;
+        SBMFR_HumanPlayer.all_instances.OnUpdate += EventReceiver_OnUpdate_HumanPlayerList;
+    }
+    public override void _ExitTree ()
+    {
+        SBMFR_HumanPlayer.OnVariableUpdate_my_Team_ID_STATIC -= EventReceiver_OnVariableUpdate_my_Team_ID_STATIC;
+        SBMFR_HumanPlayer.all_instances.OnUpdate -= EventReceiver_OnUpdate_HumanPlayerList;
+    }
+
+    public override void _Ready ()
+    {
+        // The handlers only react to later player or team changes, so the first text is filled in
+        // here.
+        updateTexts();
+    }
+
+    void EventReceiver_OnUpdate_HumanPlayerList()
+    {
+        updateTexts();
+    }
+
+    void EventReceiver_OnVariableUpdate_my_Team_ID_STATIC(SBMFR_HumanPlayer _HumanPlayer)
+    {
+        updateTexts();
+    }
+}
