@@ -127,7 +127,7 @@ public partial class MultiplayerBridge_Godot : Node
 		
 		// The reason is sent first, and the short delay gives the message a chance to go out
 		// before the disconnect drops the link.
-		instance.RpcId(_id, MethodName.RPC_receiveKickMessage, _reason);
+		instance.RpcId(_id, nameof(RPC_receiveKickMessage), _reason);
 		await Task.Delay(50);
 		instance.Multiplayer.MultiplayerPeer.DisconnectPeer(_id);
 	}

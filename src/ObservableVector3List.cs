@@ -46,7 +46,7 @@ public partial class ObservableVector3List : Node, IList<Vector3>
 		return GlobalFunctions.GetComponentInChildren<ObservableClasses_VariableSettings>(this);
 	}
 
-	[Export] private string player_prefs_string;
+	[Export] private string player_prefs_string = "";
 	[Export] private bool write_player_prefs;
 	public override void _EnterTree()
 	{

@@ -44,7 +44,7 @@ public partial class SBMFR_Arrow : Node3D {
 		var origin = GlobalPosition;
 		var t = GlobalTransform;
 		// Moves along the local negative Z axis, the direction LookAt turned toward the end tile.
-		GlobalPosition = origin - ( t.Basis.Z * (float)( _EventInfo.deltaTime * PRIVATE_movement_speed ) );
+		GlobalPosition = origin - ( t.Basis.Z * (float)( _EventInfo.delta_time * PRIVATE_movement_speed ) );
 	}
 
 }

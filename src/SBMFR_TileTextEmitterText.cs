@@ -28,6 +28,6 @@ public partial class SBMFR_TileTextEmitterText : Node3D
     {
         // Moves up and forward together, so the text drifts away at an angle, scaled by frame
         // time.
-        GlobalPosition += (Vector3.Up + Vector3.Forward) * movement_speed * _EventInfo.deltaTime;
+        GlobalPosition += (Vector3.Up + Vector3.Forward) * movement_speed * _EventInfo.delta_time;
     }
 }

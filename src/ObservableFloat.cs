@@ -1,0 +1,116 @@
+using Godot;
+using System;
+using System.Globalization;
+
+/*
+	A float that tells its listeners when it changes, kept between min_value and max_value.
+*/
+
+public partial class ObservableFloat : Node
+{
+	/// <summary>
+	/// Raised whenever the value changes (setting the value it already holds raises nothing).
+	/// </summary>
+	public event Action<ObservableFloat> OnUpdate;
+
+	/// <summary>
+	/// The bounds apply when the value is set; changing them leaves the current value as it is.
+	/// If min_value is above max_value, min_value wins.
+	/// </summary>
+	[Export] public float min_value = float.MinValue;
+	[Export] public float max_value = float.MaxValue;
+
+	[Export] private bool debugging = false;
+	[Export] private float PRIVATE_value = 0f;
+	[Export] private ObservableClasses_VariableSettings PRIVATE_my_VariableSettings;
+	[Export] private string player_prefs_string = "";
+	[Export] private bool write_player_prefs = false;
+
+	public float value
+	{
+		get { return PRIVATE_value; }
+		set
+		{
+			float new_value = Math.Max(min_value, Math.Min(max_value, value));
+			if (PRIVATE_value == new_value)
+			{
+				return;
+			}
+			delta_value = new_value - PRIVATE_value;
+			PRIVATE_value = new_value;
+			if (debugging)
+			{
+				GlobalFunctions.print("value = " + ToString(), this);
+			}
+			OnUpdate?.Invoke(this);
+		}
+	}
+
+	/// <summary>
+	/// The new value minus the previous one, at the last change: a clock that goes from 10.5 to
+	/// 10.75 has a delta_value of 0.25.
+	/// </summary>
+	public float delta_value { get; private set; }
+
+	public ObservableClasses_VariableSettings my_VariableSettings
+	{
+		get
+		{
+			// Looked up once among the children on first access, then cached.
+			if (PRIVATE_my_VariableSettings == null)
+			{
+				PRIVATE_my_VariableSettings = findVariableSettings();
+			}
+			return PRIVATE_my_VariableSettings;
+		}
+	}
+
+	/// <summary>
+	/// Lets an ObservableFloat stand where a float is read: `(float)multiplier`,
+	/// `direction * speed`, `destroyNode(this, life_time)`.
+	/// </summary>
+	public static implicit operator float(ObservableFloat _ObservableFloat)
+	{
+		return _ObservableFloat.value;
+	}
+
+	/// <summary>
+	/// Written with a "." as decimal point whatever the machine's language, as stored in
+	/// PlayerPrefs.
+	/// </summary>
+	public override string ToString()
+	{
+		return PRIVATE_value.ToString(CultureInfo.InvariantCulture);
+	}
+
+	private ObservableClasses_VariableSettings findVariableSettings()
+	{
+		return GlobalFunctions.GetComponentInChildren<ObservableClasses_VariableSettings>(this);
+	}
+
+	public override void _EnterTree()
+	{
+		// The stored value is loaded before the write-back handler is attached, so loading it
+		// does not write it straight back. A stored text that is not a number is skipped.
+		if (player_prefs_string != "" && PlayerPrefs.HasKey("ObservableFloat", player_prefs_string))
+		{
+			float stored_value;
+			if (float.TryParse(PlayerPrefs.GetValue("ObservableFloat", player_prefs_string), NumberStyles.Float, CultureInfo.InvariantCulture, out stored_value))
+			{
+				value = stored_value;
+			}
+			else
+			{
+				GlobalFunctions.printWarning("the stored value of '" + player_prefs_string + "' is not a number... skipping it", this);
+			}
+		}
+
+		if (write_player_prefs)
+		{
+			OnUpdate += (sender) =>
+			{
+				PlayerPrefs.SetValue("ObservableFloat", player_prefs_string, ToString());
+			};
+		}
+	}
+}

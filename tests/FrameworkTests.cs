@@ -1,0 +1,111 @@
+using Godot;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+public class FrameworkTests
+{
+	[Fact]
+	public void a_setting_is_kept_across_starts_and_texts_follow_the_language()
+	{
+		using (Game game = new Game())
+		{
+			Assert.Equal("Quit", game.main.GetNode<Button>("HUD/Quit").Text);
+			PrototypingAssets.current_language_index.value = 1;
+			Assert.Equal("renunciar", game.main.GetNode<Button>("HUD/Quit").Text);
+			Assert.Equal("Idioma", game.main.GetNode<Label>("SBMFR_MainGameUI_SettingsMenu/MainGameUI_SettingsMenuPanel/LanguageLabel").Text);
+		}
+		Assert.Contains("current_language_index", File.ReadAllText(Path.Combine(Game.user_data_dir, "PlayerPrefs.cfg")));
+
+		Process next_start = Game.start("", Game.user_data_dir);
+		next_start.StandardInput.WriteLine("screen");
+		next_start.StandardInput.WriteLine("quit");
+		string output = next_start.StandardOutput.ReadToEnd();
+		next_start.WaitForExit();
+		Assert.Contains("[Quit] renunciar", output);
+		using (Game game = new Game())
+		{
+			PrototypingAssets.current_language_index.value = 0;
+		}
+	}
+
+	[Fact]
+	public void a_tile_outline_becomes_a_mesh()
+	{
+		Vector3[] outline = { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 1), new Vector3(0, 0, 1) };
+		Godot.Collections.Array flat = ShapeCreator.createMesh(outline).SurfaceGetArrays(0);
+		Assert.Equal(4, ((Vector3[])flat[(int)Mesh.ArrayType.Vertex]).Length);
+		int[] triangles = (int[])flat[(int)Mesh.ArrayType.Index];
+		Assert.Equal(6, triangles.Length);
+		Assert.Equal(4, triangles.Distinct().Count());
+
+		Godot.Collections.Array solid = ShapeCreator.createMesh(outline, _3d: true).SurfaceGetArrays(0);
+		Assert.Equal(8, ((Vector3[])solid[(int)Mesh.ArrayType.Vertex]).Length);
+		int[] faces = (int[])solid[(int)Mesh.ArrayType.Index];
+		// the top, a wall of two triangles for each of the four edges, the reversed top on the copy
+		Assert.Equal(6 + 4 * 6 + 6, faces.Length);
+		Assert.Equal(triangles.Select(x => x + 4).Reverse(), faces.Skip(faces.Length - 6));
+		Assert.Equal(8, ((Vector3[])solid[(int)Mesh.ArrayType.Normal]).Length);
+	}
+
+	[Fact]
+	public void the_frame_rate_shows_and_the_quit_button_plays_its_sound_and_quits()
+	{
+		using Game game = new Game();
+		game.frames(40);
+		Assert.Equal("FPS: 60", game.main.GetNode<Label>("HUD/FPS").Text);
+
+		AudioStreamPlayer player = game.main.GetNode<AudioStreamPlayer>("HUD/QuitButtonSFX/my_AudioStreamPlayer");
+		Assert.False(player.Playing);
+		game.main.GetNode<Button>("HUD/Quit").EmitSignalPressed();
+		Assert.True(player.Playing);
+		Assert.True(game.tree.QuitRequested);
+	}
+
+	[Fact]
+	public void the_volume_setting_sets_the_players_volume()
+	{
+		using Game game = new Game();
+		AudioStreamPlayer player = game.main.GetNode<AudioStreamPlayer>("HUD/QuitButtonSFX/my_AudioStreamPlayer");
+		Assert.Equal(0f, player.VolumeDb, 3);
+		game.main.GetNode<ObservableFloat>("master_volume").value = 0.5f;
+		Assert.Equal(-6.021f, player.VolumeDb, 2);
+	}
+
+	[Fact]
+	public void a_client_joins_a_dedicated_server_and_leaves_and_the_port_can_be_hosted_again()
+	{
+		Process server = Game.start("--server");
+		try
+		{
+			using Game game = new Game();
+			Assert.True(game.until(() =>
+			{
+				MultiplayerBridge_Godot.startClient("127.0.0.1", 12345);
+				return game.until(() => MultiplayerBridge_Godot.is_enabled.value, 1);
+			}));
+			Assert.True(PrototypingAssets.run_client_code.value);
+			Assert.False(PrototypingAssets.run_server_code.value);
+			Assert.Contains(1, game.main.Multiplayer.GetPeers());
+
+			MultiplayerBridge_Godot.shutdown();
+			Assert.False(MultiplayerBridge_Godot.is_enabled.value);
+			Assert.False(PrototypingAssets.run_client_code.value);
+
+			server.Kill();
+			server.WaitForExit();
+			MultiplayerBridge_Godot.startServer(12345, 4);
+			Assert.True(MultiplayerBridge_Godot.is_enabled.value);
+			Assert.True(PrototypingAssets.run_server_code.value);
+			MultiplayerBridge_Godot.shutdown();
+			MultiplayerBridge_Godot.startServer(12345, 4);
+			Assert.True(MultiplayerBridge_Godot.is_enabled.value);
+			MultiplayerBridge_Godot.shutdown();
+		}
+		finally
+		{
+			if (!server.HasExited) server.Kill();
+		}
+	}
+}
