@@ -159,8 +159,9 @@ public class SBMFR_BattleSimulator
 	}
 	public static List<int> rollNDice(int n, List<float> weights)
 	{
-		// Weights pair with faces 1 to 6 in order.
+		// Weights pair with faces 1 to 6 in order; no weights (a neutral defender) is a fair die.
 		List<int> dice = [1,2,3,4,5,6];
+		weights ??= [1,1,1,1,1,1];
 		List<int> rolls = new();
 		for (int i = 0; i < n; i++)
 		{

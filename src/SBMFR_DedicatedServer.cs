@@ -1,4 +1,6 @@
 using Godot;
+using System.Net.Http;
+using System.Text;
 
 /// <summary>
 /// Hosts the matches of a dedicated server (the start with --server) on port 12345.
@@ -9,6 +11,7 @@ public partial class SBMFR_DedicatedServer : Node
 
 	[Export] private bool debugging;
 	[Export] private int max_clients = 32;
+	[Export] private float announce_interval = 2;
 	[Export] private ObservableBool PRIVATE_in_lobby;
 
 	/// <summary>
@@ -26,6 +29,31 @@ public partial class SBMFR_DedicatedServer : Node
 		if (!PrototypingAssets.is_dedicated_server) { return; }
 		if (debugging) { GlobalFunctions.print("hosting on port 12345", this); }
 		MultiplayerBridge_Godot.startServer(12345, max_clients);
+
+		Timer announce_Timer = new Timer() { WaitTime = announce_interval, Autostart = true };
+		AddChild(announce_Timer);
+		announce_Timer.Timeout += announce;
+		announce();
+	}
+
+	/// <summary>
+	/// Tells the game's web service that this server is up, as "n_players,started" (the service sees
+	/// the address), so its server lists hold it. A failure is printed only when debugging; the next
+	/// announce tries again.
+	/// </summary>
+	async void announce()
+	{
+		bool started = SBMFR_MainGameVariables.instance != null && SBMFR_MainGameVariables.instance.game_started.value;
+		try
+		{
+			using HttpClient client = new HttpClient();
+			using StringContent body = new StringContent(MultiplayerBridge_Godot.n_players + "," + started, Encoding.UTF8, "text/plain");
+			await client.PostAsync(SBMFR_Website.ping_url, body);
+		}
+		catch (HttpRequestException e)
+		{
+			if (debugging) { GlobalFunctions.print("announcing to the game service failed: " + e.Message, this); }
+		}
 	}
 
 	public void EventReceiver_OnStartGame()

@@ -90,20 +90,13 @@ public partial class SBMFR_FlagManager : Node
 
             if (candidates.Count > 0)
             {
-                SBMFR_Tile chosen = candidates.GetRandomItem();
+                SBMFR_Tile chosen = GlobalFunctions.GetRandomItem(candidates);
                 if (debugging)
                 {
                     GlobalFunctions.print("setting tile with id = " + chosen.ID.value.ToString() + " to be a flag",this);
                 }
                     
                 addFlag(chosen);
-
-                // mark this in the log
-                if (SBMFR_BattleLog.instance != null)
-                {
-                    SBMFR_BattleLog.instance.addToServerLog("AddFlag:"+chosen.ID.value.ToString());
-                }
-                
             }
             
         }

@@ -44,7 +44,7 @@ public partial class SBMFR_ServerToClientMessages_Godot : Node
     /// Authority mode means only the multiplayer authority may call this on peers; CallLocal false
     /// keeps the sender from running it a second time on top of the event it already raised.
     /// </summary>
-    [Rpc(RpcMode.Authority, CallLocal = false)]
+    [Rpc(MultiplayerApi.RpcMode.Authority, CallLocal = false)]
     private void RPC_Ondeploy(string _event_string)
     {
         SBMFR_Team.invokeOndeployFromMultiplayerBridge(_event_string);
@@ -56,7 +56,7 @@ public partial class SBMFR_ServerToClientMessages_Godot : Node
 
         Rpc("RPC_Onattack", _EventInfo.exportToString());
     }
-    [Rpc(RpcMode.Authority, CallLocal = false)]
+    [Rpc(MultiplayerApi.RpcMode.Authority, CallLocal = false)]
     private void RPC_Onattack(string _event_string)
     {
         SBMFR_Team.invokeOnattackFromMultiplayerBridge(_event_string);
@@ -68,7 +68,7 @@ public partial class SBMFR_ServerToClientMessages_Godot : Node
 
         Rpc("RPC_Oncapture", _EventInfo.exportToString());
     }
-    [Rpc(RpcMode.Authority, CallLocal = false)]
+    [Rpc(MultiplayerApi.RpcMode.Authority, CallLocal = false)]
     private void RPC_Oncapture(string _event_string)
     {
         SBMFR_Team.invokeOncaptureFromMultiplayerBridge(_event_string);
@@ -80,7 +80,7 @@ public partial class SBMFR_ServerToClientMessages_Godot : Node
 
         Rpc("RPC_Onfortify", _EventInfo.exportToString());
     }
-    [Rpc(RpcMode.Authority, CallLocal = false)]
+    [Rpc(MultiplayerApi.RpcMode.Authority, CallLocal = false)]
     private void RPC_Onfortify(string _event_string)
     {
         SBMFR_Team.invokeOnfortifyFromMultiplayerBridge(_event_string);
@@ -92,7 +92,7 @@ public partial class SBMFR_ServerToClientMessages_Godot : Node
 
         Rpc("RPC_OnplaceCapital", _EventInfo.exportToString());
     }
-    [Rpc(RpcMode.Authority, CallLocal = false)]
+    [Rpc(MultiplayerApi.RpcMode.Authority, CallLocal = false)]
     private void RPC_OnplaceCapital(string _event_string)
     {
         SBMFR_Team.invokeOnplaceCapitalFromMultiplayerBridge(_event_string);
@@ -104,7 +104,7 @@ public partial class SBMFR_ServerToClientMessages_Godot : Node
 
         Rpc("RPC_OnuseItem", _EventInfo.exportToString());
     }
-    [Rpc(RpcMode.Authority, CallLocal = false)]
+    [Rpc(MultiplayerApi.RpcMode.Authority, CallLocal = false)]
     private void RPC_OnuseItem(string _event_string)
     {
         SBMFR_Team.invokeOnuseItemFromMultiplayerBridge(_event_string);
@@ -119,7 +119,7 @@ public partial class SBMFR_ServerToClientMessages_Godot : Node
 
         Rpc("RPC_OnstartTurn", _Team.team_ID.value);
     }
-    [Rpc(RpcMode.Authority, CallLocal = false)]
+    [Rpc(MultiplayerApi.RpcMode.Authority, CallLocal = false)]
     private void RPC_OnstartTurn(int _team_ID)
     {
         SBMFR_Team.invokeOnstartTurnFromMultiplayerBridge(_team_ID);
@@ -133,7 +133,7 @@ public partial class SBMFR_ServerToClientMessages_Godot : Node
         // without the other breaks this message.
         Rpc("PhotonRPC_OnendTurn", _Team.team_ID.value);
     }
-    [Rpc(RpcMode.Authority, CallLocal = false)]
+    [Rpc(MultiplayerApi.RpcMode.Authority, CallLocal = false)]
     private void PhotonRPC_OnendTurn(int _Team_ID)
     {
         SBMFR_Team.invokeOnendTurnFromMultiplayerBridge(_Team_ID);

@@ -67,10 +67,6 @@ public partial class SBMFR_StablePortalsManager : Node
 				var	chosen_tile	=	GlobalFunctions.GetRandomItem(short_candidates);
 
 				addStablePortal(chosen_tile);
-
-				if (SBMFR_BattleLog.instance != null){
-					SBMFR_BattleLog.instance.addToServerLog("AddStablePortal:"+chosen_tile.ID.value.ToString());
-				}
 			}
 		}
 	}

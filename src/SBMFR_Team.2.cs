@@ -54,7 +54,7 @@ public partial class SBMFR_Team : Node
 		{
 			if(this.deployable_troops.value <= 0)
 			{
-				this.current_turn_state.value = this.turn_state_attack;
+				this.current_turn_state.value = turn_state_attack;
 			}
 		}
 		return true;
@@ -89,12 +89,12 @@ public partial class SBMFR_Team : Node
 		// false tells the caller that the deploy state was not entered.
 		if(this.required_capital_placements.value > 0)
 		{
-			this.current_turn_state.value = this.turn_state_capital_placement;
+			this.current_turn_state.value = turn_state_capital_placement;
 			return false;
 		}
 		if(this.territory_card_IDs.Count >= this.max_n_cards)
 		{
-			this.current_turn_state.value = this.turn_state_force_trade_in;
+			this.current_turn_state.value = turn_state_force_trade_in;
 			return false;
 		}
 		// The flag stops troop generation from being granted twice in one turn when this method is
@@ -104,7 +104,7 @@ public partial class SBMFR_Team : Node
 			this.deployable_troops.value += this.calculateTroopGeneration();
 			this.has_called_calculateTroopGeneration_this_turn.value = true;
 		}
-		this.current_turn_state.value = this.turn_state_deploy;
+		this.current_turn_state.value = turn_state_deploy;
 		return true;
 	}
 	public static event Action<EventInfo_OndetonateLandMines> OndetonateLandMines;
@@ -188,30 +188,30 @@ public partial class SBMFR_Team : Node
 		// Anything left unfinished in the current phase is settled automatically before the turn
 		// is handed over: a random capital, a forced trade-in, all remaining troops on a random
 		// deploy tile, or one pending capture.
-		if(this.current_turn_state == this.turn_state_capital_placement && this.capital_candidates.Count > 0)
+		if(this.current_turn_state == turn_state_capital_placement && this.capital_candidates.Count > 0)
 		{
 			SBMFR_Tile candidate = GlobalFunctions.GetRandomItem(this.capital_candidates);
 			this.TRY_placeCapital(candidate, true);
 		}
-		if(this.current_turn_state.value == this.turn_state_force_trade_in)
+		if(this.current_turn_state.value == turn_state_force_trade_in)
 		{
 			this.handleForceTradeInState();
 		}
-		if(this.current_turn_state == this.turn_state_deploy && this.deploy_candidates.Count > 0)
+		if(this.current_turn_state == turn_state_deploy && this.deploy_candidates.Count > 0)
 		{
 			SBMFR_Tile candidate = GlobalFunctions.GetRandomItem(this.deploy_candidates);
 			// The _ending_turn flag stops TRY_deploy from switching the state to attack while the
 			// turn is being closed.
 			this.TRY_deploy(candidate, (int)this.deployable_troops, true);
 		}
-		if(this.current_turn_state == this.turn_state_capture)
+		if(this.current_turn_state == turn_state_capture)
 		{
 			// this is a bit wasteful... 
 			// to save on RAM I could just have the server calculate this and manually make the logs...
 			this.capture(1, false);
 		}
 		// This is set after the automatic actions because they may change the state themselves.
-		this.PRIVATE_current_turn_state.value = this.turn_state_waiting;
+		this.PRIVATE_current_turn_state.value = turn_state_waiting;
 		this.is_my_turn.value = false;
 		if(SBMFR_MainGameVariables.instance.game_over_flag)
 		{
@@ -422,7 +422,7 @@ public partial class SBMFR_Team : Node
 	{
 		if(!_ignore_turn_state_check)
 		{
-			if(this.current_turn_state != this.turn_state_fortify)
+			if(this.current_turn_state != turn_state_fortify)
 			{
 				return false;
 			}
@@ -496,11 +496,11 @@ public partial class SBMFR_Team : Node
 	}
 	public void TRY_enterFortifyState()
 	{
-		if(this.current_turn_state != this.turn_state_attack)
+		if(this.current_turn_state != turn_state_attack)
 		{
 			return;
 		}
-		this.current_turn_state.value = this.turn_state_fortify;
+		this.current_turn_state.value = turn_state_fortify;
 	}
 	private void fortify(SBMFR_Tile _from, SBMFR_Tile _to, int _n_troops, bool _move_warlord)
 	{
@@ -858,7 +858,7 @@ public partial class SBMFR_Team : Node
 		}
 		if(!_ignore_turn_state_check)
 		{
-			if(this.current_turn_state != this.turn_state_capital_placement)
+			if(this.current_turn_state != turn_state_capital_placement)
 			{
 				if(debugging)
 				{
@@ -907,7 +907,7 @@ public partial class SBMFR_Team : Node
 			// we don't want to do any of this because itll cause a stack overflow to endTurn gets updated...
 			return;
 		}
-		this.current_turn_state.value = this.turn_state_waiting;
+		this.current_turn_state.value = turn_state_waiting;
 		if(SBMFR_ReplaySystem.instance.is_enabled.value == false)
 		{
 			this.endTurn();
@@ -1018,7 +1018,7 @@ public partial class SBMFR_Team : Node
 		this.killer_ID.value = -1;
 		this.deployable_troops.value = 0;
 		this.required_capital_placements.value = 0;
-		this.current_turn_state.value = this.turn_state_waiting;
+		this.current_turn_state.value = turn_state_waiting;
 		this.end_turn_timestamp.value = 0;
 		this.placed_capital_this_turn.value = false;
 		this.n_captures_this_turn.value = 0;

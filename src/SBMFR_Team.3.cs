@@ -54,9 +54,7 @@ public partial class SBMFR_Team : Node
             return false;
         }
 
-        // Unlike the geometric path, this compares with the reference operator against object, so
-        // a state string equal in content but a different instance fails the check.
-        if(this.current_turn_state != (object)turn_state_force_trade_in && this.current_turn_state != (object)turn_state_deploy) {
+        if(this.current_turn_state.value != turn_state_force_trade_in && this.current_turn_state.value != turn_state_deploy) {
             GlobalFunctions.print("incorrect turn state to trade", this);
             return false;
         }

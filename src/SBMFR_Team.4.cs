@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 
 
-using PrototypingAssets;
-using SBMFR;
 /// <summary>
 /// Represents a player in the game.
 /// </summary>

@@ -732,6 +732,7 @@ public partial class SBMFR_Team : Node
         _captureEvent.Tile_ID = _capture_end.ID;
         _captureEvent.capture_start_ID = _capture_start.ID;
         _captureEvent.n_troops = _n_troops;
+        _captureEvent.move_warlord = _move_warlord;
 
 
 		//spoils of war card drawing

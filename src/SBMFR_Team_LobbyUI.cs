@@ -1,5 +1,4 @@
 using Godot;
-using SBMFR;
 using System;
 
 

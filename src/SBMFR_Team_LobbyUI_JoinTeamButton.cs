@@ -1,5 +1,4 @@
 using Godot;
-using SBMFR;
 using System;
 
 public partial class SBMFR_Team_LobbyUI_JoinTeamButton : Node

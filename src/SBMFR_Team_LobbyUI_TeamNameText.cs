@@ -1,7 +1,6 @@
 using Godot;
 using System;
 using System.Collections.Generic;
-using SBMFR;
 
 public partial class SBMFR_Team_LobbyUI_TeamNameText : Node
 {

@@ -96,6 +96,11 @@ public static class Commands
 			else if (node is Control && node.GetParent() is not Control)
 				text.Append(node.Name + "\n");
 		}
+		if (SBMFR_Tile.all_instances_as_SBMFR.Count > 0) text.Append("Board\n");
+		foreach (SBMFR_Tile tile in SBMFR_Tile.all_instances_as_SBMFR)
+			text.Append("  " + tile.tile_name.value + ": " + (tile.my_Team_ID.value < 0 ? "neutral" : "team " + tile.my_Team_ID.value) + ", " + tile.n_troops.value + " troops"
+				+ (tile.has_capital.value ? ", capital" : "") + (tile.has_warlord.value ? ", warlord" : "") + (tile.has_blizard.value ? ", blizzard" : "")
+				+ (tile.has_stable_portal.value ? ", portal" : "") + (tile.has_flag.value ? ", flag" : "") + "\n");
 		return text.ToString();
 	}
 }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-public static class SceneBuilder
+public static partial class SceneBuilder
 {
 	const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
@@ -86,7 +86,7 @@ public static class SceneBuilder
 		throw new ArgumentException(_node.GetType().Name + " has no field " + _field);
 	}
 
-	static T add<T>(Node _parent, T _node, string _name = null) where T : Node
+	public static T add<T>(Node _parent, T _node, string _name = null) where T : Node
 	{
 		_node.Name = _name ?? typeof(T).Name;
 		fill(_node);
@@ -102,6 +102,16 @@ public static class SceneBuilder
 		else get<Godot.Collections.Array<Button>>(text, "my_Buttons").Add((Button)_control);
 		_parent.AddChild(text);
 	}
+
+	/// <summary>
+	/// The main menu and the panels it opens (start/SceneBuilder.Menus.cs).
+	/// </summary>
+	static partial void buildMenus(Node _main);
+
+	/// <summary>
+	/// The match: managers, map and team prefab (start/SceneBuilder.Match.cs).
+	/// </summary>
+	static partial void buildMatch(Node _main);
 
 	/// <summary>
 	/// The main scene. Every node whose instance the code reads is in the tree before its readers.
@@ -129,6 +139,7 @@ public static class SceneBuilder
 		set(bridge, "player_MultiplayerSpawner", player_spawner);
 		add(main, bridge);
 		add(main, new SBMFR_DedicatedServer());
+		buildMatch(main);
 
 		// what every screen shows: the frame rate, the quit button with its sound, the volume setting
 		Control hud = new Control() { Name = "HUD" };
@@ -163,6 +174,7 @@ public static class SceneBuilder
 		}
 
 		ui(main, new SBMFR_KickedUI());
+		buildMenus(main);
 		return main;
 	}
 }

@@ -39,14 +39,14 @@ public sealed class Game : IDisposable
 	/// <summary>
 	/// Runs frames until the condition holds, at most the given seconds of real time.
 	/// </summary>
-	public bool until(Func<bool> _condition, double _seconds = 10)
+	public bool until(Func<bool> _condition, double _seconds = 10, double _delta = 1.0 / 60.0)
 	{
 		Stopwatch clock = Stopwatch.StartNew();
 		while (!_condition())
 		{
 			if (clock.Elapsed.TotalSeconds > _seconds) return false;
-			frames(1);
-			System.Threading.Thread.Sleep(5);
+			tree.Iterate(_delta);
+			if (_delta < 0.1) System.Threading.Thread.Sleep(5);
 		}
 		return true;
 	}

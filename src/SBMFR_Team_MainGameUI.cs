@@ -4,17 +4,17 @@ using System.Linq;
 
 using System.Collections.Generic;
 
-public partial class BELVORIA_Team_MainGameUI : Node
+public partial class SBMFR_Team_MainGameUI : Node
 {
 	#region ---- GLOBAL ----
-	public static List<BELVORIA_Team_MainGameUI> all_instances = new List<BELVORIA_Team_MainGameUI>();
+	public static List<SBMFR_Team_MainGameUI> all_instances = new List<SBMFR_Team_MainGameUI>();
 	/// <summary>
 	/// Linear search over every live panel; returns null when no panel is bound to the team, so
 	/// callers must check.
 	/// </summary>
-	public static BELVORIA_Team_MainGameUI GET_MainGameUI(BELVORIA_Team _Team)
+	public static SBMFR_Team_MainGameUI GET_MainGameUI(SBMFR_Team _Team)
 	{
-		foreach (BELVORIA_Team_MainGameUI MainGameUI in all_instances)
+		foreach (SBMFR_Team_MainGameUI MainGameUI in all_instances)
 		{
 			if (MainGameUI.my_Team == _Team) { return MainGameUI; }
 		}
@@ -26,7 +26,7 @@ public partial class BELVORIA_Team_MainGameUI : Node
 	#region ---- 1) VARIABLES : Private ----
 	[Export] bool debugging = false;
 	[Export] ObservableBool PRIVATE_root_state;
-	[Export] BELVORIA_Team my_Team;
+	[Export] SBMFR_Team my_Team;
 	#endregion
 
 	#region ---- 3) VARIABLES : UI Components ----
@@ -41,20 +41,20 @@ public partial class BELVORIA_Team_MainGameUI : Node
 	[Export] TextureRect emote_message_TextureRect; float emote_message_RawImage_hide_time = 0f;
 	public void displayTextMessage(int _index)
 	{
-		string message = BELVORIA_ChatSystem.instance.text_messages[_index];
+		string message = SBMFR_ChatSystem.instance.text_messages[_index];
 		text_message_Text.Text = message;
 		text_message_Text.Visible = true;
 		// Expiry is checked by the current_time handler, so the message hides on the first time
 		// update after this moment.
-		text_message_Text_hide_time = (float)BELVORIA_MainGameVariables.instance.current_time + 2f; // +2f keeps the message on the screen for 2 seconds
+		text_message_Text_hide_time = (float)SBMFR_MainGameVariables.instance.current_time + 2f; // +2f keeps the message on the screen for 2 seconds
 	}
 	public void displayEmoteMessage(int _index)
 	{
 		if (debugging) { GlobalFunctions.print("displaying emote message at _index = " +  _index, this); }
-		Texture2D emote_texture = BELVORIA_ChatSystem.instance.emote_messages[_index];
+		Texture2D emote_texture = SBMFR_ChatSystem.instance.emote_messages[_index];
 		emote_message_TextureRect.Texture = emote_texture;
 		emote_message_TextureRect.Visible = true;
-		emote_message_RawImage_hide_time = (float)BELVORIA_MainGameVariables.instance.current_time + 2f; // +2f keeps the message on the screen for 2 seconds
+		emote_message_RawImage_hide_time = (float)SBMFR_MainGameVariables.instance.current_time + 2f; // +2f keeps the message on the screen for 2 seconds
 	}
 
 
@@ -71,16 +71,16 @@ public partial class BELVORIA_Team_MainGameUI : Node
 		// it.
 		my_Team.team_ID.OnUpdate += (_team_id) => { updateElementPositions(); };
 		// OnVariableUpdate Events
-		BELVORIA_MainGameVariables.instance.game_started.OnUpdate += EventReceiver_OnVariableUpdate_game_started;
-		BELVORIA_MainGameVariables.instance.current_time.OnUpdate += EventReceiver_OnVariableUpdate_current_time;
+		SBMFR_MainGameVariables.instance.game_started.OnUpdate += EventReceiver_OnVariableUpdate_game_started;
+		SBMFR_MainGameVariables.instance.current_time.OnUpdate += EventReceiver_OnVariableUpdate_current_time;
 	}
 	public override void _ExitTree()
 	{
 		// Unsubscribing here stops the shared game variables from calling into a panel that has
 		// left the tree.
 		all_instances.Remove(this);
-		BELVORIA_MainGameVariables.instance.game_started.OnUpdate -= EventReceiver_OnVariableUpdate_game_started;
-		BELVORIA_MainGameVariables.instance.current_time.OnUpdate -= EventReceiver_OnVariableUpdate_current_time;
+		SBMFR_MainGameVariables.instance.game_started.OnUpdate -= EventReceiver_OnVariableUpdate_game_started;
+		SBMFR_MainGameVariables.instance.current_time.OnUpdate -= EventReceiver_OnVariableUpdate_current_time;
 	}
 	void EventReceiver_OnVariableUpdate_current_time(ObservableFloat _current_time)
 	{
@@ -114,10 +114,10 @@ public partial class BELVORIA_Team_MainGameUI : Node
 		n_troops_Text.Text = my_Team.my_Tiles.Sum(x => (int)x.n_troops).ToString();
 		n_cards_Text.Text = my_Team.territory_card_IDs.Count.ToString();
 		// Without a local team the indicator keeps its last visibility.
-		if (BELVORIA_Team.local_Team is not null) { assassin_target_indicator.Visible = BELVORIA_Team.local_Team.assassin_target == my_Team; }
+		if (SBMFR_Team.local_Team is not null) { assassin_target_indicator.Visible = SBMFR_Team.local_Team.assassin_target == my_Team; }
 		background_ColorRect.Color = my_Team.my_Material.AlbedoColor;
 
-		BELVORIA_HumanPlayer _HumanPlayer = BELVORIA_HumanPlayer.GET_HumanPlayer(my_Team);
+		SBMFR_HumanPlayer _HumanPlayer = SBMFR_HumanPlayer.GET_HumanPlayer(my_Team);
 		if (_HumanPlayer is not null)
 		{
 			// The avatar index must lie inside avatar_Texture2Ds or the lookup throws on every

@@ -2,16 +2,16 @@ using Godot;
 using static GlobalFunctions;
 
 
-public partial class BELVORIA_Tile_TextEmitter : Node
+public partial class SBMFR_Tile_TextEmitter : Node
 {
     /// <summary>
     /// Tile whose troop changes this emitter shows; every handler below compares against it, so it
     /// must be set before any event arrives.
     /// </summary>
-    [Export] BELVORIA_Tile my_Tile;
+    [Export] SBMFR_Tile my_Tile;
 
     // EVENT SUBSCRIPTION
-    public static bool is_stepping_back{ get{return BELVORIA_ReplaySystem.instance != null && BELVORIA_ReplaySystem.instance.step_backward_flag.value == true;}}
+    public static bool is_stepping_back{ get{return SBMFR_ReplaySystem.instance != null && SBMFR_ReplaySystem.instance.step_backward_flag.value == true;}}
 
     /// <summary>
     /// Subscribes to static team events; the matching unsubscribe in _ExitTree keeps removed
@@ -19,30 +19,30 @@ public partial class BELVORIA_Tile_TextEmitter : Node
     /// </summary>
     public override void _EnterTree()
     {
-        BELVORIA_Team.Ondeploy += this.EventReceiver_Ondeploy;
-        BELVORIA_Team.Onattack += this.EventReceiver_Onattack;
-        BELVORIA_Team.Oncapture += this.EventReceiver_Oncapture;
-        BELVORIA_Team.Onfortify += this.EventReceiver_OnFortify;
+        SBMFR_Team.Ondeploy += this.EventReceiver_Ondeploy;
+        SBMFR_Team.Onattack += this.EventReceiver_Onattack;
+        SBMFR_Team.Oncapture += this.EventReceiver_Oncapture;
+        SBMFR_Team.Onfortify += this.EventReceiver_OnFortify;
     }
 
     public override void _ExitTree()
     {
-            BELVORIA_Team.Ondeploy -= this.EventReceiver_Ondeploy;
-            BELVORIA_Team.Onattack -= this.EventReceiver_Onattack;
-            BELVORIA_Team.Oncapture -= this.EventReceiver_Oncapture;
-            BELVORIA_Team.Onfortify -= this.EventReceiver_OnFortify;
+            SBMFR_Team.Ondeploy -= this.EventReceiver_Ondeploy;
+            SBMFR_Team.Onattack -= this.EventReceiver_Onattack;
+            SBMFR_Team.Oncapture -= this.EventReceiver_Oncapture;
+            SBMFR_Team.Onfortify -= this.EventReceiver_OnFortify;
     }
 
 
 
     // EVENT_RECEIVERS
-    private void EventReceiver_Ondeploy(BELVORIA_Team.EventInfo_Ondeploy _EventInfo)
+    private void EventReceiver_Ondeploy(SBMFR_Team.EventInfo_Ondeploy _EventInfo)
     {
         // Replay step-back undoes moves, so no floating numbers are shown for them.
         if( is_stepping_back == true ){ return;}
         if( _EventInfo.tile != this.my_Tile){ return;}
 
-        BELVORIA_Team localTeam = BELVORIA_Team.local_Team;
+        SBMFR_Team localTeam = SBMFR_Team.local_Team;
         // A null local team (no local player) shows every tile; otherwise hidden tiles never
         // reveal troop counts.
         if( localTeam != null && localTeam.hasSight(this.my_Tile) == false ){return;}
@@ -50,7 +50,7 @@ public partial class BELVORIA_Tile_TextEmitter : Node
         instantiateText("+" + _EventInfo.n_troops.ToString());
     }
 
-    private void EventReceiver_Onattack(BELVORIA_Team.EventInfo_Onattack _EventInfo)
+    private void EventReceiver_Onattack(SBMFR_Team.EventInfo_Onattack _EventInfo)
     {
         if( is_stepping_back == true ){ return;}
         // Only the attacking or defended tile reacts; the sight check below runs per side, after
@@ -60,7 +60,7 @@ public partial class BELVORIA_Tile_TextEmitter : Node
         // ** NOTE: ATTACKER LOSSES
         if( _EventInfo.attack_start == this.my_Tile )
         {
-            BELVORIA_Team localTeam = BELVORIA_Team.local_Team;
+            SBMFR_Team localTeam = SBMFR_Team.local_Team;
             if( localTeam != null && localTeam.hasSight(this.my_Tile) == false ){return;}
 
             int troops_lost = _EventInfo.attacker_deaths;
@@ -74,7 +74,7 @@ public partial class BELVORIA_Tile_TextEmitter : Node
         // ** NOTE: DEFENDER LOSSES
         else
         {
-            BELVORIA_Team localTeam = BELVORIA_Team.local_Team;
+            SBMFR_Team localTeam = SBMFR_Team.local_Team;
             if( localTeam != null && localTeam.hasSight(this.my_Tile) == false ){return;}
             
             int troops_lost = _EventInfo.defender_deaths;
@@ -90,14 +90,14 @@ public partial class BELVORIA_Tile_TextEmitter : Node
     /// Both blocks can run for one event; if the start tile is hidden, its return also skips the
     /// second block.
     /// </summary>
-    private void EventReceiver_Oncapture(BELVORIA_Team.EventInfo_Oncapture _EventInfo)
+    private void EventReceiver_Oncapture(SBMFR_Team.EventInfo_Oncapture _EventInfo)
     {
         if( is_stepping_back == true ){return;}
 
         // a: send from
         if( _EventInfo.capture_start == this.my_Tile )
         {
-            BELVORIA_Team localTeam = BELVORIA_Team.local_Team;
+            SBMFR_Team localTeam = SBMFR_Team.local_Team;
             if( localTeam != null && localTeam.hasSight(this.my_Tile) == false ){return;}
 
             instantiateText("-" + _EventInfo.n_troops.ToString());
@@ -105,21 +105,21 @@ public partial class BELVORIA_Tile_TextEmitter : Node
         // b: send to
         if( _EventInfo.Tile == this.my_Tile )
         {
-            BELVORIA_Team localTeam = BELVORIA_Team.local_Team;
+            SBMFR_Team localTeam = SBMFR_Team.local_Team;
             if( localTeam != null && localTeam.hasSight(this.my_Tile) == false ){return;}
 
             instantiateText("+" + _EventInfo.n_troops.ToString());
         }
     }
 
-    private void EventReceiver_OnFortify(BELVORIA_Team.EventInfo_Onfortify _EventInfo)
+    private void EventReceiver_OnFortify(SBMFR_Team.EventInfo_Onfortify _EventInfo)
     {
         if( is_stepping_back == true ){ return;}
 
         // a: send from
         if( _EventInfo.fortify_start_ID == this.my_Tile.ID.value )
         {
-            BELVORIA_Team localTeam = BELVORIA_Team.local_Team;
+            SBMFR_Team localTeam = SBMFR_Team.local_Team;
             if( localTeam != null && localTeam.hasSight(this.my_Tile) == false ){return;}
 
             instantiateText("-" + _EventInfo.n_troops.ToString());
@@ -127,7 +127,7 @@ public partial class BELVORIA_Tile_TextEmitter : Node
         // b: send to
         if( _EventInfo.fortify_target_ID == this.my_Tile.ID.value )
         {
-            BELVORIA_Team localTeam = BELVORIA_Team.local_Team;
+            SBMFR_Team localTeam = SBMFR_Team.local_Team;
             if( localTeam != null && localTeam.hasSight(this.my_Tile) == false ){return;}
 
             instantiateText("+" + _EventInfo.n_troops.ToString());
@@ -141,9 +141,9 @@ public partial class BELVORIA_Tile_TextEmitter : Node
     {
         // The text is parented first, then placed, since GlobalPosition is set in world space from
         // the tile's UI anchor.
-        Node3D text = BELVORIA_Resources.text_emitter_text.Instantiate() as Node3D;
+        Node3D text = SBMFR_Resources.text_emitter_text.Instantiate() as Node3D;
         this.AddChild(text);
-        BELVORIA_TileTextEmitterText text_emitter = GetComponent<BELVORIA_TileTextEmitterText>(text);
+        SBMFR_TileTextEmitterText text_emitter = GetComponent<SBMFR_TileTextEmitterText>(text);
         text_emitter.SET_text(_text);
 
         text.GlobalPosition = this.my_Tile.ui_position;

@@ -2,9 +2,9 @@ using Godot;
 using System.Collections.Generic;
 using static GlobalFunctions;
 
-public partial class BELVORIA_UnstablePortalsManager : Node
+public partial class SBMFR_UnstablePortalsManager : Node
 {
-	public static BELVORIA_UnstablePortalsManager instance{get; private set;}
+	public static SBMFR_UnstablePortalsManager instance{get; private set;}
 	[Export] bool debugging = false;
 	
 	public override void _EnterTree()
@@ -16,16 +16,16 @@ public partial class BELVORIA_UnstablePortalsManager : Node
 	{
 		// Guards unsubscribing when the game variables or turn counter are already gone during
 		// teardown.
-		if( BELVORIA_MainGameVariables.instance != null && BELVORIA_MainGameVariables.instance.turn_number != null )
+		if( SBMFR_MainGameVariables.instance != null && SBMFR_MainGameVariables.instance.turn_number != null )
 		{
-			BELVORIA_MainGameVariables.instance.turn_number.OnUpdate -= this.EventReceiver_OnVariableUpdate_current_turn_number;
+			SBMFR_MainGameVariables.instance.turn_number.OnUpdate -= this.EventReceiver_OnVariableUpdate_current_turn_number;
 		}
 	}
 	
 	public override void _Ready()
 	{
 		base._Ready();
-		BELVORIA_MainGameVariables.instance.turn_number.OnUpdate += this.EventReceiver_OnVariableUpdate_current_turn_number;
+		SBMFR_MainGameVariables.instance.turn_number.OnUpdate += this.EventReceiver_OnVariableUpdate_current_turn_number;
 	}
 
 	/// <summary>
@@ -34,7 +34,7 @@ public partial class BELVORIA_UnstablePortalsManager : Node
 	/// </summary>
 	void EventReceiver_OnVariableUpdate_current_turn_number(ObservableInt _current_turn_number)
 	{
-		BELVORIA_MainGameVariables.instance.unstable_portals_open_flag.toggle();
+		SBMFR_MainGameVariables.instance.unstable_portals_open_flag.toggle();
 		if( (int)_current_turn_number % 2 == 0 )
 		{
 			this.shiftPortals();
@@ -44,7 +44,7 @@ public partial class BELVORIA_UnstablePortalsManager : Node
 	public void EventReceiver_OnEndRound()
 	{
 		// Replay sessions skip this handler entirely.
-		if( BELVORIA_ReplaySystem.instance.is_enabled.value == true ){ if( this.debugging == true ){print("replay system is enabled... ignoring this event", this); } return;}
+		if( SBMFR_ReplaySystem.instance.is_enabled.value == true ){ if( this.debugging == true ){print("replay system is enabled... ignoring this event", this); } return;}
 
 		printWarning("unimplemented...", this);
 	}
@@ -58,20 +58,20 @@ public partial class BELVORIA_UnstablePortalsManager : Node
 		// step 1: clear all unstable portals
 		foreach( PrototypingAssets_Tile tile in PrototypingAssets_Tile.all_instances )
 		{
-			(tile as BELVORIA_Tile).has_unstable_portal.value = false;
+			(tile as SBMFR_Tile).has_unstable_portal.value = false;
 		}
 
 		// step 2: get n new portals
-		for( int i = 0; i < BELVORIA_MainGameVariables.instance.n_unstable_portals; i += 1 )
+		for( int i = 0; i < SBMFR_MainGameVariables.instance.n_unstable_portals; i += 1 )
 		{
 			// step 2.1: get candidate tiles
-			List<BELVORIA_Tile> candidateTiles = this.GET_candidateTiles();
+			List<SBMFR_Tile> candidateTiles = this.GET_candidateTiles();
 
 			// step 2.2: toggle next portal
 			if( candidateTiles.Count > 0)
 			{
 				// pick the next random tile
-				BELVORIA_Tile tile = GetRandomItem<BELVORIA_Tile>(candidateTiles);
+				SBMFR_Tile tile = GetRandomItem<SBMFR_Tile>(candidateTiles);
 
 				// set
 				tile.has_unstable_portal.value = true;
@@ -82,11 +82,11 @@ public partial class BELVORIA_UnstablePortalsManager : Node
 	/// <summary>
 	/// Free tiles only: no blizzard, no stable portal and no unstable portal already set this pass.
 	/// </summary>
-	public List<BELVORIA_Tile> GET_candidateTiles()
+	public List<SBMFR_Tile> GET_candidateTiles()
 	{
-		List<BELVORIA_Tile> candidateTiles = new List<BELVORIA_Tile>();
+		List<SBMFR_Tile> candidateTiles = new List<SBMFR_Tile>();
 
-		foreach(BELVORIA_Tile tile in PrototypingAssets_Tile.all_instances)
+		foreach(SBMFR_Tile tile in PrototypingAssets_Tile.all_instances)
 		{
 			// AVOID: tiles with blizard markers
 			if( tile.has_blizard == true){continue;}

@@ -3,16 +3,16 @@ using Godot.Collections;
 using System;
 using System.Linq;
 
-public partial class BELVORIA_AccountSystem_AvatarSelectionUI : Node
+public partial class SBMFR_AccountSystem_AvatarSelectionUI : Node
 {
-    public static BELVORIA_AccountSystem_AvatarSelectionUI instance;
+    public static SBMFR_AccountSystem_AvatarSelectionUI instance;
 
     private const int AVATAR_MENU_ITEMS = 84;
     
     [Export] private ObservableBool PRIVATE_root_state;
     [Export] private ObservableInt PRIVATE_menu_index;
     [Export] private Vector2 button_start_point = new Vector2(120f,0f);
-    private Array<Texture2D> player_avatars => BELVORIA.instance.player_avatars;
+    private Array<Texture2D> player_avatars => SBMFR.instance.player_avatars;
     [Export] private PackedScene button_scene;
     private Array<TextureButton> instantiated_buttons = new Array<TextureButton>();
     [Export] private CanvasGroup root;
@@ -33,12 +33,12 @@ public partial class BELVORIA_AccountSystem_AvatarSelectionUI : Node
     public void EventReceiver_OncloseButtonPressed()
     {
         PRIVATE_root_state.value = false;
-        BELVORIA_AccountSystem.instance.enableUI();
+        SBMFR_AccountSystem.instance.enableUI();
     }
 
     private void EventReceiver_OnAvatarButtonPressed(int _index)
     {
-        BELVORIA_AccountSystem.instance.SET_avatar_index(_index);
+        SBMFR_AccountSystem.instance.SET_avatar_index(_index);
         EventReceiver_OncloseButtonPressed();
     }
 

@@ -1,10 +1,11 @@
 using Godot;
 using System.Net.Http;
 
-public partial class BELVORIA_Website : Node 
+public partial class SBMFR_Website : Node 
 {
     // STATIC INSTANCES: URL(s)
-    public static string root_url{ get{ return "https://game-service.example/"; } }
+    // The setting SBMFR_WEBSITE_ROOT_URL (an environment variable) moves the service, e.g. to the stand-in on this machine.
+    public static string root_url{ get{ return System.Environment.GetEnvironmentVariable("SBMFR_WEBSITE_ROOT_URL") ?? "https://game-service.example/"; } }
     /// <summary>
     /// Endpoints ending in "/" expect an identifier appended to the path; the others are used as
     /// given.

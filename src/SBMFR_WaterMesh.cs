@@ -1,8 +1,8 @@
 using Godot;
 
-public partial class BELVORIA_WaterMesh : Node
+public partial class SBMFR_WaterMesh : Node
 {
-    public static BELVORIA_WaterMesh instance{get; private set;}
+    public static SBMFR_WaterMesh instance{get; private set;}
     [Export] Node3D water_meshes_root;
 
     public override void _EnterTree()
@@ -16,8 +16,8 @@ public partial class BELVORIA_WaterMesh : Node
 	/// </summary>
 	public override void _Ready()
 	{
-        BELVORIA_MainGameVariables.instance.game_started.OnUpdate += this.EventReceiver_OnVariableUpdate_game_started;
-        this.water_meshes_root.Visible = BELVORIA_MainGameVariables.instance.game_started.value;
+        SBMFR_MainGameVariables.instance.game_started.OnUpdate += this.EventReceiver_OnVariableUpdate_game_started;
+        this.water_meshes_root.Visible = SBMFR_MainGameVariables.instance.game_started.value;
 	}
 
     void EventReceiver_OnVariableUpdate_game_started(ObservableBool _game_started)

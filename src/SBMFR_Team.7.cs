@@ -7,29 +7,29 @@ using System.Threading.Channels;
 
 using static GlobalFunctions;
 
-public partial class BELVORIA_Team : Node
+public partial class SBMFR_Team : Node
 {
 	/// <summary>
 	/// Static events let listeners follow every team without subscribing to each instance. They are
 	/// raised from the per-instance hooks set up in _EnterTree.
 	/// </summary>
-	public static event Action<BELVORIA_Team> OnVariableUpdate_deployable_troops_STATIC; 
-	public static event Action<BELVORIA_Team> OnVariableUpdate_purchased_items_STATIC; 
-	public static event Action<BELVORIA_Team> OnVariableUpdate_alliance_string_STATIC;
-	public static event Action<BELVORIA_Team> OnVariableUpdate_purchased_technologies_STATIC;
+	public static event Action<SBMFR_Team> OnVariableUpdate_deployable_troops_STATIC; 
+	public static event Action<SBMFR_Team> OnVariableUpdate_purchased_items_STATIC; 
+	public static event Action<SBMFR_Team> OnVariableUpdate_alliance_string_STATIC;
+	public static event Action<SBMFR_Team> OnVariableUpdate_purchased_technologies_STATIC;
 
 	// INIT START ==================================================================================================================================
 	public ObservableClasses_VariableFinder my_lobby_variables
 	{
 		get => PRIVATE_my_lobby_variables;
 	}
-	public static BELVORIA_Team local_Team
+	public static SBMFR_Team local_Team
 	{
 		get
 		{
 			// At most one team is expected to be local. The first match is returned, or null if
 			// none is found.
-			foreach (BELVORIA_Team instance in all_instances)
+			foreach (SBMFR_Team instance in all_instances)
 			{
 				if (instance.PRIVATE_is_local_Team == true)
 				{
@@ -71,7 +71,7 @@ public partial class BELVORIA_Team : Node
 	public StandardMaterial3D my_Material
 	{
 		// This indexes team_materials by the team ID, so IDs must be valid indexes into that list.
-		get => BELVORIA.instance.team_materials[PRIVATE_team_ID];
+		get => SBMFR.instance.team_materials[PRIVATE_team_ID];
 	}
 	public ObservableBool is_my_turn
 	{
@@ -89,22 +89,22 @@ public partial class BELVORIA_Team : Node
 	{
 		get => PRIVATE_current_turn_state;
 	}
-	public List<BELVORIA_Tile> my_Tiles
+	public List<SBMFR_Tile> my_Tiles
 	{
 		get
 		{
 			// The list is rebuilt on each read by scanning every tile. Cache it in a local
 			// variable inside loops.
-			return BELVORIA_Tile.all_instances_as_BELVORIA.Where(x => x.my_Team_ID.value == team_ID.value).ToList();
+			return SBMFR_Tile.all_instances_as_SBMFR.Where(x => x.my_Team_ID.value == team_ID.value).ToList();
 		}
 	}
-	public List<BELVORIA_Tile> capital_candidates
+	public List<SBMFR_Tile> capital_candidates
 	{
-		get => BELVORIA_Tile.all_instances_as_BELVORIA.Where(x => canPlaceCapital(x, considering_only_local_information: true)).ToList();
+		get => SBMFR_Tile.all_instances_as_SBMFR.Where(x => canPlaceCapital(x, _ignore_turn_state_check: true)).ToList();
 	}
-	public List<BELVORIA_Tile> deploy_candidates
+	public List<SBMFR_Tile> deploy_candidates
 	{
-		get => BELVORIA_Tile.all_instances_as_BELVORIA.Where(x => canDeploy(x, considering_only_local_information: true)).ToList();
+		get => SBMFR_Tile.all_instances_as_SBMFR.Where(x => canDeploy(x, _ignore_turn_state_check: true)).ToList();
 	}
 	public ObservableInt required_capital_placements
 	{
@@ -149,7 +149,7 @@ public partial class BELVORIA_Team : Node
 	}
 	public ObservableInt trade_reward_fixed_3_artillary
 	{
-		get => PRIVATE_fixed_trade_reward_3_infanty;
+		get => PRIVATE_fixed_trade_reward_3_artillary;
 	}
 	public ObservableInt trade_reward_fixed_all_3
 	{
@@ -227,7 +227,7 @@ public partial class BELVORIA_Team : Node
 	{
 		// Tiles with a blizzard are left out of the count. Example: 50 open tiles at 33% gives
 		// ceil(16.5) = 17 tiles needed.
-		get => Mathf.CeilToInt(BELVORIA_Tile.all_instances_as_BELVORIA.Where(x => x.has_blizard == false).Count() * world_domination_victory_percentage.value / 100);
+		get => Mathf.CeilToInt(SBMFR_Tile.all_instances_as_SBMFR.Where(x => x.has_blizard == false).Count() * world_domination_victory_percentage.value / 100);
 	}
 	public ObservableFloat capital_conquest_victory_percentage
 	{
@@ -237,7 +237,7 @@ public partial class BELVORIA_Team : Node
 	{
 		// This rounds up, so any percentage above 0 needs at least one capital when capitals
 		// exist. Example: 7 capitals at 50% gives ceil(3.5) = 4.
-		get => Mathf.CeilToInt(BELVORIA_Tile.all_instances_with_capital.Count() * capital_conquest_victory_percentage.value / 100);
+		get => Mathf.CeilToInt(SBMFR_Tile.all_instances_with_capital.Count() * capital_conquest_victory_percentage.value / 100);
 	}
 	public ObservableFloat flag_conquest_victory_percentage
 	{
@@ -246,7 +246,7 @@ public partial class BELVORIA_Team : Node
 	public int flag_conquest_n_flags
 	{
 		// Example: 5 flags at 60% gives ceil(3.0) = 3 flags. At 0 flags the result is 0.
-		get => Mathf.CeilToInt(BELVORIA_Tile.all_instances_with_flag.Count() * flag_conquest_victory_percentage.value / 100);
+		get => Mathf.CeilToInt(SBMFR_Tile.all_instances_with_flag.Count() * flag_conquest_victory_percentage.value / 100);
 	}
 	public ObservableBool is_winner
 	{
@@ -280,7 +280,7 @@ public partial class BELVORIA_Team : Node
 	{ 
 		get => PRIVATE_assassin_target_id; 
 	}
-	public BELVORIA_Team assassin_target
+	public SBMFR_Team assassin_target
 	{
 		get => GET_Team(assassin_target_ID);
 	}
@@ -485,7 +485,7 @@ public partial class BELVORIA_Team : Node
 		get
 		{
 			// elite troops -> deploy bonus without 1's
-			if (purchased_technologies.Contains(BELVORIA.technology_elite_troops))
+			if (purchased_technologies.Contains(SBMFR.technology_elite_troops))
 			{
 				// Weight 0 on the first face means the die never rolls a 1 once elite troops are
 				// purchased.
@@ -502,7 +502,7 @@ public partial class BELVORIA_Team : Node
 		get
 		{
 			int output = 0;
-			foreach (BELVORIA_Tile tile in my_Tiles)
+			foreach (SBMFR_Tile tile in my_Tiles)
 			{
 				output += (int)tile.n_troops;
 			}
@@ -510,11 +510,11 @@ public partial class BELVORIA_Team : Node
 			return output;
 		}
 	}
-	public List<BELVORIA_Team> allies
+	public List<SBMFR_Team> allies
 	{
 		get
 		{
-			List<BELVORIA_Team> output = new List<BELVORIA_Team>();
+			List<SBMFR_Team> output = new List<SBMFR_Team>();
 
 			if (alliance_string.Count > 0)
 			{
@@ -546,24 +546,24 @@ public partial class BELVORIA_Team : Node
 
 		deployable_troops.OnUpdate += (AA) =>
 		{
-			BELVORIA_Team.OnVariableUpdate_deployable_troops_STATIC?.Invoke(this);
+			SBMFR_Team.OnVariableUpdate_deployable_troops_STATIC?.Invoke(this);
 		};
 		current_turn_state.OnUpdate += (AA) =>
 		{
-			BELVORIA_Team.OnVariableUpdate_current_turn_state_STATIC?.Invoke(this);
+			SBMFR_Team.OnVariableUpdate_current_turn_state_STATIC?.Invoke(this);
 		};
 		territory_card_IDs.OnUpdate += EventReceiver_OnVariableUpdate_territory_card_IDs;
 		purchased_items.OnUpdate += (AA) =>
 		{
-			BELVORIA_Team.OnVariableUpdate_purchased_items_STATIC?.Invoke(this);
+			SBMFR_Team.OnVariableUpdate_purchased_items_STATIC?.Invoke(this);
 		};
 		alliance_string.OnUpdate += (AA) =>
 		{
-			BELVORIA_Team.OnVariableUpdate_alliance_string_STATIC?.Invoke(this);
+			SBMFR_Team.OnVariableUpdate_alliance_string_STATIC?.Invoke(this);
 		};
         purchased_technologies.OnUpdate += (AA) =>
 		{
-            BELVORIA_Team.OnVariableUpdate_purchased_technologies_STATIC?.Invoke(this);
+            SBMFR_Team.OnVariableUpdate_purchased_technologies_STATIC?.Invoke(this);
         };
 		Oncapture += EventReceiver_Oncapture;
 	}
@@ -588,7 +588,7 @@ public partial class BELVORIA_Team : Node
 		// keep the combination that spends the fewest wilds.
 		var combinations_list = (GlobalFunctions.GetCombinations(item: territory_card_IDs, length: 3));
 
-		var sorted_list = combinations_list.OrderByDescending(x => (BELVORIA_TerritoryCard.GET_n_wilds(x.ToArray())));
+		var sorted_list = combinations_list.OrderByDescending(x => (SBMFR_TerritoryCard.GET_n_wilds(x.ToArray())));
 
 		foreach (var combination in sorted_list.Reverse())
 		{
@@ -657,7 +657,7 @@ public partial class BELVORIA_Team : Node
 	{
         // During replay playback the turn state comes from the recording. Changing it here would
         // send the replay off its recorded course.
-        if (BELVORIA_ReplaySystem.instance.is_enabled)
+        if (SBMFR_ReplaySystem.instance.is_enabled)
         {
             return;
         }
@@ -687,7 +687,7 @@ public partial class BELVORIA_Team : Node
 	{
 		if (!purchased_items.Contains(_item_type)) return false;
 
-		foreach (BELVORIA_Tile tile in BELVORIA_Tile.all_instances_as_BELVORIA)
+		foreach (SBMFR_Tile tile in SBMFR_Tile.all_instances_as_SBMFR)
 		{
 			if (canUseItem(tile, _item_type)) return true;
 		}
@@ -697,7 +697,7 @@ public partial class BELVORIA_Team : Node
 
 	public bool canPurchaseItem(string _item_type)
 	{
-		if (BELVORIA.instance.GET_ItemData(_item_type) == null)
+		if (SBMFR.instance.GET_ItemData(_item_type) == null)
 		{
 			if (debugging)
 			{
@@ -733,7 +733,7 @@ public partial class BELVORIA_Team : Node
 
 	public int GET_shopPrice(string _item_type)
 	{
-		BELVORIA_ItemData item_type = BELVORIA.instance.GET_ItemData(_item_type);
+		SBMFR_ItemData item_type = SBMFR.instance.GET_ItemData(_item_type);
 		if (item_type == null)
 		{
 			if (debugging)
@@ -743,13 +743,13 @@ public partial class BELVORIA_Team : Node
 			// int.MaxValue as the price makes any credit check fail for unknown items.
 			return int.MaxValue;
 		}
-		int shop_index = BELVORIA.instance.all_ItemData.IndexOf(item_type);
+		int shop_index = SBMFR.instance.all_ItemData.IndexOf(item_type);
 		// Prices in shop_prices_string are ordered by the position in all_ItemData. The string
 		// must have at least as many entries as all_ItemData, or the index goes out of range.
 		return shop_prices_string.value.Split(",").Select(x => int.Parse(x)).ToArray()[shop_index];
 	}
 
-	public static event Action<BELVORIA_Team, string> OnpurchaseItem;
+	public static event Action<SBMFR_Team, string> OnpurchaseItem;
 	public bool TRY_purchaseItem(string _item_type)
 	{
 		if (canPurchaseItem(_item_type) == false)
@@ -775,17 +775,17 @@ public partial class BELVORIA_Team : Node
 
 		purchased_items.Add(_item_type);
 
-		if (BELVORIA_BattleLog.instance != null)
+		if (SBMFR_BattleLog.instance != null)
 		{
-			BELVORIA_BattleLog.instance.EventReceiver_OnpurchaseItem(this, _item_type);
+			SBMFR_BattleLog.instance.EventReceiver_OnpurchaseItem(this, _item_type);
 		}
 
         OnpurchaseItem?.Invoke(this, _item_type);
 	}
 
 
-	public static event Action<BELVORIA_Team> OnstartTurn_MultiplayerBridge;
-	public static event Action<BELVORIA_Team> OnstartTurn;
+	public static event Action<SBMFR_Team> OnstartTurn_MultiplayerBridge;
+	public static event Action<SBMFR_Team> OnstartTurn;
 	public static void invokeOnstartTurnFromMultiplayerBridge(int _team_ID)
 	{
 		var team = GET_Team(_team_ID);
@@ -803,14 +803,14 @@ public partial class BELVORIA_Team : Node
 
 		// The flag victory check runs before any turn state is reset. If it ends the game, this
 		// team never gets the turn.
-		if(BELVORIA_MainGame.instance.endGameCheckBecauseOfFlags(this))
+		if(SBMFR_MainGame.instance.endGameCheckBecauseOfFlags(this))
 		{
 			return;
 		}
 
 		PRIVATE_is_my_turn.value = true;
 
-		end_turn_timestamp.value = ((float)BELVORIA_MainGameVariables.instance.current_time + turn_length.value);
+		end_turn_timestamp.value = ((float)SBMFR_MainGameVariables.instance.current_time + turn_length.value);
 
 		// Copy this value before the reset below, or last turn's captures would always read 0.
 		n_captures_last_turn.value = n_captures_this_turn.value;
@@ -828,7 +828,7 @@ public partial class BELVORIA_Team : Node
 		shop_credits.value += start_of_turn_shop_credit_generation.value;
 
 		// warlord: free troops at start of your turn
-		foreach (BELVORIA_Tile tile in my_Tiles)
+		foreach (SBMFR_Tile tile in my_Tiles)
 		{
 			if (tile.has_warlord == true)
 			{
@@ -842,9 +842,9 @@ public partial class BELVORIA_Team : Node
 		// try to enter the deploy state
 		TRY_enterDeployState();
 
-		if (BELVORIA_BattleLog.instance != null)
+		if (SBMFR_BattleLog.instance != null)
 		{
-			BELVORIA_BattleLog.instance.EventReceiver_OnstartTurn(this);
+			SBMFR_BattleLog.instance.EventReceiver_OnstartTurn(this);
 		}
 
 
@@ -873,7 +873,7 @@ public partial class BELVORIA_Team : Node
 			// handle trade-in troop generation
 			if (ID != PrototypingAssets_Tile.null_ID)
 			{
-				BELVORIA_Tile tile = (BELVORIA_Tile)PrototypingAssets_Tile.GET_Tile(ID);
+				SBMFR_Tile tile = (SBMFR_Tile)PrototypingAssets_Tile.GET_Tile(ID);
 				if (tile.my_Team == this)
 				{
 					tile.n_troops.value += trade_in_generation;
@@ -899,7 +899,7 @@ public partial class BELVORIA_Team : Node
             // progression can move for everyone.
             if (shared_progressive_mode == true)
             {
-                foreach (BELVORIA_Team team in all_instances.Where(x => x != this))
+                foreach (SBMFR_Team team in all_instances.Where(x => x != this))
                 {
                     team.EventReceiver_OnTradeProgressive(this);
                 }
@@ -914,7 +914,7 @@ public partial class BELVORIA_Team : Node
 			if (shared_geometric_mode.value)
 			{
                 // Unlike the progressive branch, this loop also includes this team itself.
-                foreach (BELVORIA_Team team in all_instances)
+                foreach (SBMFR_Team team in all_instances)
 				{
 					team.EventReceiver_OngeometricTrade(this);
 				}
@@ -945,9 +945,9 @@ public partial class BELVORIA_Team : Node
 		info.card_IDs = _IDs;
 		info.trade_mode = _trade_mode;
 
-        if (BELVORIA_BattleLog.instance != null)
+        if (SBMFR_BattleLog.instance != null)
         {
-            BELVORIA_BattleLog.instance.EventReceiver_OntradeInCards(info);
+            SBMFR_BattleLog.instance.EventReceiver_OntradeInCards(info);
         }
 
 
@@ -956,7 +956,7 @@ public partial class BELVORIA_Team : Node
 
 	public void TRY_breakAlliance(int _other_ID)
 	{
-		if (BELVORIA_MainGameVariables.instance.enable_in_game_allying.value == false)
+		if (SBMFR_MainGameVariables.instance.enable_in_game_allying.value == false)
 		{
 			if (debugging)
 			{
@@ -972,7 +972,7 @@ public partial class BELVORIA_Team : Node
 			print("breaking the alliance (if any) with Team with id = " + _other_ID.ToString(), this);
 		}
 
-		BELVORIA_Team other_team = GET_Team(_other_ID);
+		SBMFR_Team other_team = GET_Team(_other_ID);
 
 		// The ID is removed from both sides so the alliance stops in both directions. An empty
 		// string splits to one empty piece and stays empty.
@@ -982,7 +982,7 @@ public partial class BELVORIA_Team : Node
 	}
 	public bool TRY_makeAlliance(int _other_ID)
 	{
-		if (BELVORIA_MainGameVariables.instance.enable_in_game_allying.value == false)
+		if (SBMFR_MainGameVariables.instance.enable_in_game_allying.value == false)
 		{
 			if (debugging)
 			{
@@ -992,7 +992,7 @@ public partial class BELVORIA_Team : Node
 			return false;
 		}
 
-		BELVORIA_Team other_team = GET_Team(_other_ID);
+		SBMFR_Team other_team = GET_Team(_other_ID);
 
 		if (other_team == null)
 		{
