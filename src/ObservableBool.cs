@@ -14,6 +14,12 @@ public partial class ObservableBool : Node
 	public event Action<ObservableBool> OnUpdate;
 
 	/// <summary>
+	/// Raised when the value has to be sent to the other peers: the ObservableClassesBridge sends it
+	/// by RPC to all peers, which apply it through SET_valueFromMultiplayerBridge.
+	/// </summary>
+	public event Action<ObservableBool> Onsynchronize;
+
+	/// <summary>
 	/// Raised after OnUpdate when the value changes to true.
 	/// </summary>
 	public event Action<ObservableBool> OnUpdate_true;
@@ -43,6 +49,9 @@ public partial class ObservableBool : Node
 			{
 				GlobalFunctions.print("value = " + ToString(), this);
 			}
+			// With immediate sync on, peers are sent the value before local OnUpdate listeners run.
+			if (my_VariableSettings != null && my_VariableSettings.synchronise_immediately)
+				synchronize();
 			OnUpdate?.Invoke(this);
 			if (PRIVATE_value)
 			{
@@ -65,6 +74,40 @@ public partial class ObservableBool : Node
 				PRIVATE_my_VariableSettings = findVariableSettings();
 			}
 			return PRIVATE_my_VariableSettings;
+		}
+	}
+
+	/// <summary>
+	/// Signals that this value has to be sent over the network.
+	/// </summary>
+	public void synchronize()
+	{
+		if (debugging)
+		{
+			GlobalFunctions.print("called synchronize!", this);
+		}
+		Onsynchronize?.Invoke(this);
+	}
+
+	/// <summary>
+	/// Incoming bridge data raises only the update events and never synchronize, so a received
+	/// value is not sent back to peers.
+	/// </summary>
+	public void SET_valueFromMultiplayerBridge(bool _value)
+	{
+		if (PRIVATE_value == _value)
+		{
+			return;
+		}
+		PRIVATE_value = _value;
+		OnUpdate?.Invoke(this);
+		if (PRIVATE_value)
+		{
+			OnUpdate_true?.Invoke(this);
+		}
+		else
+		{
+			OnUpdate_false?.Invoke(this);
 		}
 	}
 
@@ -109,6 +152,21 @@ public partial class ObservableBool : Node
 			OnUpdate += (sender) =>
 			{
 				PlayerPrefs.SetValue("ObservableBool", player_prefs_string, ToString());
+			};
+		}
+
+		// A rate of zero or less turns off periodic resending; otherwise the value is sent every
+		// auto_resync_rate seconds whether or not it changed.
+		if (my_VariableSettings != null && my_VariableSettings.auto_resync_rate > 0)
+		{
+			Timer autoResyncTimer = new Timer();
+			autoResyncTimer.WaitTime = my_VariableSettings.auto_resync_rate;
+			autoResyncTimer.Autostart = true;
+			autoResyncTimer.OneShot = false;
+			AddChild(autoResyncTimer);
+			autoResyncTimer.Timeout += () =>
+			{
+				synchronize();
 			};
 		}
 	}

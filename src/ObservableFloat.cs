@@ -14,6 +14,12 @@ public partial class ObservableFloat : Node
 	public event Action<ObservableFloat> OnUpdate;
 
 	/// <summary>
+	/// Raised when the value has to be sent to the other peers: the ObservableClassesBridge sends it
+	/// by RPC to all peers, which apply it through SET_valueFromMultiplayerBridge.
+	/// </summary>
+	public event Action<ObservableFloat> Onsynchronize;
+
+	/// <summary>
 	/// The bounds apply when the value is set; changing them leaves the current value as it is.
 	/// If min_value is above max_value, min_value wins.
 	/// </summary>
@@ -42,6 +48,9 @@ public partial class ObservableFloat : Node
 			{
 				GlobalFunctions.print("value = " + ToString(), this);
 			}
+			// With immediate sync on, peers are sent the value before local OnUpdate listeners run.
+			if (my_VariableSettings != null && my_VariableSettings.synchronise_immediately)
+				synchronize();
 			OnUpdate?.Invoke(this);
 		}
 	}
@@ -63,6 +72,33 @@ public partial class ObservableFloat : Node
 			}
 			return PRIVATE_my_VariableSettings;
 		}
+	}
+
+	/// <summary>
+	/// Signals that this value has to be sent over the network.
+	/// </summary>
+	public void synchronize()
+	{
+		if (debugging)
+		{
+			GlobalFunctions.print("called synchronize!", this);
+		}
+		Onsynchronize?.Invoke(this);
+	}
+
+	/// <summary>
+	/// Incoming bridge data raises only the update events and never synchronize, so a received
+	/// value is not sent back to peers. It is the sender's value, so the bounds are not applied.
+	/// </summary>
+	public void SET_valueFromMultiplayerBridge(float _value)
+	{
+		if (PRIVATE_value == _value)
+		{
+			return;
+		}
+		delta_value = _value - PRIVATE_value;
+		PRIVATE_value = _value;
+		OnUpdate?.Invoke(this);
 	}
 
 	/// <summary>
@@ -110,6 +146,21 @@ public partial class ObservableFloat : Node
 			OnUpdate += (sender) =>
 			{
 				PlayerPrefs.SetValue("ObservableFloat", player_prefs_string, ToString());
+			};
+		}
+
+		// A rate of zero or less turns off periodic resending; otherwise the value is sent every
+		// auto_resync_rate seconds whether or not it changed.
+		if (my_VariableSettings != null && my_VariableSettings.auto_resync_rate > 0)
+		{
+			Timer autoResyncTimer = new Timer();
+			autoResyncTimer.WaitTime = my_VariableSettings.auto_resync_rate;
+			autoResyncTimer.Autostart = true;
+			autoResyncTimer.OneShot = false;
+			AddChild(autoResyncTimer);
+			autoResyncTimer.Timeout += () =>
+			{
+				synchronize();
 			};
 		}
 	}

@@ -185,6 +185,17 @@ public partial class ObservableIntList : Node, IList<int>
 	}
 
 	/// <summary>
+	/// Incoming bridge data raises only OnUpdate and never synchronize, so a received list is not
+	/// sent back to peers.
+	/// </summary>
+	public void SET_itemsFromMultiplayerBridge(IEnumerable<int> _content)
+	{
+		items.Clear();
+		items.AddRange(_content);
+		OnUpdate?.Invoke(this);
+	}
+
+	/// <summary>
 	/// Signals that this list has to be sent over the network.
 	/// </summary>
 	public void synchronize()

@@ -12,6 +12,12 @@ public partial class ObservableString : Node
 	/// </summary>
 	public event Action<ObservableString> OnUpdate;
 
+	/// <summary>
+	/// Raised when the value has to be sent to the other peers: the ObservableClassesBridge sends it
+	/// by RPC to all peers, which apply it through SET_valueFromMultiplayerBridge.
+	/// </summary>
+	public event Action<ObservableString> Onsynchronize;
+
 	[Export] private bool debugging = false;
 	[Export] private string PRIVATE_value = "";
 	[Export] private ObservableClasses_VariableSettings PRIVATE_my_VariableSettings;
@@ -36,6 +42,9 @@ public partial class ObservableString : Node
 			{
 				GlobalFunctions.print("value = '" + new_value + "'", this);
 			}
+			// With immediate sync on, peers are sent the value before local OnUpdate listeners run.
+			if (my_VariableSettings != null && my_VariableSettings.synchronise_immediately)
+				synchronize();
 			OnUpdate?.Invoke(this);
 		}
 	}
@@ -64,6 +73,32 @@ public partial class ObservableString : Node
 			}
 			return PRIVATE_my_VariableSettings;
 		}
+	}
+
+	/// <summary>
+	/// Signals that this value has to be sent over the network.
+	/// </summary>
+	public void synchronize()
+	{
+		if (debugging)
+		{
+			GlobalFunctions.print("called synchronize!", this);
+		}
+		Onsynchronize?.Invoke(this);
+	}
+
+	/// <summary>
+	/// Incoming bridge data raises only the update events and never synchronize, so a received
+	/// value is not sent back to peers.
+	/// </summary>
+	public void SET_valueFromMultiplayerBridge(string _value)
+	{
+		if (this.value == (_value ?? ""))
+		{
+			return;
+		}
+		PRIVATE_value = _value ?? "";
+		OnUpdate?.Invoke(this);
 	}
 
 	/// <summary>
@@ -125,6 +160,21 @@ public partial class ObservableString : Node
 			OnUpdate += (sender) =>
 			{
 				PlayerPrefs.SetValue("ObservableString", player_prefs_string, value);
+			};
+		}
+
+		// A rate of zero or less turns off periodic resending; otherwise the value is sent every
+		// auto_resync_rate seconds whether or not it changed.
+		if (my_VariableSettings != null && my_VariableSettings.auto_resync_rate > 0)
+		{
+			Timer autoResyncTimer = new Timer();
+			autoResyncTimer.WaitTime = my_VariableSettings.auto_resync_rate;
+			autoResyncTimer.Autostart = true;
+			autoResyncTimer.OneShot = false;
+			AddChild(autoResyncTimer);
+			autoResyncTimer.Timeout += () =>
+			{
+				synchronize();
 			};
 		}
 	}

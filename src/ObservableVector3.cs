@@ -13,6 +13,12 @@ public partial class ObservableVector3 : Node
 	/// </summary>
 	public event Action<ObservableVector3> OnUpdate;
 
+	/// <summary>
+	/// Raised when the value has to be sent to the other peers: the ObservableClassesBridge sends it
+	/// by RPC to all peers, which apply it through SET_valueFromMultiplayerBridge.
+	/// </summary>
+	public event Action<ObservableVector3> Onsynchronize;
+
 	[Export] private bool debugging = false;
 	[Export] private Vector3 PRIVATE_value = Vector3.Zero;
 	[Export] private ObservableClasses_VariableSettings PRIVATE_my_VariableSettings;
@@ -33,6 +39,9 @@ public partial class ObservableVector3 : Node
 			{
 				GlobalFunctions.print("value = " + ToString(), this);
 			}
+			// With immediate sync on, peers are sent the value before local OnUpdate listeners run.
+			if (my_VariableSettings != null && my_VariableSettings.synchronise_immediately)
+				synchronize();
 			OnUpdate?.Invoke(this);
 		}
 	}
@@ -48,6 +57,32 @@ public partial class ObservableVector3 : Node
 			}
 			return PRIVATE_my_VariableSettings;
 		}
+	}
+
+	/// <summary>
+	/// Signals that this value has to be sent over the network.
+	/// </summary>
+	public void synchronize()
+	{
+		if (debugging)
+		{
+			GlobalFunctions.print("called synchronize!", this);
+		}
+		Onsynchronize?.Invoke(this);
+	}
+
+	/// <summary>
+	/// Incoming bridge data raises only the update events and never synchronize, so a received
+	/// value is not sent back to peers.
+	/// </summary>
+	public void SET_valueFromMultiplayerBridge(Vector3 _value)
+	{
+		if (PRIVATE_value == _value)
+		{
+			return;
+		}
+		PRIVATE_value = _value;
+		OnUpdate?.Invoke(this);
 	}
 
 	/// <summary>
@@ -100,6 +135,21 @@ public partial class ObservableVector3 : Node
 			OnUpdate += (sender) =>
 			{
 				PlayerPrefs.SetValue("ObservableVector3", player_prefs_string, ToString());
+			};
+		}
+
+		// A rate of zero or less turns off periodic resending; otherwise the value is sent every
+		// auto_resync_rate seconds whether or not it changed.
+		if (my_VariableSettings != null && my_VariableSettings.auto_resync_rate > 0)
+		{
+			Timer autoResyncTimer = new Timer();
+			autoResyncTimer.WaitTime = my_VariableSettings.auto_resync_rate;
+			autoResyncTimer.Autostart = true;
+			autoResyncTimer.OneShot = false;
+			AddChild(autoResyncTimer);
+			autoResyncTimer.Timeout += () =>
+			{
+				synchronize();
 			};
 		}
 	}

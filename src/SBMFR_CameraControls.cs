@@ -176,6 +176,7 @@ public partial class SBMFR_CameraControls : Node
             // factor 1 turns a height of 10 into 8.
             float new_height = PRIVATE_camera_height.value - mouse_scroll_input * (float)PRIVATE_scroll_speed;
             PRIVATE_camera_height.value = new_height;
+            my_Camera.Position = new Vector3(my_Camera.Position.X, new_height, my_Camera.Position.Z);
             if (debugging)
             {
                 GlobalFunctions.print($"Scroll input: {mouse_scroll_input}, New height: {new_height}", this);

@@ -69,7 +69,7 @@ public partial class SBMFR_LevelEditor_Handle : Node3D
 			// never selects this handle.
 			if (Input.IsActionJustPressed("mouse_left"))
 			{
-				if (SBMFR.instance.left_shift_KeyCode.just_pressed)
+				if (SBMFR.instance.left_shift_KeyCode.pressed)
 				{
 					SBMFR_LevelEditor_HandlesManager.instance.insertNewHandle(this);
 					return;

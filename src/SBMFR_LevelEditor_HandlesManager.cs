@@ -40,11 +40,14 @@ public partial class SBMFR_LevelEditor_HandlesManager : Node
 		instance = this;
 
 		OnHandleUpdate += EventReceiver_OnHandleUpdate;
+		// A destroyed handle leaves the list only when it is freed, after OnHandleUpdate was raised.
+		SBMFR_LevelEditor_Handle.all_instances.OnUpdate += EventReceiver_OnHandleUpdate;
 	}
 
 	public override void _ExitTree()
 	{
 		OnHandleUpdate -= EventReceiver_OnHandleUpdate;
+		SBMFR_LevelEditor_Handle.all_instances.OnUpdate -= EventReceiver_OnHandleUpdate;
 	}
 
 	private void EventReceiver_OnHandleUpdate()
@@ -76,8 +79,8 @@ public partial class SBMFR_LevelEditor_HandlesManager : Node
 	private void updateMesh()
 	{
 		PRIVATE_my_MeshInstance3D.Mesh = ShapeCreator.createMesh(
-				shape: SBMFR_LevelEditor_Handle.handle_positions, 
-				debugging: false
+				_verts: SBMFR_LevelEditor_Handle.handle_positions, 
+				_3d: false
 				);
 	}
 

@@ -52,7 +52,7 @@ public partial class SBMFR_Lobby_TeamSpawner : Node
 			Team = GlobalFunctions.GetComponent<SBMFR_Team>(prefab);
 
 			Team.team_ID.value = i;
-			instantiated_Teams.Add(Team);
+			instantiated_Teams.Add(prefab);
 		}
 	}
 

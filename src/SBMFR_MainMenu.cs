@@ -60,4 +60,10 @@ public partial class SBMFR_MainMenu : Node
 		disable();
 		SBMFR_CommunityUI.instance.enableUI();
 	}
+
+	public void EventReceiver_OnLevelEditorButtonPressed()
+	{
+		disable();
+		SBMFR_LevelEditor.instance.enable();
+	}
 }

@@ -443,6 +443,11 @@ public partial class SBMFR_Team : Node
 			}
 			return false;
 		}
+		// Only this team's own troops move: the source tile must be this team's.
+		if(_from.my_Team != this)
+		{
+			return false;
+		}
 		// The source tile must keep at least one troop. Moving 3 needs at least 4 troops on it.
 		if(_from.n_troops <= _n_troops)
 		{

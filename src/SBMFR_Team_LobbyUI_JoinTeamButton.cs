@@ -11,6 +11,8 @@ public partial class SBMFR_Team_LobbyUI_JoinTeamButton : Node
 
     public override void _EnterTree ()
     {
+        // A spawned team gets its ID after it enters the tree, so the row follows the ID too.
+        my_Team.team_ID.OnUpdate += EventReceiver_OnVariableUpdate_team_ID;
         SBMFR_HumanPlayer.OnVariableUpdate_my_Team_ID_STATIC += EventReceiver_OnVariableUpdate_my_Team_ID;
         SBMFR_HumanPlayer.all_instances.OnUpdate += EventReceiver_OnHumanPlayerListUpdate;
         
@@ -20,6 +22,7 @@ public partial class SBMFR_Team_LobbyUI_JoinTeamButton : Node
     }
     public override void _ExitTree ()
     {
+        my_Team.team_ID.OnUpdate -= EventReceiver_OnVariableUpdate_team_ID;
         SBMFR_HumanPlayer.OnVariableUpdate_my_Team_ID_STATIC -= EventReceiver_OnVariableUpdate_my_Team_ID;
         SBMFR_HumanPlayer.all_instances.OnUpdate -= EventReceiver_OnHumanPlayerListUpdate;
     }
@@ -41,6 +44,10 @@ public partial class SBMFR_Team_LobbyUI_JoinTeamButton : Node
         updateButtonState();
     }
     void EventReceiver_OnVariableUpdate_my_Team_ID(SBMFR_HumanPlayer _Player)
+    {
+        updateButtonState();
+    }
+    void EventReceiver_OnVariableUpdate_team_ID(ObservableInt _team_ID)
     {
         updateButtonState();
     }

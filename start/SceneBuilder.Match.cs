@@ -70,8 +70,8 @@ public static partial class SceneBuilder
 
 		SBMFR_Resources resources = new SBMFR_Resources();
 		set(resources, "PRIVATE_team_prefab", new PackedScene("res://SBMFR/Team/Team.tscn", buildTeam));
-		set(resources, "PRIVATE_tile_prefab", new PackedScene("res://SBMFR/Tile/Tile.tscn", () => fill(new SBMFR_Tile() { Name = "Tile" })));
-		set(resources, "PRIVATE_bonus_prefab", new PackedScene("res://SBMFR/Bonus/Bonus.tscn", () => fill(new SBMFR_Bonus() { Name = "Bonus" })));
+		set(resources, "PRIVATE_tile_prefab", new PackedScene("res://SBMFR/Tile/Tile.tscn", buildBoardTile));
+		set(resources, "PRIVATE_bonus_prefab", new PackedScene("res://SBMFR/Bonus/Bonus.tscn", buildBoardBonus));
 		set(resources, "PRIVATE_permanent_line_prefab", new PackedScene("res://SBMFR/PermanentLine/PermanentLine.tscn", () => fill(new SBMFR_PermanentLine() { Name = "PermanentLine" })));
 		set(resources, "PRIVATE_arrow_prefab", new PackedScene("res://SBMFR/Arrow/Arrow.tscn", () => fill(new SBMFR_Arrow() { Name = "Arrow" })));
 		add(_main, resources);
@@ -97,6 +97,7 @@ public static partial class SceneBuilder
 			SBMFR_Tile tile = map.createTile();
 			tile.Name = name;
 			tile.tile_name.value = name;
+			tile.my_Team_ID.value = -1;
 			tile.mesh_points_2D.SET_items(new[] { new Vector3(x, 0, z), new Vector3(x + 1, 0, z), new Vector3(x + 1, 0, z + 1), new Vector3(x, 0, z + 1) });
 			tile.ui_position.value = new Vector3(x + 0.5f, 0, z + 0.5f);
 			tile.ui_scale_factor.value = 1f;
@@ -113,7 +114,7 @@ public static partial class SceneBuilder
 
 		add(_main, new SBMFR_Lobby_TeamSpawner());
 
-		Camera3D camera = new Camera3D() { Name = "Camera", Position = new Vector3(2.5f, 6, 1), Current = true };
+		Camera3D camera = new Camera3D() { Name = "Camera", Position = new Vector3(2.5f, 6, 1), RotationDegrees = new Vector3(-90, 0, 0), Current = true };
 		SBMFR_CameraControls camera_controls = new SBMFR_CameraControls();
 		set(camera_controls, "my_Camera", camera);
 		camera_controls.AddChild(camera);

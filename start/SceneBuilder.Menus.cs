@@ -18,7 +18,7 @@ public static partial class SceneBuilder
 		SBMFR_MainMenu main_menu = fill(new SBMFR_MainMenu());
 		set(main_menu.root_state, "PRIVATE_value", !PrototypingAssets.is_dedicated_server);
 		ui(_main, main_menu);
-		foreach (var (name, key) in new[] { ("Account", "Account System"), ("ServerBrowser", "Server Browser"), ("Community", "Community") })
+		foreach (var (name, key) in new[] { ("Account", "Account System"), ("ServerBrowser", "Server Browser"), ("Community", "Community"), ("LevelEditor", "Level Editor") })
 			localize(main_menu, key, main_menu.GetNode<Button>("MainMenuPanel/" + name));
 
 		ui(_main, new SBMFR_AccountSystem());

@@ -114,6 +114,22 @@ public static partial class SceneBuilder
 	static partial void buildMatch(Node _main);
 
 	/// <summary>
+	/// The level editor: its modes, handles and panels (start/SceneBuilder.LevelEditor.cs).
+	/// </summary>
+	static partial void buildLevelEditor(Node _main);
+
+	/// <summary>
+	/// What the board shows: tile labels, texts, arrows, sounds, the map picture, the water, the diseases panel (start/SceneBuilder.Board.cs).
+	/// </summary>
+	static partial void buildBoard(Node _main);
+
+	/// <summary>
+	/// What a client of a dedicated server meets: game setup, lobby, game over; players, teams and values
+	/// over the network (start/SceneBuilder.Lobby.cs). After the rest: its observables' settings are set there.
+	/// </summary>
+	static partial void buildLobby(Node _main);
+
+	/// <summary>
 	/// The main scene. Every node whose instance the code reads is in the tree before its readers.
 	/// </summary>
 	public static Node build(SceneTree _tree, bool _dedicated_server)
@@ -138,14 +154,17 @@ public static partial class SceneBuilder
 		bridge.AddChild(player_spawner);
 		set(bridge, "player_MultiplayerSpawner", player_spawner);
 		add(main, bridge);
-		add(main, new SBMFR_DedicatedServer());
 		buildMatch(main);
+		buildLevelEditor(main);
+		buildBoard(main);
+		// after the match's nodes: a dedicated server starts hosting in its _Ready, which Godot runs once every node of the scene is in
+		add(main, new SBMFR_DedicatedServer());
 
 		// what every screen shows: the frame rate, the quit button with its sound, the volume setting
 		Control hud = new Control() { Name = "HUD" };
 		main.AddChild(hud);
 		PrototypingAssets_FrameRateText frame_rate = new PrototypingAssets_FrameRateText() { Name = "FrameRateText" };
-		set(frame_rate, "my_Label", new Label() { Name = "FPS" });
+		set(frame_rate, "my_Label", new Label() { Name = "FrameRate" });
 		hud.AddChild(get<Label>(frame_rate, "my_Label"));
 		add(hud, frame_rate);
 		PrototypingAssets_QuitApplicationButton quit_button = new PrototypingAssets_QuitApplicationButton() { Name = "Quit", Text = "Quit" };
@@ -175,6 +194,7 @@ public static partial class SceneBuilder
 
 		ui(main, new SBMFR_KickedUI());
 		buildMenus(main);
+		buildLobby(main);
 		return main;
 	}
 }

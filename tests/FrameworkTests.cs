@@ -54,7 +54,7 @@ public class FrameworkTests
 	{
 		using Game game = new Game();
 		game.frames(40);
-		Assert.Equal("FPS: 60", game.main.GetNode<Label>("HUD/FPS").Text);
+		Assert.Equal("FPS: 60", game.main.GetNode<Label>("HUD/FrameRate").Text);
 
 		AudioStreamPlayer player = game.main.GetNode<AudioStreamPlayer>("HUD/QuitButtonSFX/my_AudioStreamPlayer");
 		Assert.False(player.Playing);
