@@ -40,6 +40,6 @@ public partial class SBMFR_DiseaseManagerUI : Node {
 	/// </summary>
 	public void EventReceiver_OnCloseButtonPressed() {
 		disableUI();
-		// SBMFR_MainGameUI.instance.enableUI(); (back once SBMFR_MainGameUI is in the build)
+		SBMFR_MainGameUI.instance.enableUI();
 	}// EventReceiver_OnCloseButtonPressed
 }

@@ -38,7 +38,7 @@ public partial class SBMFR_HumanPlayer_CaptureUI : Node
 		// The event is static and fires for every team, so only updates for this player's own team
 		// are handled.
 		if (_Team != my_Player.my_Team) return;
-		if (!my_Player.is_local_player.value) return;
+		if (!my_Player.is_local_player) return;
 
 		// The panel is shown only while the team is in the capture state and hidden in every other
 		// state.

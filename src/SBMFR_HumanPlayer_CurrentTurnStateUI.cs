@@ -121,7 +121,7 @@ public partial class SBMFR_HumanPlayer_CurrentTurnStateUI : Node
 	private void refreshText()
 	{
 		// A null turn state is translated as an empty key.
-		current_turn_state_Text.Text = PrototypingAssets.GET_translation(my_Player.my_Team.current_turn_state.value ?? "") ;
+		current_turn_state_Text.Text = PrototypingAssets.GET_translation(my_Player.my_Team?.current_turn_state.value ?? "") ;
 	}
 
 	private void EventReceiver_OnVariableUpdate_current_turn_state_STATIC(SBMFR_Team _Team)

@@ -46,9 +46,15 @@ public static class Commands
 				return 0;
 			case "click":
 				string[] click = _line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-				if (click.Length > 2)
+				if (click.Length > 1 && !float.TryParse(click[1], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+				{
+					// a tile by its name: the mouse goes to where its troops show
+					if (SBMFR_Tile.all_instances_as_SBMFR.FirstOrDefault(x => x.tile_name.value == click[1]) is not SBMFR_Tile tile) { Console.WriteLine("no tile " + click[1]); return 0; }
+					_tree.Root.WarpMouse(SBMFR_CameraControls.the_camera.UnprojectPosition(tile.ui_position.value));
+				}
+				else if (click.Length > 2)
 					_tree.Root.WarpMouse(new Vector2(float.Parse(click[1], CultureInfo.InvariantCulture), float.Parse(click[2], CultureInfo.InvariantCulture)));
-				string mouse_button = click.Length > 3 && click[3] == "right" ? "mouse_right" : "mouse_left";
+				string mouse_button = click.Length > 2 && click[^1] == "right" ? "mouse_right" : "mouse_left";
 				Input.ActionPress(mouse_button);
 				_tree.Iterate(1.0 / 60.0);
 				Input.ActionRelease(mouse_button);
@@ -80,7 +86,7 @@ public static class Commands
 				_tree.Quit();
 				return 0;
 			default:
-				Console.WriteLine("commands: press NAME, click X Y [right], move X Y, wheel up|down, key KEY, hold KEY, release KEY, type NAME TEXT, select NAME INDEX, wait SECONDS, screen, quit");
+				Console.WriteLine("commands: press NAME, click X Y [right], click TILE [right], move X Y, wheel up|down, key KEY, hold KEY, release KEY, type NAME TEXT, select NAME INDEX, wait SECONDS, screen, quit");
 				return 0;
 		}
 	}
@@ -108,13 +114,15 @@ public static class Commands
 		foreach (Node node in visible(_tree.Root))
 		{
 			if (node is BaseButton button)
-				text.Append("  [" + node.Name + "]" + (button is Button b && b.Text != node.Name ? " " + b.Text : "") + (button.Disabled ? " (disabled)" : "") + "\n");
+				text.Append("  [" + node.Name + "]" + (button is Button b && b.Text != node.Name ? " " + b.Text : "") + (button is TextureButton t ? picture(t.TextureNormal) : "") + (button.Disabled ? " (disabled)" : "") + "\n");
 			else if (node is Label label)
 				text.Append("  " + node.Name + ": " + label.Text + "\n");
 			else if (node is LineEdit line_edit)
 				text.Append("  " + node.Name + " <" + line_edit.Text + ">\n");
 			else if (node is ColorRect rect)
 				text.Append("  " + node.Name + ": " + colour(rect.Color) + "\n");
+			else if (node is TextureRect rect_picture)
+				text.Append("  " + node.Name + ":" + picture(rect_picture.Texture) + "\n");
 			else if (node is Control && node.GetParent() is not Control)
 				text.Append(node.Name + "\n");
 		}
@@ -157,6 +165,11 @@ public static class Commands
 		GeometryInstance3D geometry when geometry.MaterialOverride != null => geometry.Name + " " + colour(geometry.MaterialOverride),
 		_ => null,
 	}).Where(x => x != null));
+
+	/// <summary>
+	/// The picture a texture shows: the name of its art file (" name"), or nothing.
+	/// </summary>
+	static string picture(Texture2D _texture) => _texture?.ResourcePath is string path && path != "" ? " " + System.IO.Path.GetFileNameWithoutExtension(path) : "";
 
 	static string colour(Material _material) => _material.ResourceName != "" ? _material.ResourceName : _material is BaseMaterial3D m ? colour(m.AlbedoColor) : _material.GetType().Name;
 

@@ -3,7 +3,6 @@
 // the water, the diseases panel and the disease prefabs), built in code.
 using Godot;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 public static partial class SceneBuilder

@@ -92,6 +92,7 @@ public static partial class SceneBuilder
 
 		local(lobby_ui);
 		local(game_over_ui);
+		buildTeamMainGameUIs(_root);
 		return _root;
 	}
 

@@ -124,10 +124,22 @@ public static partial class SceneBuilder
 	static partial void buildBoard(Node _main);
 
 	/// <summary>
+	/// The main game UI and the panels it opens, the turn number, and each team's UIs for the match
+	/// (start/SceneBuilder.MainGameUI.cs). Before the lobby, whose settings keep its observables local.
+	/// </summary>
+	static partial void buildMainGameUI(Node _main);
+
+	/// <summary>
 	/// What a client of a dedicated server meets: game setup, lobby, game over; players, teams and values
 	/// over the network (start/SceneBuilder.Lobby.cs). After the rest: its observables' settings are set there.
 	/// </summary>
 	static partial void buildLobby(Node _main);
+
+	/// <summary>
+	/// The panels of a person's player in the match, in the player prefab (start/SceneBuilder.Player.cs).
+	/// After the lobby's player prefab.
+	/// </summary>
+	static partial void buildPlayer(Node _main);
 
 	/// <summary>
 	/// The main scene. Every node whose instance the code reads is in the tree before its readers.
@@ -194,7 +206,9 @@ public static partial class SceneBuilder
 
 		ui(main, new SBMFR_KickedUI());
 		buildMenus(main);
+		buildMainGameUI(main);
 		buildLobby(main);
+		buildPlayer(main);
 		return main;
 	}
 }

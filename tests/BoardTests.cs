@@ -19,12 +19,12 @@ public class BoardTests
 	static void press(Game _game, string _name) => Commands.run(_game.tree, "press " + _name);
 	static void endRound() { foreach (SBMFR_Team t in SBMFR_Team.all_instances.OrderBy(x => x.team_ID.value).ToList()) t.endTurn(); }
 
-	/// <summary>A started match with no blizzard, portal, flag or capital: team 0 is in turn 1.</summary>
+	/// <summary>A started match with no blizzard, portal, flag, capital or warlord: team 0 is in turn 1.</summary>
 	static Game match()
 	{
 		Game game = MatchTests.host();
 		SceneBuilder.values(vars, ("n_blizards", 0), ("n_stable_portals", 0), ("n_flags", 0));
-		foreach (SBMFR_Team t in SBMFR_Team.all_instances) SceneBuilder.values(t, ("start_of_game_n_capitals", 0));
+		foreach (SBMFR_Team t in SBMFR_Team.all_instances) SceneBuilder.values(t, ("start_of_game_n_capitals", 0), ("sog_n_warlords", 0));
 		SBMFR_MainGame.instance.startGame();
 		return game;
 	}
@@ -287,16 +287,28 @@ public class BoardTests
 	}
 
 	[Fact]
-	public void a_client_of_a_dedicated_server_gets_the_map_picture_and_its_tiles_show_the_troops_the_server_sends()
+	public void a_dedicated_server_loads_its_diseases_and_its_client_gets_the_map_picture_and_tiles_that_show_the_troops_it_sends()
 	{
 		string server_data = Game.user_data_dir + "-board-server";
 		Directory.CreateDirectory(Path.Combine(server_data, "Preset"));
+		Directory.CreateDirectory(Path.Combine(server_data, "Diseases"));
 		File.WriteAllBytes(Path.Combine(server_data, "Preset", "MainGame.png"), main_game_png);
-		// the port of the dedicated servers, once no other process's match holds it
-		Assert.True(System.Threading.SpinWait.SpinUntil(() => { try { System.Net.Sockets.TcpListener port = new(System.Net.IPAddress.Loopback, 12345); port.Start(); port.Stop(); return true; } catch (System.Net.Sockets.SocketException) { return false; } }, 120000));
-		using System.Diagnostics.Process server = Game.start("--server", server_data);
-		server.OutputDataReceived += (_, _) => { };
-		server.BeginOutputReadLine();
+		File.WriteAllText(Path.Combine(server_data, "Diseases", "Plague.txt"), disease("Plague", 50, 30, 4));
+		// the server: it loads its diseases once it hosts on port 12345, which another process's match may hold for a while
+		string loaded = "[SBMFR_DiseaseManager] loading the disease at: " + Path.Combine(server_data, "Diseases", "Plague.txt");
+		System.Text.StringBuilder output = new System.Text.StringBuilder();
+		bool has(string _text) { lock (output) return output.ToString().Contains(_text); }
+		System.Diagnostics.Process server = null;
+		for (int attempt = 0; attempt < 5 && !has(loaded); attempt++)
+		{
+			server?.Kill(true);
+			System.Threading.SpinWait.SpinUntil(() => { try { System.Net.Sockets.TcpListener port = new(System.Net.IPAddress.Loopback, 12345); port.Start(); port.Stop(); return true; } catch (System.Net.Sockets.SocketException) { return false; } }, 60000);
+			server = Game.start("--server", server_data);
+			server.OutputDataReceived += (_, _line) => { lock (output) output.AppendLine(_line.Data); };
+			server.BeginOutputReadLine();
+			System.Threading.SpinWait.SpinUntil(() => has(loaded), 10000);
+		}
+		Assert.True(has(loaded));
 		try
 		{
 			using Game game = new Game();

@@ -173,7 +173,7 @@ public class LobbyTests
 	/// <summary>
 	/// Joins the server on this machine, as the server browser's Join does, and waits for the game setup.
 	/// </summary>
-	static void join(Game _game)
+	internal static void join(Game _game)
 	{
 		Assert.True(_game.until(() =>
 		{
@@ -186,7 +186,7 @@ public class LobbyTests
 	/// <summary>
 	/// The account of this process's game, once the service knows it (a new service knows no earlier key).
 	/// </summary>
-	static string username(Game _game)
+	internal static string username(Game _game)
 	{
 		string name = "";
 		Assert.True(_game.until(() => (name = Other.ask("getUsernameFromSecretKey", SBMFR_AccountSystem.instance.client_secret_key)) != "", 20));
@@ -197,7 +197,7 @@ public class LobbyTests
 	/// A second process: the built game fed typed commands (or the web service's stand-in), with its
 	/// output gathered as it comes; killed when done.
 	/// </summary>
-	sealed class Other : IDisposable
+	internal sealed class Other : IDisposable
 	{
 		readonly Process process;
 		readonly StringBuilder output = new StringBuilder();
