@@ -157,6 +157,18 @@ public class WebServiceTests
 	/// <summary>
 	/// A GET of the service, as the game sends it: the key in the Authorization header; the body.
 	/// </summary>
+	[Fact]
+	public void at_game_over_the_battle_log_is_uploaded_and_the_service_holds_it()
+	{
+		using Service service = new Service();
+		using Game game = MatchTests.host();
+		SBMFR_MainGame.instance.startGame();
+		Assert.True(game.until(() => SBMFR_MainGameVariables.instance.game_over_flag.value, 60, 0.5));
+		string game_ID = SBMFR_MainGameVariables.instance.game_ID.value;
+		Assert.True(wait(() => ask("GET_BattleLogRaw/" + game_ID).Contains("LoadMap:Preset"), 10));
+		Assert.Contains("InitialTeams:", ask("GET_BattleLogRaw/" + game_ID));
+	}
+
 	static string ask(string _path, string _key = "")
 	{
 		using HttpClient client = new HttpClient() { Timeout = TimeSpan.FromSeconds(10) };
