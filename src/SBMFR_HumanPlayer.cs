@@ -24,6 +24,7 @@ public partial class SBMFR_HumanPlayer : Node
 	/// Raised when any player's my_Team_ID changes.
 	/// </summary>
 	public static event Action<SBMFR_HumanPlayer> OnVariableUpdate_my_Team_ID_STATIC;
+	public static event Action<SBMFR_HumanPlayer> OnVariableUpdate_player_name_STATIC;
 	/// <summary>
 	/// Raised when a player's selected tile changes; the selection is the local player's own and
 	/// never goes over the network.
@@ -105,6 +106,7 @@ public partial class SBMFR_HumanPlayer : Node
 	{
 		all_instances.Add(this);
 		my_Team_ID.OnUpdate += EventReceiver_OnVariableUpdate_my_Team_ID;
+		player_name.OnUpdate += EventReceiver_OnVariableUpdate_player_name;
 		SBMFR_Team_LobbyUI_JoinTeamButton.OnJoinTeamButtonPressed += EventReceiver_OnJoinTeamButtonPressed;
 		// The handlers below act for the local player only: the authority is not known yet here.
 		PrototypingAssets.Onframe += EventReceiver_Onframe;
@@ -121,6 +123,7 @@ public partial class SBMFR_HumanPlayer : Node
 	{
 		all_instances.Remove(this);
 		my_Team_ID.OnUpdate -= EventReceiver_OnVariableUpdate_my_Team_ID;
+		player_name.OnUpdate -= EventReceiver_OnVariableUpdate_player_name;
 		SBMFR_Team_LobbyUI_JoinTeamButton.OnJoinTeamButtonPressed -= EventReceiver_OnJoinTeamButtonPressed;
 		PrototypingAssets.Onframe -= EventReceiver_Onframe;
 		SBMFR_Team.OnVariableUpdate_current_turn_state_STATIC -= EventReceiver_OnVariableUpdate_current_turn_state_STATIC;
@@ -148,6 +151,11 @@ public partial class SBMFR_HumanPlayer : Node
 			}
 		}
 		OnVariableUpdate_my_Team_ID_STATIC?.Invoke(this);
+	}
+
+	private void EventReceiver_OnVariableUpdate_player_name(ObservableString _player_name)
+	{
+		OnVariableUpdate_player_name_STATIC?.Invoke(this);
 	}
 
 	#region requests of the local player

@@ -45,12 +45,14 @@ public partial class SBMFR_Team_LobbyUI_TeamNameText : Node
         // A spawned team gets its ID after it enters the tree, so the row follows the ID too.
         my_Team.team_ID.OnUpdate += EventReceiver_OnVariableUpdate_team_ID;
         SBMFR_HumanPlayer.OnVariableUpdate_my_Team_ID_STATIC += EventReceiver_OnVariableUpdate_my_Team_ID_STATIC;
+        SBMFR_HumanPlayer.OnVariableUpdate_player_name_STATIC += EventReceiver_OnVariableUpdate_my_Team_ID_STATIC;
         SBMFR_HumanPlayer.all_instances.OnUpdate += EventReceiver_OnUpdate_HumanPlayerList;
     }
     public override void _ExitTree ()
     {
         my_Team.team_ID.OnUpdate -= EventReceiver_OnVariableUpdate_team_ID;
         SBMFR_HumanPlayer.OnVariableUpdate_my_Team_ID_STATIC -= EventReceiver_OnVariableUpdate_my_Team_ID_STATIC;
+        SBMFR_HumanPlayer.OnVariableUpdate_player_name_STATIC -= EventReceiver_OnVariableUpdate_my_Team_ID_STATIC;
         SBMFR_HumanPlayer.all_instances.OnUpdate -= EventReceiver_OnUpdate_HumanPlayerList;
     }
 
