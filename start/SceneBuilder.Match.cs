@@ -73,7 +73,6 @@ public static partial class SceneBuilder
 		set(resources, "PRIVATE_tile_prefab", new PackedScene("res://SBMFR/Tile/Tile.tscn", buildBoardTile));
 		set(resources, "PRIVATE_bonus_prefab", new PackedScene("res://SBMFR/Bonus/Bonus.tscn", buildBoardBonus));
 		set(resources, "PRIVATE_permanent_line_prefab", new PackedScene("res://SBMFR/PermanentLine/PermanentLine.tscn", () => fill(new SBMFR_PermanentLine() { Name = "PermanentLine" })));
-		set(resources, "PRIVATE_arrow_prefab", new PackedScene("res://SBMFR/Arrow/Arrow.tscn", () => fill(new SBMFR_Arrow() { Name = "Arrow" })));
 		add(_main, resources);
 		add(_main, new SBMFR_BattleLog());
 		add(_main, new SBMFR_TurnManager());
