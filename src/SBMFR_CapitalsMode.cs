@@ -29,8 +29,8 @@ public partial class SBMFR_CapitalsMode : Node
 
         if (remaining_Teams.Count <= 0)
         {
-            SBMFR_TurnManager.instance.EventReceiver_OncapitalsModeSetupComplete();
             SBMFR_MainGameVariables.instance.capitals_mode_setup_complete.value = true;
+            SBMFR_TurnManager.instance.EventReceiver_OncapitalsModeSetupComplete();
         }
         else
         {
@@ -49,8 +49,8 @@ public partial class SBMFR_CapitalsMode : Node
         { return; }
         if (remaining_Teams.Count <= 0)
         {
-            SBMFR_TurnManager.instance.EventReceiver_OncapitalsModeSetupComplete();
             SBMFR_MainGameVariables.instance.capitals_mode_setup_complete.value = true;
+            SBMFR_TurnManager.instance.EventReceiver_OncapitalsModeSetupComplete();
         }
         else
         {

@@ -141,6 +141,19 @@ public class MatchTests
 	}
 
 	[Fact]
+	public void a_team_whose_chess_clock_runs_out_in_the_capitals_round_is_passed_over_and_turn_1_goes_on()
+	{
+		using Game game = host();
+		SceneBuilder.values(T(0), ("chess_clock_length_seconds", 10));
+		SBMFR_MainGame.instance.startGame();
+		vars.current_time.value = 10.1f;
+		Assert.True(T(0).is_defeated.value);
+		T(1).TRY_placeCapital(T(1).my_Tiles[0], false);
+		T(2).TRY_placeCapital(T(2).my_Tiles[0], false);
+		Assert.Equal((1, true, SBMFR_Team.turn_state_deploy), (vars.turn_number.value, T(1).is_my_turn.value, T(1).current_turn_state.value));
+	}
+
+	[Fact]
 	public void a_turn_earns_income_deploys_attacks_captures_fortifies_draws_a_card_and_passes_on()
 	{
 		using Game game = match();

@@ -260,16 +260,16 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void a_person_exchanges_troops_for_technology_credits_and_buys_a_technology()
+	public void a_person_exchanges_every_troop_for_technology_credits_moves_on_to_attack_and_buys_a_technology()
 	{
 		using Match m = new Match();
 		m.give(0, 3, "Ashford");
-		T(0).deployable_troops.value = 12;
+		T(0).deployable_troops.value = 10;
 		m.type("press ResearchTree");
 		m.sees("[ExchangeTroopsForTechnologyCredits]");
 		m.type(Enumerable.Repeat("press ExchangeTroopsForTechnologyCredits", 10).ToArray());
 		Assert.True(m.until(() => T(0).technology_credits.value == 10));
-		Assert.Equal(2, T(0).deployable_troops.value);
+		Assert.Equal((0, SBMFR_Team.turn_state_attack), (T(0).deployable_troops.value, T(0).current_turn_state.value));
 		m.sees("TechnologyCredits: 10");
 		m.type("press PurchaseSpySatellite");
 		Assert.True(m.until(() => T(0).purchased_technologies.Contains("Spy Satellite")));
