@@ -27,6 +27,7 @@ public partial class SBMFR_Tile : PrototypingAssets_Tile
 	[Export] private ObservableVector3List PRIVATE_mesh_points_2D;
 	[Export] private ObservableVector3 PRIVATE_ui_position;
 	[Export] private ObservableFloat PRIVATE_ui_scale_factor;
+	[Export] private MeshInstance3D PRIVATE_my_MeshInstance3D;
 
 	public ObservableInt n_troops { get => PRIVATE_n_troops; }
 	/// <summary>
@@ -120,12 +121,14 @@ public partial class SBMFR_Tile : PrototypingAssets_Tile
 		base._EnterTree();
 		my_Team_ID.OnUpdate += EventReceiver_OnVariableUpdate_my_Team_ID;
 		non_portal_connection_IDs.OnUpdate += EventReceiver_OnVariableUpdate_non_portal_connection_IDs;
+		mesh_points_2D.OnUpdate += EventReceiver_OnVariableUpdate_mesh_points_2D;
 	}
 	public override void _ExitTree()
 	{
 		base._ExitTree();
 		my_Team_ID.OnUpdate -= EventReceiver_OnVariableUpdate_my_Team_ID;
 		non_portal_connection_IDs.OnUpdate -= EventReceiver_OnVariableUpdate_non_portal_connection_IDs;
+		mesh_points_2D.OnUpdate -= EventReceiver_OnVariableUpdate_mesh_points_2D;
 	}
 	private void EventReceiver_OnVariableUpdate_my_Team_ID(ObservableInt _my_Team_ID)
 	{
@@ -134,5 +137,15 @@ public partial class SBMFR_Tile : PrototypingAssets_Tile
 	private void EventReceiver_OnVariableUpdate_non_portal_connection_IDs(ObservableIntList _non_portal_connection_IDs)
 	{
 		OnVariableUpdate_non_portal_connection_IDs_STATIC?.Invoke(this);
+	}
+	/// <summary>
+	/// The tile's mesh follows its outline, as the level editor's handles preview it.
+	/// </summary>
+	private void EventReceiver_OnVariableUpdate_mesh_points_2D(ObservableVector3List _mesh_points_2D)
+	{
+		PRIVATE_my_MeshInstance3D.Mesh = ShapeCreator.createMesh(
+				_verts: mesh_points_2D,
+				_3d: false
+				);
 	}
 }

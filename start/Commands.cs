@@ -130,7 +130,7 @@ public static class Commands
 		if (SBMFR_MainGameVariables.instance != null && SBMFR_MainGameVariables.instance.game_started.value)
 			text.Append("  turn " + SBMFR_MainGameVariables.instance.turn_number.value + ": " + (SBMFR_Team.all_instances.FirstOrDefault(x => x.is_my_turn.value) is SBMFR_Team team ? "team " + team.team_ID.value + " to play" : "no team to play") + "\n");
 		foreach (SBMFR_Tile tile in SBMFR_Tile.all_instances_as_SBMFR)
-			text.Append("  " + tile.tile_name.value + ": " + (tile.my_Team_ID.value < 0 ? "neutral" : "team " + tile.my_Team_ID.value) + ", " + tile.n_troops.value + " troops"
+			text.Append("  " + tile.tile_name.value + ": " + (tile.my_Team_ID.value < 0 ? "neutral" : "team " + tile.my_Team_ID.value) + ", " + tile.n_troops.value + " troops" + (tile.GetNodeOrNull<MeshInstance3D>("Mesh")?.Mesh is Mesh mesh ? ", mesh " + triangles(mesh) : "")
 				+ (tile.has_capital.value ? ", capital" : "") + (tile.has_warlord.value ? ", warlord" : "") + (tile.has_blizard.value ? ", blizzard" : "")
 				+ (tile.has_stable_portal.value ? ", portal" : "") + (tile.has_unstable_portal.value ? ", unstable portal" : "") + (tile.has_flag.value ? ", flag" : "") + " | " + shows(tile) + "\n");
 		board(_tree, text);
@@ -165,6 +165,11 @@ public static class Commands
 		GeometryInstance3D geometry when geometry.MaterialOverride != null => geometry.Name + " " + colour(geometry.MaterialOverride),
 		_ => null,
 	}).Where(x => x != null));
+
+	/// <summary>
+	/// How many triangles a mesh draws.
+	/// </summary>
+	static string triangles(Mesh _mesh) => (_mesh.GetSurfaceCount() > 0 ? ((int[])_mesh.SurfaceGetArrays(0)[(int)Mesh.ArrayType.Index]).Length / 3 : 0) + " triangles";
 
 	/// <summary>
 	/// The picture a texture shows: the name of its art file (" name"), or nothing.

@@ -67,8 +67,10 @@ public static partial class SceneBuilder
 	/// </summary>
 	static Node buildTile()
 	{
-		SBMFR_Tile tile = fill(new SBMFR_Tile() { Name = "Tile" });
+		SBMFR_Tile tile = new SBMFR_Tile() { Name = "Tile" };
 		MeshInstance3D mesh = new MeshInstance3D() { Name = "Mesh" };
+		set(tile, "PRIVATE_my_MeshInstance3D", mesh);
+		fill(tile);
 		tile.AddChild(mesh);
 		SBMFR_Tile_MaterialManager material_manager = new SBMFR_Tile_MaterialManager();
 		set(material_manager, "my_Tile", tile);

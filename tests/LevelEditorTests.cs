@@ -129,6 +129,16 @@ public class LevelEditorTests
 	}
 
 	[Fact]
+	public void the_preset_tiles_and_a_tile_made_from_four_handles_show_their_mesh()
+	{
+		using Game game = open();
+		place(game, (0, 3), (2, 3), (2, 5), (0, 5));
+		run(game, "press CreateTile");
+		Assert.Contains("\n  : neutral, 0 troops, mesh 2 triangles | ID 10\n", game.screen());
+		Assert.Equal(11, game.screen().Split('\n').Count(x => x.Contains(" troops, mesh 2 triangles |")));
+	}
+
+	[Fact]
 	public void two_handles_become_a_permanent_line()
 	{
 		using Game game = open();
