@@ -104,10 +104,11 @@ public static partial class SceneBuilder
 		}
 		foreach (var (tile, i) in tiles.Select((t, i) => (t, i)))
 			tile.non_portal_connection_IDs.SET_items(tiles.Where((t, j) => Math.Abs(preset_tiles[j].x - preset_tiles[i].x) + Math.Abs(preset_tiles[j].z - preset_tiles[i].z) == 1).Select(t => t.ID.value));
-		foreach (var (bonus_name, generation, index) in new[] { ("West", 2, 0), ("East", 3, 1) })
+		// each bonus's border round its tiles, as the level editor's bonus mode writes it (x,y,z of each point)
+		foreach (var (bonus_name, generation, index, border) in new[] { ("West", 2, 0, "0,0,0,3,0,0,3,0,1,2,0,1,2,0,2,0,0,2,0,0,0"), ("East", 3, 1, "3,0,0,5,0,0,5,0,2,2,0,2,2,0,1,3,0,1,3,0,0") })
 		{
 			SBMFR_Bonus bonus = map.createBonus();
-			values(bonus, ("bonus_name", bonus_name), ("generation", generation));
+			values(bonus, ("bonus_name", bonus_name), ("generation", generation), ("borders_string", border));
 			bonus.my_Tile_IDs.SET_items(tiles.Where((t, j) => preset_tiles[j].bonus == index).Select(t => t.ID.value));
 		}
 

@@ -118,6 +118,15 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void the_preset_bonuses_show_their_borders_black_then_in_the_colour_of_the_team_that_holds_and_sees_the_whole_bonus()
+	{
+		using Match m = new Match();
+		m.sees("  bonus West | border black\n  bonus East | border black\n");
+		m.give(0, 1, "Ashford", "Brimley", "Carrow", "Fenwick", "Glenmoor");
+		m.sees("  bonus West | border red\n  bonus East | border black\n");
+	}
+
+	[Fact]
 	public void a_person_deploys_the_amount_they_type_on_the_tile_they_click_and_cancel_clears_the_selection()
 	{
 		using Match m = new Match();
