@@ -219,7 +219,7 @@ public class PlayerTests
 		Assert.Equal(troops + 1, mine.n_troops.value);
 		Assert.False(other.has_capital.value);
 		Assert.True(m.until(() => T(1).is_my_turn.value));
-		m.sees(mine.tile_name.value + ": team 0, " + (troops + 1) + " troops, capital");
+		m.sees(mine.tile_name.value + ": team 0, " + (troops + 1) + " troops, mesh 2 triangles, capital");
 	}
 
 	[Fact]
