@@ -173,7 +173,6 @@ public class BoardTests
 	{
 		using Game game = MatchTests.host();
 		SBMFR_Bonus west = SBMFR_Bonus.all_instances[0];
-		west.addBorder(new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(3, 0, 1), new Vector3(2, 0, 1), new Vector3(2, 0, 2), new Vector3(0, 0, 2), new Vector3(0, 0, 0) });
 		Assert.Contains("  bonus West | border black\n", game.screen());
 		SceneBuilder.values(T(0), ("is_local_Team", true), ("enable_fow", true));
 		foreach (SBMFR_Tile x in SBMFR_Tile.all_instances_as_SBMFR) x.my_Team_ID.value = west.my_Tiles.Contains(x) ? 1 : x.tile_name.value == "Jarrow" ? 0 : 2;

@@ -158,8 +158,8 @@ public class LevelEditorTests
 		run(game, "press BonusMode");
 		SBMFR_Bonus west = SBMFR_Bonus.all_instances[0], east = SBMFR_Bonus.all_instances[1];
 		Assert.Same(west, SBMFR_LevelEditor_BonusMode.instance.selected_bonus);
-		Assert.Contains("bonus West: Ashford, Brimley, Carrow, Fenwick, Glenmoor (selected)", game.screen());
-		Assert.Contains("bonus East: Dunmere, Eastholm, Harrowgate, Ironvale, Jarrow\n", game.screen());
+		Assert.Contains("bonus West: Ashford, Brimley, Carrow, Fenwick, Glenmoor; borders: 1 (selected)", game.screen());
+		Assert.Contains("bonus East: Dunmere, Eastholm, Harrowgate, Ironvale, Jarrow; borders: 1\n", game.screen());
 
 		int carrow = SBMFR_Tile.all_instances_as_SBMFR.Single(x => x.tile_name.value == "Carrow").ID.value;
 		run(game, "move " + at(2.5f, 0.5f), "key Space");
@@ -168,7 +168,7 @@ public class LevelEditorTests
 		Assert.Contains(carrow, west.my_Tile_IDs);
 
 		place(game, (0, 0), (3, 0), (3, 2));
-		Assert.Equal("0,0,0,3,0,0,3,0,2", west.borders_string.value);
+		Assert.Equal("0,0,0,3,0,0,3,0,1,2,0,1,2,0,2,0,0,2,0,0,0|0,0,0,3,0,0,3,0,2", west.borders_string.value);
 		Assert.Empty(handles);
 		run(game, "press ResetBorders");
 		Assert.Equal("", west.borders_string.value);
