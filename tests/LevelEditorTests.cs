@@ -129,6 +129,16 @@ public class LevelEditorTests
 	}
 
 	[Fact]
+	public void the_preset_tiles_and_a_tile_made_from_four_handles_show_their_mesh()
+	{
+		using Game game = open();
+		place(game, (0, 3), (2, 3), (2, 5), (0, 5));
+		run(game, "press CreateTile");
+		Assert.Contains("\n  : neutral, 0 troops, mesh 2 triangles | ID 10\n", game.screen());
+		Assert.Equal(11, game.screen().Split('\n').Count(x => x.Contains(" troops, mesh 2 triangles |")));
+	}
+
+	[Fact]
 	public void two_handles_become_a_permanent_line()
 	{
 		using Game game = open();
@@ -148,8 +158,8 @@ public class LevelEditorTests
 		run(game, "press BonusMode");
 		SBMFR_Bonus west = SBMFR_Bonus.all_instances[0], east = SBMFR_Bonus.all_instances[1];
 		Assert.Same(west, SBMFR_LevelEditor_BonusMode.instance.selected_bonus);
-		Assert.Contains("bonus West: Ashford, Brimley, Carrow, Fenwick, Glenmoor (selected)", game.screen());
-		Assert.Contains("bonus East: Dunmere, Eastholm, Harrowgate, Ironvale, Jarrow\n", game.screen());
+		Assert.Contains("bonus West: Ashford, Brimley, Carrow, Fenwick, Glenmoor; borders: 1 (selected)", game.screen());
+		Assert.Contains("bonus East: Dunmere, Eastholm, Harrowgate, Ironvale, Jarrow; borders: 1\n", game.screen());
 
 		int carrow = SBMFR_Tile.all_instances_as_SBMFR.Single(x => x.tile_name.value == "Carrow").ID.value;
 		run(game, "move " + at(2.5f, 0.5f), "key Space");
@@ -158,7 +168,7 @@ public class LevelEditorTests
 		Assert.Contains(carrow, west.my_Tile_IDs);
 
 		place(game, (0, 0), (3, 0), (3, 2));
-		Assert.Equal("0,0,0,3,0,0,3,0,2", west.borders_string.value);
+		Assert.Equal("0,0,0,3,0,0,3,0,1,2,0,1,2,0,2,0,0,2,0,0,0|0,0,0,3,0,0,3,0,2", west.borders_string.value);
 		Assert.Empty(handles);
 		run(game, "press ResetBorders");
 		Assert.Equal("", west.borders_string.value);
