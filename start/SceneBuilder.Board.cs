@@ -150,6 +150,7 @@ public static partial class SceneBuilder
 		set(name_text, "my_ObservableString", disease.disease_name);
 		get<Godot.Collections.Array<Label>>(name_text, "my_Labels").Add(name);
 		disease_ui.AddChild(name_text);
+		local(disease_ui);
 		return disease;
 	}
 

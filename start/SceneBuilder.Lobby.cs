@@ -9,7 +9,7 @@ public static partial class SceneBuilder
 {
 	// The nodes whose observables are the match's state, which the server sends to its clients; every
 	// other observable of the scene (menus, settings, the engine's flags) is the peer's own.
-	static readonly Type[] synchronised = { typeof(SBMFR_DedicatedServer), typeof(SBMFR_MainGameVariables), typeof(SBMFR_Map), typeof(SBMFR_BattleLog), typeof(SBMFR_CapitalsMode), typeof(SBMFR_Lobby_TeamSpawner), typeof(SBMFR_BackgroundImage) };
+	static readonly Type[] synchronised = { typeof(SBMFR_DedicatedServer), typeof(SBMFR_MainGameVariables), typeof(SBMFR_Map), typeof(SBMFR_BattleLog), typeof(SBMFR_CapitalsMode), typeof(SBMFR_Lobby_TeamSpawner), typeof(SBMFR_BackgroundImage), typeof(SBMFR_DiseaseManager) };
 
 	static partial void buildLobby(Node _main)
 	{
@@ -26,6 +26,9 @@ public static partial class SceneBuilder
 		// the teams, replicated by a spawner over the team spawner; each with its lobby row and game over panel
 		SBMFR_Lobby_TeamSpawner.instance.AddChild(new MultiplayerSpawner() { Name = "team_MultiplayerSpawner" });
 		set(SBMFR_Resources.instance, "PRIVATE_team_prefab", new PackedScene("res://SBMFR/Team/Team.tscn", () => buildTeamUIs(buildTeam())));
+
+		// the diseases that the server loads, replicated by a spawner over the disease manager
+		SBMFR_DiseaseManager.instance.AddChild(new MultiplayerSpawner() { Name = "disease_MultiplayerSpawner" });
 	}
 
 	/// <summary>

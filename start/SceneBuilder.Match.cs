@@ -65,7 +65,7 @@ public static partial class SceneBuilder
 		add(_main, new SBMFR_LevelEditor());
 		SBMFR_MainGameVariables variables = add(_main, new SBMFR_MainGameVariables());
 		values(variables, ("n_Teams", 0), ("sog_neutral_tile_troop_distribution", "1,2"), ("n_wildcards", 2), ("speed_blitz_round_number", 0),
-			("enable_in_game_allying", true), ("enable_diseases", false), ("n_blizards", 1), ("delta_n_blizards", 0), ("delta_n_blizards_round_number", 0),
+			("enable_in_game_allying", true), ("enable_diseases", true), ("n_blizards", 1), ("delta_n_blizards", 0), ("delta_n_blizards_round_number", 0),
 			("n_stable_portals", 2), ("delta_n_stable_portals", 0), ("delta_n_stable_portals_round_number", 0), ("n_unstable_portals", 0), ("n_flags", 1));
 
 		SBMFR_Resources resources = new SBMFR_Resources();

@@ -56,6 +56,7 @@ public class BoardTests
 		SBMFR_Disease plague = Assert.Single(SBMFR_Disease.all_instances);
 		Assert.Equal(("Plague", 100f, 100f, 3, 100f, 1), (plague.disease_name.value, plague.infectivity.value, plague.lethality.value, plague.duration.value, plague.start_chance.value, plague.start_n_Tiles.value));
 
+		vars.enable_diseases.value = false;
 		endRound(); // diseases off: nothing
 		Assert.Empty(plague.my_Tile_IDs);
 		vars.enable_diseases.value = true;
@@ -95,6 +96,27 @@ public class BoardTests
 		Assert.Contains("Tile: Ashford", game.screen());
 		press(game, "Close");
 		Assert.DoesNotContain("DiseasePanel", game.screen());
+	}
+
+	[Fact]
+	public void a_client_of_the_server_pages_through_its_diseases_and_after_a_round_sees_their_cases_on_the_servers_troops()
+	{
+		using UserData files = new UserData(("Diseases/Flu.txt", disease("Flu", 20, 10, 2)), ("Diseases/Plague.txt", disease("Plague", 50, 30, 4)));
+		using PlayerTests.Match m = new PlayerTests.Match();
+		SBMFR_Disease first = SBMFR_Disease.all_instances[0], second = SBMFR_Disease.all_instances[1];
+		m.type("press OpenDiseaseUI");
+		m.sees("DiseasePanel\n  Disease: " + first.disease_name.value + "\n  lethality_Text: Lethality: " + first.lethality.value + "\n  duration_Text: Duration: " + first.duration.value + "\n");
+		m.type("press nextDisease");
+		m.sees("DiseasePanel\n  Disease: " + second.disease_name.value + "\n  lethality_Text: Lethality: " + second.lethality.value + "\n  duration_Text: Duration: " + second.duration.value + "\n");
+
+		endRound(); // the outbreak: a tile of each, as the server has them
+		foreach (SBMFR_Disease disease in new[] { second, first })
+		{
+			SBMFR_Tile x = Assert.Single(disease.my_Tiles);
+			Assert.True(m.shows(m.client, "Disease: " + disease.disease_name.value + "\n(  .*\n)*Case\\d*\n  Tile: " + x.tile_name.value + "\n  RoundsLeft: " + disease.duration.value + "\n"), disease.disease_name.value);
+			m.sees(line(m.game, x.tile_name.value).Split(" | ")[0]);
+			m.type("press previousDisease");
+		}
 	}
 
 	[Fact]

@@ -21,7 +21,7 @@ public class PlayerTests
 	/// takes team 0 and starts the match: no blizzard, portal or flag, and no capitals unless asked for, so
 	/// team 0 is in its first turn. Every tile is then neutral with 1 troop.
 	/// </summary>
-	sealed class Match : IDisposable
+	internal sealed class Match : IDisposable
 	{
 		public readonly Other service, client, watcher;
 		public readonly Game game;
