@@ -13,6 +13,7 @@ public partial class SBMFR_Resources : Node
 	[Export] private PackedScene PRIVATE_bonus_prefab;
 	[Export] private PackedScene PRIVATE_permanent_line_prefab;
 	[Export] private PackedScene PRIVATE_arrow_prefab;
+	[Export] private PackedScene PRIVATE_nuke_prefab;
 	[Export] private PackedScene PRIVATE_text_emitter_text;
 	[Export] private PackedScene PRIVATE_battle_log_text_prefab;
 	[Export] private PackedScene PRIVATE_disease_prefab;
@@ -24,6 +25,7 @@ public partial class SBMFR_Resources : Node
 	public static PackedScene bonus_prefab { get => instance.PRIVATE_bonus_prefab; }
 	public static PackedScene permanent_line_prefab { get => instance.PRIVATE_permanent_line_prefab; }
 	public static PackedScene arrow_prefab { get => instance.PRIVATE_arrow_prefab; }
+	public static PackedScene nuke_prefab { get => instance.PRIVATE_nuke_prefab; }
 	public static PackedScene text_emitter_text { get => instance.PRIVATE_text_emitter_text; }
 	public static PackedScene battle_log_text_prefab { get => instance.PRIVATE_battle_log_text_prefab; }
 	public static PackedScene disease_prefab { get => instance.PRIVATE_disease_prefab; }

@@ -1,5 +1,5 @@
 // The engine's part: what the board shows, as the scene file would hold it (the tile's labels and floating
-// texts, the bonus legend and borders, the fortify arrows, the sounds, the camera's keys, the map picture,
+// texts, the bonus legend and borders, the fortify arrows, the nukes, the sounds, the camera's keys, the map picture,
 // the water, the diseases panel and the disease prefabs), built in code.
 using Godot;
 using System;
@@ -13,6 +13,7 @@ public static partial class SceneBuilder
 
 		SBMFR_Resources resources = SBMFR_Resources.instance;
 		set(resources, "PRIVATE_arrow_prefab", new PackedScene("res://SBMFR/Arrow/Arrow.tscn", () => { SBMFR_Arrow arrow = fill(new SBMFR_Arrow() { Name = "Arrow" }); set(arrow, "PRIVATE_life_time", 1f); return arrow; }));
+		set(resources, "PRIVATE_nuke_prefab", new PackedScene("res://SBMFR/Nuke/Nuke.tscn", () => { SBMFR_NukePrefab nuke = new SBMFR_NukePrefab() { Name = "Nuke" }; set(nuke, "PRIVATE_height", 5f); set(nuke, "PRIVATE_life_time", 1f); return nuke; }));
 		set(resources, "PRIVATE_text_emitter_text", new PackedScene("res://SBMFR/Tile/TextEmitter/TileTextEmitterText.tscn", buildTileText));
 		set(resources, "PRIVATE_disease_prefab", new PackedScene("res://SBMFR/Disease/Disease.tscn", buildDisease));
 		set(resources, "PRIVATE_disease_case_prefab", new PackedScene("res://SBMFR/Disease/DiseaseCase.tscn", buildDiseaseCase));
@@ -34,6 +35,7 @@ public static partial class SceneBuilder
 		get<AudioStreamPlayer>(audio, "PRIVATE_nuke_flying_AudioSource").Stream = GD.Load<AudioStream>("res://Audio/nuke_flying.wav");
 		_main.AddChild(audio);
 		add(_main, new SBMFR_ArrowEmitter());
+		add(_main, new SBMFR_NukeEmitter());
 
 		SBMFR_BackgroundImage background = new SBMFR_BackgroundImage();
 		foreach (var (field, name) in new[] { ("main_game_Sprite3D", "MainGamePicture"), ("level_editor_Sprite3D", "LevelEditorPicture") })

@@ -251,6 +251,20 @@ public class BoardTests
 	}
 
 	[Fact]
+	public void a_used_nuke_flies_with_its_sound_then_explodes_with_its_own_over_the_tile_it_empties()
+	{
+		using Game game = match();
+		SceneBuilder.values(tile("Glenmoor"), ("my_Team_ID", 1), ("n_troops", 6));
+		T(0).purchased_items.Add(SBMFR.item_type_nuke);
+		Assert.True(T(0).TRY_useItem(tile("Glenmoor"), SBMFR.item_type_nuke));
+		Assert.Contains("  sound nuke_flying\n", game.screen());
+		Assert.DoesNotContain("  sound nuke_explode\n", game.screen());
+		Assert.True(game.until(() => game.screen().Contains("  sound nuke_explode\n")));
+		Assert.DoesNotContain("  sound nuke_flying\n", game.screen());
+		Assert.StartsWith("  Glenmoor: team 1, 0 troops", line(game, "Glenmoor"));
+	}
+
+	[Fact]
 	public void the_arrow_keys_pan_the_camera_the_wheel_and_its_buttons_change_its_height_and_it_recentres_when_the_game_starts()
 	{
 		using Game game = MatchTests.host();
