@@ -118,6 +118,8 @@ public partial class SBMFR_HumanPlayer : Node
 		SBMFR_Team_DiplomacyUI.OnbreakAllianceButtonPressed_STATIC += EventReceiver_OnbreakAllianceButtonPressed_STATIC;
 		SBMFR_Team_TechnologyUI.OnpurchaseTechnologyButtonPressed += EventReceiver_OnpurchaseTechnologyButtonPressed;
 		SBMFR_Team_TechnologyUI.OnExchangeTroopsForTechnologyCreditsButtonPressed += EventReceiver_OnExchangeTroopsForTechnologyCreditsButtonPressed;
+		SBMFR_Team_ShopUI.OnExchangeTroopsForShopCreditsButtonPressed += EventReceiver_OnExchangeTroopsForShopCreditsButtonPressed;
+		SBMFR_Team_ShopUI.OnExchangeCreditsForTroopsButtonPressed += EventReceiver_OnExchangeCreditsForTroopsButtonPressed;
 	}
 	public override void _ExitTree()
 	{
@@ -134,6 +136,8 @@ public partial class SBMFR_HumanPlayer : Node
 		SBMFR_Team_DiplomacyUI.OnbreakAllianceButtonPressed_STATIC -= EventReceiver_OnbreakAllianceButtonPressed_STATIC;
 		SBMFR_Team_TechnologyUI.OnpurchaseTechnologyButtonPressed -= EventReceiver_OnpurchaseTechnologyButtonPressed;
 		SBMFR_Team_TechnologyUI.OnExchangeTroopsForTechnologyCreditsButtonPressed -= EventReceiver_OnExchangeTroopsForTechnologyCreditsButtonPressed;
+		SBMFR_Team_ShopUI.OnExchangeTroopsForShopCreditsButtonPressed -= EventReceiver_OnExchangeTroopsForShopCreditsButtonPressed;
+		SBMFR_Team_ShopUI.OnExchangeCreditsForTroopsButtonPressed -= EventReceiver_OnExchangeCreditsForTroopsButtonPressed;
 	}
 	public override void _Ready()
 	{
@@ -359,6 +363,16 @@ public partial class SBMFR_HumanPlayer : Node
 		if (is_local_player && _Team == my_Team) { RpcId(1, nameof(RPC_exchangeTroopsForTechnologyCredit)); }
 	}
 
+	private void EventReceiver_OnExchangeTroopsForShopCreditsButtonPressed(SBMFR_Team _Team)
+	{
+		if (is_local_player && _Team == my_Team) { RpcId(1, nameof(RPC_exchangeTroopsForShopCredit)); }
+	}
+
+	private void EventReceiver_OnExchangeCreditsForTroopsButtonPressed(SBMFR_Team _Team)
+	{
+		if (is_local_player && _Team == my_Team) { RpcId(1, nameof(RPC_exchangeCreditsForTroops)); }
+	}
+
 	#endregion
 
 	#region what the server carries out
@@ -519,6 +533,18 @@ public partial class SBMFR_HumanPlayer : Node
 	private void RPC_exchangeTroopsForTechnologyCredit()
 	{
 		if (isForMyTeam(out SBMFR_Team team)) { team.TRY_exchangeTroopsForTechnologyCredit(); }
+	}
+
+	[Rpc(MultiplayerApi.RpcMode.AnyPeer)]
+	private void RPC_exchangeTroopsForShopCredit()
+	{
+		if (isForMyTeam(out SBMFR_Team team)) { team.TRY_exchangeTroopsForShopCredit(); }
+	}
+
+	[Rpc(MultiplayerApi.RpcMode.AnyPeer)]
+	private void RPC_exchangeCreditsForTroops()
+	{
+		if (isForMyTeam(out SBMFR_Team team)) { team.TRY_exchangeCreditsForTroops(); }
 	}
 
 	/// <summary>

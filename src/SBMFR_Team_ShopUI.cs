@@ -1,4 +1,5 @@
 using Godot;
+using System;
 using System.Collections.Generic;
 
 /// <summary>
@@ -25,6 +26,9 @@ public partial class SBMFR_Team_ShopUI : Node
 	[Export] private PackedScene item_prefab;
 
 	private List<SBMFR_Team_ShopUI_ItemUI> instantiated_uis = new();
+
+	public static event Action<SBMFR_Team> OnExchangeTroopsForShopCreditsButtonPressed;
+	public static event Action<SBMFR_Team> OnExchangeCreditsForTroopsButtonPressed;
 
 	public override void _EnterTree()
 	{
@@ -82,6 +86,18 @@ public partial class SBMFR_Team_ShopUI : Node
 	{
 		if (debugging) { GlobalFunctions.print("purchase button pressed _item_type = " + _item_type, this); }
 		SBMFR_HumanPlayer.local_player.clientSidePurchaseItem(_item_type);
+	}
+
+	public void EventReceiver_OnExchangeTroopsForShopCreditsButtonPressed()
+	{
+		if (debugging) { GlobalFunctions.print("exchange troops for shop credits button pressed!", this); }
+		OnExchangeTroopsForShopCreditsButtonPressed?.Invoke(my_Team);
+	}
+
+	public void EventReceiver_OnExchangeCreditsForTroopsButtonPressed()
+	{
+		if (debugging) { GlobalFunctions.print("exchange credits for troops button pressed!", this); }
+		OnExchangeCreditsForTroopsButtonPressed?.Invoke(my_Team);
 	}
 
 	/// <summary>
