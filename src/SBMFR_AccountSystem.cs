@@ -61,10 +61,10 @@ public partial class SBMFR_AccountSystem : Node
         {
             createUser();
         }
-
-        // Runs even right after createUser() starts, and createUser() is not awaited, so this
-        // request may go out before the new key is saved.
-        deletedUserCheck();
+        else
+        {
+            deletedUserCheck();
+        }
     }
 
     public async void deletedUserCheck()
@@ -104,7 +104,7 @@ public partial class SBMFR_AccountSystem : Node
         // is picked up.
         using var client = new HttpClient();
 
-        client.DefaultRequestHeaders.Add("Authorization", client_secret_key);
+        client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", client_secret_key);
         return await (await client.GetAsync(SBMFR_Website.get_username_from_secret_key_url)).Content.ReadAsStringAsync();
     }
 
@@ -122,7 +122,7 @@ public partial class SBMFR_AccountSystem : Node
     public async void SET_avatar_index(int _new_value)
     {
         using var client = new HttpClient();
-        client.DefaultRequestHeaders.Add("Authorization", client_secret_key);
+        client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", client_secret_key);
         using var body = new StringContent(_new_value.ToString(), Encoding.UTF8, "text/plain");
         try
         {
@@ -161,7 +161,7 @@ public partial class SBMFR_AccountSystem : Node
     public async Task<bool> deleteUser()
     {
         using var client = new HttpClient();
-        client.DefaultRequestHeaders.Add("Authorization", client_secret_key);
+        client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", client_secret_key);
         using var body = new StringContent("", Encoding.UTF8, "text/plain");
 
         // Unlike the other calls, a network failure here is not caught and faults the returned
@@ -186,7 +186,7 @@ public partial class SBMFR_AccountSystem : Node
     public async void refreshUI()
     {
         using var client = new HttpClient();
-        client.DefaultRequestHeaders.Add("Authorization", client_secret_key);
+        client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", client_secret_key);
         current_username_Label.Text = await (await client.GetAsync(SBMFR_Website.get_username_from_secret_key_url)).Content.ReadAsStringAsync();
     }
 

@@ -27,9 +27,10 @@ public class WebServiceTests
 	internal static void useTheStandIn() => Environment.SetEnvironmentVariable("SBMFR_WEBSITE_ROOT_URL", root_url);
 
 	[Fact]
-	public void the_first_start_creates_an_account_the_next_keeps_it_refresh_shows_it_and_delete_removes_it()
+	public void the_first_start_creates_an_account_the_next_keeps_it_refresh_shows_it_and_after_delete_shows_no_name_and_nothing_throws()
 	{
 		using Service service = new Service();
+		using Printed printed_all = new Printed();
 		string key_path = Path.Combine(Game.user_data_dir, "client_secret_key.txt");
 		if (File.Exists(key_path)) File.Delete(key_path);
 		string key;
@@ -59,7 +60,10 @@ public class WebServiceTests
 			press(game, "deleteUser");
 			Assert.True(game.until(() => File.ReadAllText(key_path) == ""));
 			Assert.Equal("", ask("getUsernameFromSecretKey", key));
+			press(game, "refreshUI");
+			Assert.True(game.until(() => game.screen().Contains("current_username_Label: \n")));
 		}
+		Assert.DoesNotContain("Exception", printed_all.ToString());
 	}
 
 	[Fact]
@@ -226,17 +230,17 @@ public class WebServiceTests
 	}
 
 	/// <summary>
-	/// What the game prints (the browser's stand-in prints the addresses it opens) while it lives.
+	/// What the game prints (the browser's stand-in prints the addresses it opens; the exceptions) while it lives.
 	/// </summary>
 	sealed class Printed : IDisposable
 	{
-		readonly TextWriter stdout = Console.Out;
+		readonly TextWriter stdout = Console.Out, stderr = Console.Error;
 		readonly StringWriter text = new StringWriter();
 
-		public Printed() => Console.SetOut(text);
+		public Printed() { Console.SetOut(text); Console.SetError(text); }
 
 		public override string ToString() => text.ToString();
 
-		public void Dispose() => Console.SetOut(stdout);
+		public void Dispose() { Console.SetOut(stdout); Console.SetError(stderr); }
 	}
 }
