@@ -186,23 +186,52 @@ public static partial class SceneBuilder
 		set(button_sfx, "my_Button", quit_button);
 		set(button_sfx, "sound_effect_path", "res://Audio/button_click.wav");
 		add(hud, button_sfx, "QuitButtonSFX");
-		ObservableFloat volume = add(main, new ObservableFloat(), "master_volume");
+		// kept across starts, as the language is
+		ObservableFloat volume = new ObservableFloat();
 		set(volume, "min_value", 0f);
 		set(volume, "max_value", 1f);
 		set(volume, "PRIVATE_value", 1f);
+		set(volume, "player_prefs_string", "master_volume");
+		set(volume, "write_player_prefs", true);
+		add(main, volume, "master_volume");
 		ObservableFloat_AudioStreamPlayerVolume player_volume = new ObservableFloat_AudioStreamPlayerVolume();
 		set(player_volume, "my_ObservableFloat", volume);
 		get<Godot.Collections.Array<AudioStreamPlayer>>(player_volume, "my_AudioStreamPlayers").Add(get<AudioStreamPlayer>(button_sfx, "my_AudioStreamPlayer"));
-		add(volume, player_volume);
 
-		// the settings menu's texts follow the language
+		// the settings menu's texts follow the language; under Language a choice of the four languages, under Audio the volume
 		SBMFR_MainGameUI_SettingsMenu settings_menu = ui(main, new SBMFR_MainGameUI_SettingsMenu());
+		OptionButton language = new OptionButton() { Name = "Language" };
+		foreach (string name in new[] { "English", "Español", "Français", "Deutsch" }) language.AddItem(name);
+		language.Select(PrototypingAssets.current_language_index.value);
+		language.ItemSelected += (_index) => PrototypingAssets.current_language_index.value = (int)_index;
+		LineEdit volume_edit = new LineEdit() { Name = "Volume", Text = volume.ToString() };
+		volume_edit.TextSubmitted += (_text) => volume.value = float.Parse(_text, System.Globalization.CultureInfo.InvariantCulture);
 		foreach (string key in new[] { "Language", "Graphics", "Audio", "Input", "Other", "Quit", "Credits" })
 		{
 			Label label = new Label() { Name = key + "Label" };
 			settings_menu.GetChild(0).AddChild(label);
 			localize(settings_menu, key, label);
+			if (key == "Language") settings_menu.GetChild(0).AddChild(language);
+			if (key == "Audio") settings_menu.GetChild(0).AddChild(volume_edit);
 		}
+
+		// the HUD's Settings button opens the menu, its Close button closes it; both play the button sound, its player under the volume
+		ObservableBool settings_state = get<ObservableBool>(settings_menu, "PRIVATE_root_state");
+		Button settings_button = button("Settings", () => settings_state.value = true);
+		hud.AddChild(settings_button);
+		localize(hud, "Settings", settings_button);
+		Button close_button = button("Close", () => settings_state.value = false);
+		settings_menu.GetChild(0).AddChild(close_button);
+		localize(settings_menu, "Close", close_button);
+		foreach (var (menu_button, parent) in new (Button, Node)[] { (settings_button, hud), (close_button, settings_menu) })
+		{
+			PrototypingAssets_ButtonSFX menu_button_sfx = new PrototypingAssets_ButtonSFX();
+			set(menu_button_sfx, "my_Button", menu_button);
+			set(menu_button_sfx, "sound_effect_path", "res://Audio/button_click.wav");
+			add(parent, menu_button_sfx, menu_button.Name + "ButtonSFX");
+			get<Godot.Collections.Array<AudioStreamPlayer>>(player_volume, "my_AudioStreamPlayers").Add(get<AudioStreamPlayer>(menu_button_sfx, "my_AudioStreamPlayer"));
+		}
+		add(volume, player_volume);
 
 		ui(main, new SBMFR_KickedUI());
 		buildMenus(main);

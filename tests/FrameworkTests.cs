@@ -64,13 +64,30 @@ public class FrameworkTests
 	}
 
 	[Fact]
-	public void the_volume_setting_sets_the_players_volume()
+	public void the_settings_menu_opens_from_the_hud_sets_the_language_and_the_volume_kept_across_starts_and_its_buttons_play_the_sound()
 	{
-		using Game game = new Game();
-		AudioStreamPlayer player = game.main.GetNode<AudioStreamPlayer>("HUD/QuitButtonSFX/my_AudioStreamPlayer");
-		Assert.Equal(0f, player.VolumeDb, 3);
-		game.main.GetNode<ObservableFloat>("master_volume").value = 0.5f;
-		Assert.Equal(-6.021f, player.VolumeDb, 2);
+		using (Game game = new Game())
+		{
+			AudioStreamPlayer player = game.main.GetNode<AudioStreamPlayer>("HUD/SettingsButtonSFX/my_AudioStreamPlayer");
+			Assert.Equal(0f, player.VolumeDb, 3);
+			Commands.run(game.tree, "press Settings");
+			Assert.True(player.Playing);
+			Commands.run(game.tree, "select Language 1");
+			Assert.Contains("LanguageLabel: Idioma", game.screen());
+			Assert.Contains("[Settings] Ajustes", game.screen());
+			Commands.run(game.tree, "type Volume 0.5");
+			Assert.Equal(-6.021f, player.VolumeDb, 2);
+			Commands.run(game.tree, "press Close");
+			Assert.DoesNotContain("MainGameUI_SettingsMenuPanel", game.screen());
+			Assert.True(game.main.GetNode<AudioStreamPlayer>("SBMFR_MainGameUI_SettingsMenu/CloseButtonSFX/my_AudioStreamPlayer").Playing);
+		}
+		using (Game game = new Game())
+		{
+			Assert.Equal(-6.021f, game.main.GetNode<AudioStreamPlayer>("HUD/SettingsButtonSFX/my_AudioStreamPlayer").VolumeDb, 2);
+			Assert.Equal(1, PrototypingAssets.current_language_index.value);
+			PrototypingAssets.current_language_index.value = 0;
+			game.main.GetNode<ObservableFloat>("master_volume").value = 1f;
+		}
 	}
 
 	[Fact]
