@@ -12,6 +12,15 @@ public static class Commands
 	/// </summary>
 	public static double run(SceneTree _tree, string _line)
 	{
+		// a command without its word, or with one it can't read, is as an unknown command
+		try { return command(_tree, _line); }
+		catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException) { Console.WriteLine(usage); return 0; }
+	}
+
+	const string usage = "commands: press NAME, click X Y [right], click TILE [right], move X Y, wheel up|down, key KEY, hold KEY, release KEY, type NAME TEXT, select NAME INDEX, wait SECONDS, screen, quit";
+
+	static double command(SceneTree _tree, string _line)
+	{
 		string[] words = _line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
 		if (words.Length == 0 || words[0].StartsWith("#")) return 0;
 		Console.WriteLine("> " + _line.Trim());
@@ -86,7 +95,7 @@ public static class Commands
 				_tree.Quit();
 				return 0;
 			default:
-				Console.WriteLine("commands: press NAME, click X Y [right], click TILE [right], move X Y, wheel up|down, key KEY, hold KEY, release KEY, type NAME TEXT, select NAME INDEX, wait SECONDS, screen, quit");
+				Console.WriteLine(usage);
 				return 0;
 		}
 	}

@@ -91,6 +91,18 @@ public class FrameworkTests
 	}
 
 	[Fact]
+	public void a_typed_command_without_its_word_or_with_one_it_cannot_read_prints_the_commands_and_the_client_goes_on()
+	{
+		using Game game = new Game();
+		TextWriter stdout = System.Console.Out;
+		StringWriter printed = new StringWriter();
+		System.Console.SetOut(printed);
+		try { foreach (string line in new[] { "press", "key Foo", "wait x" }) Assert.Equal(0, Commands.run(game.tree, line)); }
+		finally { System.Console.SetOut(stdout); }
+		Assert.Equal(3, printed.ToString().Split("commands: press NAME").Length - 1);
+	}
+
+	[Fact]
 	public void a_client_joins_a_dedicated_server_and_leaves_and_the_port_can_be_hosted_again()
 	{
 		Process server = Game.start("--server");
