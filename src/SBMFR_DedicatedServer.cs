@@ -35,6 +35,8 @@ public partial class SBMFR_DedicatedServer : Node
 
 	public override void _Ready()
 	{
+		// A client that leaves the server waits in no lobby; joining again, it gets the server's value.
+		MultiplayerBridge_Godot.is_enabled.OnUpdate_false += (a => in_lobby.value = false);
 		if (!PrototypingAssets.is_dedicated_server) { return; }
 		if (debugging) { GlobalFunctions.print("hosting on port 12345", this); }
 		MultiplayerBridge_Godot.startServer(12345, max_clients);

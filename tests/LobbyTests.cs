@@ -168,6 +168,26 @@ public class LobbyTests
 		Assert.True(game.until(() => MultiplayerBridge_Godot.n_players == 0));
 	}
 
+	[Fact]
+	public void a_client_that_leaves_the_lobby_and_joins_again_sees_the_lobby_and_joins_a_team()
+	{
+		using Other service = Other.service();
+		using Other server = new Other("--server");
+		using Game game = new Game();
+		join(game);
+		press(game, "GoToLobby");
+		Assert.True(game.until(() => game.screen().Contains("LobbyMenuPanel")));
+		press(game, "back");
+		Assert.True(game.until(() => game.screen().Contains("MainMenuPanel")));
+
+		press(game, "ServerBrowser");
+		Assert.True(game.until(() => game.screen().Contains("[Join]"), 20));
+		press(game, "Join");
+		Assert.True(game.until(() => game.screen().Contains("LobbyMenuPanel\n  [startGame]") && SBMFR_HumanPlayer.local_player != null));
+		press(game, "JoinTeam1");
+		Assert.True(game.until(() => SBMFR_HumanPlayer.local_player.my_Team_ID.value == 1));
+	}
+
 	static void press(Game _game, string _button) => Commands.run(_game.tree, "press " + _button);
 
 	/// <summary>
