@@ -326,14 +326,17 @@ public partial class SBMFR_HumanPlayer : Node
 	public void EventReceiver_OntradeProgressiveButtonPressed() { RpcId(1, nameof(RPC_trade), SBMFR_Team.trade_mode_progressive, SBMFR_TerritoryCard.selected_card_IDs.ToArray()); }
 	public void EventReceiver_OntradeGeometricButtonPressed() { RpcId(1, nameof(RPC_trade), SBMFR_Team.trade_mode_geometric, SBMFR_TerritoryCard.selected_card_IDs.ToArray()); }
 
+	/// <summary>
+	/// The chat's target: -1 for everyone, else the player at that index, sent as its peer (0 for everyone).
+	/// </summary>
 	private void EventReceiver_OnTextMessageButtonPressed(int _index, int _target_index)
 	{
-		if (is_local_player) { RpcId(1, nameof(RPC_sendMessage), _index, false); }
+		if (is_local_player) { RpcId(1, nameof(RPC_sendMessage), _index, false, _target_index < 0 ? 0 : all_instances[_target_index].GetMultiplayerAuthority()); }
 	}
 
 	private void EventReceiver_OnEmoteMessageButtonPressed(int _index, int _target_index)
 	{
-		if (is_local_player) { RpcId(1, nameof(RPC_sendMessage), _index, true); }
+		if (is_local_player) { RpcId(1, nameof(RPC_sendMessage), _index, true, _target_index < 0 ? 0 : all_instances[_target_index].GetMultiplayerAuthority()); }
 	}
 
 	/// <summary>
@@ -522,17 +525,20 @@ public partial class SBMFR_HumanPlayer : Node
 	}
 
 	/// <summary>
-	/// A chat message of the player's team, which the server passes on to every peer.
+	/// A chat message of the player's team, which the server passes on to every peer (_target_peer 0), or
+	/// to the target's peer and the sender's.
 	/// </summary>
 	[Rpc(MultiplayerApi.RpcMode.AnyPeer)]
-	private void RPC_sendMessage(int _index, bool _emote)
+	private void RPC_sendMessage(int _index, bool _emote, int _target_peer)
 	{
 		if (!isForMyTeam(out SBMFR_Team team) || _index < 0 || _index >= (_emote ? SBMFR_ChatSystem.instance.emote_messages.Count : SBMFR_ChatSystem.instance.text_messages.Count)) { return; }
-		Rpc(nameof(RPC_showMessage), _index, _emote);
+		if (_target_peer == 0) { Rpc(nameof(RPC_showMessage), _index, _emote); return; }
+		RpcId(_target_peer, nameof(RPC_showMessage), _index, _emote);
+		if (_target_peer != GetMultiplayerAuthority()) { RpcId(GetMultiplayerAuthority(), nameof(RPC_showMessage), _index, _emote); }
 	}
 
 	/// <summary>
-	/// Shown on the scoreboard of the sender's team, on every peer; only the server sends it (the
+	/// Shown on the scoreboard of the sender's team, on the peers it goes to; only the server sends it (the
 	/// player's authority is its peer, so the mode is AnyPeer and the sender is checked).
 	/// </summary>
 	[Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = true)]

@@ -23,13 +23,13 @@ public class PlayerTests
 	/// </summary>
 	sealed class Match : IDisposable
 	{
-		public readonly Other service, client, watcher;
+		public readonly Other service, client, watcher, third;
 		public readonly Game game;
 
 		/// <summary>
-		/// _watcher: a second client, without a team, that joins the lobby before the start.
+		/// _watchers: more clients (watcher, then third), without a team, that join the lobby before the start.
 		/// </summary>
-		public Match(bool _capitals = false, bool _watcher = false)
+		public Match(bool _capitals = false, int _watchers = 0)
 		{
 			service = Other.service();
 			try
@@ -50,13 +50,14 @@ public class PlayerTests
 					if (clock.Elapsed.TotalSeconds >= next) { client.send("press JoinTeam0"); next = clock.Elapsed.TotalSeconds + 1; }
 					return SBMFR_HumanPlayer.GET_HumanPlayer(T(0)) != null;
 				}), "the client never held team 0\n" + last());
-				if (_watcher)
+				for (int i = 0; i < _watchers; i++)
 				{
-					watcher = new Other();
-					watcher.send("press ServerBrowser");
-					Assert.True(watcher.until(game, "[Join]", 20));
-					watcher.send("press Join");
-					Assert.True(watcher.until(game, "LobbyMenuPanel"));
+					Other other = new Other();
+					if (i == 0) watcher = other; else third = other;
+					other.send("press ServerBrowser");
+					Assert.True(other.until(game, "[Join]", 20));
+					other.send("press Join");
+					Assert.True(other.until(game, "LobbyMenuPanel"));
 				}
 				SceneBuilder.values(vars, ("n_blizards", 0), ("n_stable_portals", 0), ("n_flags", 0));
 				if (!_capitals) foreach (SBMFR_Team t in SBMFR_Team.all_instances) SceneBuilder.values(t, ("start_of_game_n_capitals", 0));
@@ -85,7 +86,7 @@ public class PlayerTests
 		public bool until(Func<bool> _condition) => game.until(_condition);
 
 		/// <summary>A new screen of the client matches the pattern.</summary>
-		public bool shows(Other _client, string _pattern)
+		public bool shows(Other _client, string _pattern, double _seconds = 10)
 		{
 			int from = _client.text.Length;
 			double next = 0;
@@ -94,7 +95,7 @@ public class PlayerTests
 			{
 				if (clock.Elapsed.TotalSeconds >= next) { _client.send("screen"); next = clock.Elapsed.TotalSeconds + 0.25; }
 				return System.Text.RegularExpressions.Regex.IsMatch(_client.text.Substring(from), _pattern);
-			});
+			}, _seconds);
 		}
 
 		string screen()
@@ -110,6 +111,7 @@ public class PlayerTests
 
 		public void Dispose()
 		{
+			third?.Dispose();
 			watcher?.Dispose();
 			client?.Dispose();
 			game?.Dispose();
@@ -294,7 +296,7 @@ public class PlayerTests
 	[Fact]
 	public void a_text_and_an_emote_message_show_on_the_senders_scoreboard_for_everyone()
 	{
-		using Match m = new Match(_watcher: true);
+		using Match m = new Match(_watchers: 1);
 		m.type("press Chat");
 		m.sees("[Message2] Good luck!");
 		// each shows for two seconds on team 0's row (red): a message for the other client, then one for the sender
@@ -306,6 +308,23 @@ public class PlayerTests
 			Assert.True(m.shows(client, "Colour: red\n(  .*\n){0,3}  Emote: emote_4\n"), "no emote");
 		}
 		Assert.Equal("Good luck!", SceneBuilder.get<Label>(SBMFR_Team_MainGameUI.GET_MainGameUI(T(0)), "text_message_Text").Text);
+	}
+
+	[Fact]
+	public void a_message_to_a_player_shows_for_that_player_and_the_sender_and_one_to_everyone_for_all()
+	{
+		using Match m = new Match(_watchers: 2);
+		m.type("press Chat");
+		m.sees("[Message2] Good luck!");
+		// the targets as the sender lists its players: Everyone, the sender, the watcher, the third
+		m.type("select ChatTarget 2", "press Message2");
+		Assert.True(m.shows(m.watcher, "Colour: red\n(  .*\n){0,3}  Message: Good luck!\n"), "not for the target");
+		Assert.True(m.shows(m.client, "Colour: red\n(  .*\n){0,3}  Message: Good luck!\n"), "not for the sender");
+		Assert.False(m.shows(m.third, "Message: Good luck!\n", 1.5), "for the third");
+
+		m.type("select ChatTarget 0", "press Message3");
+		foreach (Other client in new[] { m.third, m.watcher, m.client })
+			Assert.True(m.shows(client, "Colour: red\n(  .*\n){0,3}  Message: Well played!\n"), "not for everyone");
 	}
 
 	[Fact]
