@@ -288,7 +288,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void a_person_in_deploy_exchanges_troops_for_shop_credits_and_a_credit_back_for_a_troop()
+	public void a_person_in_deploy_exchanges_troops_for_shop_credits_moves_on_to_attack_and_trades_a_credit_back_for_a_troop()
 	{
 		using Match m = new Match();
 		m.give(0, 3, "Ashford");
@@ -296,12 +296,10 @@ public class PlayerTests
 		T(0).shop_credits.value = 0;
 		m.type("press shop", "press ExchangeTroopsForShopCredits", "press ExchangeTroopsForShopCredits");
 		m.sees("ShopCredits: 2");
-		Assert.Equal(0, T(0).deployable_troops.value);
+		Assert.Equal((0, SBMFR_Team.turn_state_attack), (T(0).deployable_troops.value, T(0).current_turn_state.value));
 		// with no troops left the first exchange changes nothing
 		m.type("press ExchangeTroopsForShopCredits", "press ExchangeCreditsForTroops");
 		m.sees("ShopCredits: 1");
-		m.type("press close", "click Ashford");
-		m.sees("DeployAmount <1>");
 		Assert.Equal((1, 1), (T(0).deployable_troops.value, T(0).shop_credits.value));
 	}
 
