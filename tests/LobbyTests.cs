@@ -169,21 +169,23 @@ public class LobbyTests
 	}
 
 	[Fact]
-	public void a_client_that_leaves_the_lobby_and_joins_again_sees_the_lobby_and_joins_a_team()
+	public void a_client_that_leaves_the_lobby_holding_a_team_and_joins_again_sees_the_lobby_and_joins_that_team()
 	{
 		using Other service = Other.service();
 		using Other server = new Other("--server");
 		using Game game = new Game();
 		join(game);
 		press(game, "GoToLobby");
-		Assert.True(game.until(() => game.screen().Contains("LobbyMenuPanel")));
+		Assert.True(game.until(() => game.screen().Contains("LobbyMenuPanel") && SBMFR_HumanPlayer.local_player != null));
+		press(game, "JoinTeam1");
+		Assert.True(game.until(() => SBMFR_HumanPlayer.local_player.my_Team_ID.value == 1));
 		press(game, "back");
 		Assert.True(game.until(() => game.screen().Contains("MainMenuPanel")));
 
 		press(game, "ServerBrowser");
 		Assert.True(game.until(() => game.screen().Contains("[Join]"), 20));
 		press(game, "Join");
-		Assert.True(game.until(() => game.screen().Contains("LobbyMenuPanel\n  [startGame]") && SBMFR_HumanPlayer.local_player != null));
+		Assert.True(game.until(() => game.screen().Contains("LobbyMenuPanel\n  [startGame]") && game.screen().Contains("[JoinTeam1] Join Team\n") && SBMFR_HumanPlayer.local_player != null));
 		press(game, "JoinTeam1");
 		Assert.True(game.until(() => SBMFR_HumanPlayer.local_player.my_Team_ID.value == 1));
 	}

@@ -27,6 +27,7 @@ namespace Godot
 		int remote_sender;
 		readonly List<MultiplayerSpawner> spawners = new List<MultiplayerSpawner>();
 		readonly Dictionary<Node, (string spawner, string name)> spawned = new Dictionary<Node, (string, string)>();
+		readonly List<Node> remote_spawns = new List<Node>();
 		static readonly Dictionary<(Type, string), (MethodInfo, RpcAttribute)> rpc_methods = new Dictionary<(Type, string), (MethodInfo, RpcAttribute)>();
 
 		internal MultiplayerApi(SceneTree tree)
@@ -62,6 +63,7 @@ namespace Godot
 				if (old == null) return;
 				old.api = null;
 				old.Close();
+				FreeRemotes();
 				if (was == MultiplayerPeer.ConnectionStatus.Connecting) Raise(ConnectionFailed);
 				else if (was == MultiplayerPeer.ConnectionStatus.Connected) Raise(ServerDisconnected);
 			}
@@ -97,7 +99,7 @@ namespace Godot
 		internal void OnPeerLeft(int id) => Raise(PeerDisconnected, id);
 		internal void OnConnected() => Raise(ConnectedToServer);
 		internal void OnConnectionFailed() => Raise(ConnectionFailed);
-		internal void OnServerLost() { Raise(PeerDisconnected, 1); Raise(ServerDisconnected); }
+		internal void OnServerLost() { FreeRemotes(); Raise(PeerDisconnected, 1); Raise(ServerDisconnected); }
 
 		internal void OnPacket(int from, byte[] data)
 		{
@@ -130,6 +132,7 @@ namespace Godot
 							Node n = s?.GetSpawnNode()?.GetNodeOrNull(name);
 							if (n == null) return;
 							s.Emit(false, n);
+							remote_spawns.Remove(n);
 							n.QueueFree();
 							break;
 						}
@@ -282,7 +285,16 @@ namespace Godot
 			Node node = scene.Instantiate();
 			node.Name = name;
 			parent.AddChild(node, true);
+			remote_spawns.Add(node);
 			s.Emit(true, node);
+		}
+
+		/// <summary>On a client whose server is gone: the nodes that the server spawned go with it, as in Godot.</summary>
+		void FreeRemotes()
+		{
+			foreach (Node n in remote_spawns)
+				if (GodotObject.IsInstanceValid(n) && n.IsInsideTree()) n.QueueFree();
+			remote_spawns.Clear();
 		}
 
 		#endregion
