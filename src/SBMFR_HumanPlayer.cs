@@ -330,18 +330,20 @@ public partial class SBMFR_HumanPlayer : Node
 	public void EventReceiver_OntradeProgressiveButtonPressed() { RpcId(1, nameof(RPC_trade), SBMFR_Team.trade_mode_progressive, SBMFR_TerritoryCard.selected_card_IDs.ToArray()); }
 	public void EventReceiver_OntradeGeometricButtonPressed() { RpcId(1, nameof(RPC_trade), SBMFR_Team.trade_mode_geometric, SBMFR_TerritoryCard.selected_card_IDs.ToArray()); }
 
-	/// <summary>
-	/// The chat's target: -1 for everyone, else the player at that index, sent as its peer (0 for everyone).
-	/// </summary>
 	private void EventReceiver_OnTextMessageButtonPressed(int _index, int _target_index)
 	{
-		if (is_local_player) { RpcId(1, nameof(RPC_sendMessage), _index, false, _target_index < 0 ? 0 : all_instances[_target_index].GetMultiplayerAuthority()); }
+		if (is_local_player) { RpcId(1, nameof(RPC_sendMessage), _index, false, targetPeer(_target_index)); }
 	}
 
 	private void EventReceiver_OnEmoteMessageButtonPressed(int _index, int _target_index)
 	{
-		if (is_local_player) { RpcId(1, nameof(RPC_sendMessage), _index, true, _target_index < 0 ? 0 : all_instances[_target_index].GetMultiplayerAuthority()); }
+		if (is_local_player) { RpcId(1, nameof(RPC_sendMessage), _index, true, targetPeer(_target_index)); }
 	}
+
+	/// <summary>
+	/// The chat's target: -1 for everyone, else the player at that index, sent as its peer (0 for everyone).
+	/// </summary>
+	private static int targetPeer(int _target_index) => _target_index < 0 ? 0 : all_instances[_target_index].GetMultiplayerAuthority();
 
 	/// <summary>
 	/// The diplomacy panel of the other team.

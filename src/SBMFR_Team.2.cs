@@ -370,6 +370,16 @@ public partial class SBMFR_Team : Node
 		this.shop_credits.value -= 1;
 		this.deployable_troops.value += (int)this.credit_to_troop_exchange_rate;
 	}
+	/// <summary>
+	/// After an exchange, as TRY_deploy does: with no troops left to deploy, the turn moves on.
+	/// </summary>
+	private void moveOnWithNoTroopsToDeploy()
+	{
+		if(this.deployable_troops.value <= 0 && this.current_turn_state.value == turn_state_deploy)
+		{
+			this.current_turn_state.value = turn_state_attack;
+		}
+	}
 	public static event Action<SBMFR_Team> OnexchangeTroopsForShopCredit;
 	public void TRY_exchangeTroopsForShopCredit()
 	{
@@ -387,11 +397,7 @@ public partial class SBMFR_Team : Node
 		}
 		this.shop_credits.value += 1;
 		this.deployable_troops.value -= (int)this.troop_to_credit_exchange_rate;
-		// as TRY_deploy does: with no troops left to deploy, the turn moves on
-		if(this.deployable_troops.value <= 0 && this.current_turn_state.value == turn_state_deploy)
-		{
-			this.current_turn_state.value = turn_state_attack;
-		}
+		this.moveOnWithNoTroopsToDeploy();
 		if(SBMFR_BattleLog.instance != null)
 		{
 			SBMFR_BattleLog.instance.EventReceiver_OnexchangeTroopsForShopCredit(this);
@@ -415,11 +421,7 @@ public partial class SBMFR_Team : Node
 		}
 		this.technology_credits.value += 1;
 		this.deployable_troops.value -= (int)this.troop_to_technology_credit_exchange_rate;
-		// as TRY_deploy does: with no troops left to deploy, the turn moves on
-		if(this.deployable_troops.value <= 0 && this.current_turn_state.value == turn_state_deploy)
-		{
-			this.current_turn_state.value = turn_state_attack;
-		}
+		this.moveOnWithNoTroopsToDeploy();
 		if(SBMFR_BattleLog.instance != null)
 		{
 			SBMFR_BattleLog.instance.EventReceiver_OnExchangeTroopsForTechnologyCredit(this);

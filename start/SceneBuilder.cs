@@ -182,10 +182,6 @@ public static partial class SceneBuilder
 		PrototypingAssets_QuitApplicationButton quit_button = new PrototypingAssets_QuitApplicationButton() { Name = "Quit", Text = "Quit" };
 		hud.AddChild(quit_button);
 		localize(hud, "Quit", quit_button);
-		PrototypingAssets_ButtonSFX button_sfx = new PrototypingAssets_ButtonSFX();
-		set(button_sfx, "my_Button", quit_button);
-		set(button_sfx, "sound_effect_path", "res://Audio/button_click.wav");
-		add(hud, button_sfx, "QuitButtonSFX");
 		// kept across starts, as the language is
 		ObservableFloat volume = new ObservableFloat();
 		set(volume, "min_value", 0f);
@@ -196,7 +192,6 @@ public static partial class SceneBuilder
 		add(main, volume, "master_volume");
 		ObservableFloat_AudioStreamPlayerVolume player_volume = new ObservableFloat_AudioStreamPlayerVolume();
 		set(player_volume, "my_ObservableFloat", volume);
-		get<Godot.Collections.Array<AudioStreamPlayer>>(player_volume, "my_AudioStreamPlayers").Add(get<AudioStreamPlayer>(button_sfx, "my_AudioStreamPlayer"));
 
 		// the settings menu's texts follow the language; under Language a choice of the four languages, under Audio the volume
 		SBMFR_MainGameUI_SettingsMenu settings_menu = ui(main, new SBMFR_MainGameUI_SettingsMenu());
@@ -215,7 +210,7 @@ public static partial class SceneBuilder
 			if (key == "Audio") settings_menu.GetChild(0).AddChild(volume_edit);
 		}
 
-		// the HUD's Settings button opens the menu, its Close button closes it; both play the button sound, its player under the volume
+		// the HUD's Settings button opens the menu, its Close button closes it; these and Quit play the button sound, its player under the volume
 		ObservableBool settings_state = get<ObservableBool>(settings_menu, "PRIVATE_root_state");
 		Button settings_button = button("Settings", () => settings_state.value = true);
 		hud.AddChild(settings_button);
@@ -223,7 +218,7 @@ public static partial class SceneBuilder
 		Button close_button = button("Close", () => settings_state.value = false);
 		settings_menu.GetChild(0).AddChild(close_button);
 		localize(settings_menu, "Close", close_button);
-		foreach (var (menu_button, parent) in new (Button, Node)[] { (settings_button, hud), (close_button, settings_menu) })
+		foreach (var (menu_button, parent) in new (Button, Node)[] { (quit_button, hud), (settings_button, hud), (close_button, settings_menu) })
 		{
 			PrototypingAssets_ButtonSFX menu_button_sfx = new PrototypingAssets_ButtonSFX();
 			set(menu_button_sfx, "my_Button", menu_button);

@@ -94,11 +94,8 @@ public class FrameworkTests
 	public void a_typed_command_without_its_word_or_with_one_it_cannot_read_prints_the_commands_and_the_client_goes_on()
 	{
 		using Game game = new Game();
-		TextWriter stdout = System.Console.Out;
-		StringWriter printed = new StringWriter();
-		System.Console.SetOut(printed);
-		try { foreach (string line in new[] { "press", "key Foo", "wait x" }) Assert.Equal(0, Commands.run(game.tree, line)); }
-		finally { System.Console.SetOut(stdout); }
+		using WebServiceTests.Printed printed = new WebServiceTests.Printed();
+		foreach (string line in new[] { "press", "key Foo", "wait x" }) Assert.Equal(0, Commands.run(game.tree, line));
 		Assert.Equal(3, printed.ToString().Split("commands: press NAME").Length - 1);
 	}
 

@@ -232,7 +232,7 @@ public class WebServiceTests
 	/// <summary>
 	/// What the game prints (the browser's stand-in prints the addresses it opens; the exceptions) while it lives.
 	/// </summary>
-	sealed class Printed : IDisposable
+	internal sealed class Printed : IDisposable
 	{
 		readonly TextWriter stdout = Console.Out, stderr = Console.Error;
 		readonly StringWriter text = new StringWriter();
