@@ -137,9 +137,7 @@ public static class GraphHelper
                                             // Remove node from all value lists
                                                     foreach (var key in graph.Keys.ToList())
                                                     {
-                                                                // List.Remove drops only the first match, so a list
-                                                                // holding node twice keeps one copy.
-                                                                graph[key].Remove(node);
+                                                                graph[key].RemoveAll(x => x == node);
                                                             }
              
         }

@@ -179,7 +179,7 @@ public partial class SBMFR : Node
 	{
 		foreach(SBMFR_ItemData _data in all_ItemData)
 		{
-			if(_data.item_name == _item_type)
+			if(_data?.item_name == _item_type)
 			{
 				return _data;
 			}

@@ -20,9 +20,8 @@ public partial class SBMFR_AIPlayer : Node {
 	/// </summary>
 	private void attackLogic(){
 		if( n_attacks_this_turn.value >= max_attacks_per_turn.value ){ my_Team.TRY_enterFortifyState(); return; }
-		// Unlike the cap check above, this does not return, so a neutral team still attacks once
-		// on the same tick after asking to fortify.
-		if( PRIVATE_ai_type.value == ai_type_neutral ){ my_Team.TRY_enterFortifyState(); }
+		// A neutral team never attacks: it moves on to fortify at once.
+		if( PRIVATE_ai_type.value == ai_type_neutral ){ my_Team.TRY_enterFortifyState(); return; }
 		List<SBMFR_Tile> T0 = my_Team.my_Tiles;
 		List<SBMFR_Tile> T1 = new List<SBMFR_Tile>();
 		foreach( SBMFR_Tile T2 in T0 ){ if( my_Team.GET_attackCandidates( T2, false ).Count > 0 ){ T1.Add( T2 ); } }

@@ -58,6 +58,11 @@ public partial class SBMFR_CameraControls : Node
         PrototypingAssets.Onframe += EventReceiver_Onframe;
     }
 
+    public override void _ExitTree()
+    {
+        PrototypingAssets.Onframe -= EventReceiver_Onframe;
+    }
+
     public override void _Ready()
     {
         base._Ready();

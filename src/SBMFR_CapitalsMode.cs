@@ -58,11 +58,11 @@ public partial class SBMFR_CapitalsMode : Node
             do
             {
                 // Steps through all_instances in order, wrapping to 0 after the last team, and
-                // skips teams that owe no placements.
+                // skips teams that owe no placements or have no candidate left to place on.
                 team_index.value += 1;
                 if ((int)team_index >= SBMFR_Team.all_instances.Count)
                 { team_index.value = 0; }
-            } while (SBMFR_Team.all_instances[(int)team_index].required_capital_placements <= 0);
+            } while (!remaining_Teams.Contains(SBMFR_Team.all_instances[(int)team_index]));
             SBMFR_Team.all_instances[(int)team_index].startTurn();
         }
     }

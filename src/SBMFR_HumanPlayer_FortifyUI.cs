@@ -28,7 +28,7 @@ public partial class SBMFR_HumanPlayer_FortifyUI : Node
 		if (_HumanPlayer.fortify_target != null) {
 			// At least one troop must stay behind, so 5 troops allow moving at most 4.
 			my_Player.fortify_value.max_value = (int) _HumanPlayer.fortify_start.n_troops - 1;
-			my_Player.fortify_value.value = _HumanPlayer.fortify_start.n_troops.max_value;
+			my_Player.fortify_value.value = my_Player.fortify_value.max_value;
 			my_Player.fortify_value.min_value = 1;
 		}
 	}

@@ -43,9 +43,10 @@ public partial class SBMFR_MainGame : Node
 			int[] sog_troop_distribution = t.start_of_game_troop_distribution.value.Split(",").Select(x => int.Parse(x)).ToArray();
 			foreach(int n in sog_troop_distribution)
 			{
+				// A list longer than the pool of free tiles stops when the pool runs dry.
+				if(tile_pool.Count == 0) break;
 				SBMFR_Tile random_tile = GlobalFunctions.GetRandomItem(tile_pool);
-				// Removing the picked tile keeps two teams from landing on the same tile; a list
-				// longer than the pool of free tiles runs the pool dry.
+				// Removing the picked tile keeps two teams from landing on the same tile.
 				tile_pool.Remove(random_tile);
 
 				random_tile.my_Team_ID.value = t.team_ID;

@@ -465,6 +465,10 @@ public partial class SBMFR_Team : Node
 		{
 			return false;
 		}
+		if(_n_troops <= 0)
+		{
+			return false;
+		}
 		// The path may cross only the source owner's tiles, and allied tiles if moving through
 		// them is allowed.
 		List<SBMFR_Tile> path = this.findPath(_from, _to);
@@ -862,13 +866,9 @@ public partial class SBMFR_Team : Node
 		}
 		if(_Tile.my_Team != this)
 		{
-			// A tile that belongs to someone else returns here, before the turn-state and
-			// existing-capital checks. That makes an allied tile acceptable whenever allowed.
-			if(this.allow_placeCapital_to_ally_Tiles == true && this.isAlly(_Tile.my_Team))
-			{
-				return true;
-			}
-			else
+			// A tile that belongs to someone else is acceptable only when it is an ally's and that
+			// is allowed; the turn-state and existing-capital checks below still apply.
+			if(this.allow_placeCapital_to_ally_Tiles != true || !this.isAlly(_Tile.my_Team))
 			{
 				return false;
 			}

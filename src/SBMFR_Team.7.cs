@@ -626,10 +626,9 @@ public partial class SBMFR_Team : Node
 				{
 					int score = calculateGeometricTradeReward(n_geometric_trades);
 
-					// Unlike the fixed and progressive branches this uses ">=", so on an equal
-					// score geometric wins over an earlier mode, and a later combination replaces
-					// an earlier one. This can end on a combination with more wilds.
-					if (score >= best_score || best_tradeInMode == "null")
+					// Strict ">" as in the branches above, so on an equal score the earlier
+					// choice, the one with the fewest wilds, is kept.
+					if (score > best_score || best_tradeInMode == "null")
 					{
 						best_score = score;
 						best_tradeInMode = "geometric";

@@ -19,8 +19,9 @@ public partial class SBMFR_Team_GameOverUI : Node
     public override void _Ready()
     {
         // Syncing to the current flag covers a panel created after the game already ended, when
-        // OnUpdate_true will not fire again.
+        // OnUpdate_true will not fire again: it then shows its placement at once.
         PRIVATE_root_state.value = (bool)SBMFR_MainGameVariables.instance.game_over_flag;
+        if (PRIVATE_root_state.value) { EventReceiver_OnendGame(SBMFR_MainGameVariables.instance.game_over_flag); }
     }
 
     private void EventReceiver_OnendGame(ObservableBool _game_over_flag)

@@ -74,6 +74,8 @@ public partial class SBMFR_TerritoryCard:TextureButton{
 			return;
 		}
 
+		boxcast_Image.Visible = true;
+		tile_name_Text.Visible = true;
 		int territory_type=PRIVATE_my_Tile_ID%3;
 		if (territory_type==1)
 			TextureNormal = infantry_Texture;

@@ -92,6 +92,16 @@ public class MatchTests
 	}
 
 	[Fact]
+	public void a_start_distribution_longer_than_the_free_tiles_hands_out_every_free_tile_and_the_match_starts()
+	{
+		using Game game = host();
+		foreach (SBMFR_Team t in SBMFR_Team.all_instances) SceneBuilder.values(t, ("start_of_game_troop_distribution", "3,3,3,3"));
+		SBMFR_MainGame.instance.startGame();
+		Assert.All(SBMFR_Tile.all_instances_as_SBMFR, x => Assert.True(x.my_Team != null || x.has_blizard.value || x.has_flag.value));
+		Assert.Equal(SBMFR_Team.turn_state_capital_placement, T(0).current_turn_state.value);
+	}
+
+	[Fact]
 	public void starting_a_match_places_the_board_the_teams_and_warlords_and_logs_the_setup()
 	{
 		using Game game = host();
@@ -130,6 +140,10 @@ public class MatchTests
 		int troops = mine.n_troops.value;
 		T(0).TRY_placeCapital(mine, false);
 		Assert.Equal((true, troops + 1), (mine.has_capital.value, mine.n_troops.value));
+		T(0).allow_placeCapital_to_ally_Tiles.value = true;
+		T(0).TRY_makeAlliance(1);
+		T(0).TRY_placeCapital(enemy, false); // an ally's tile, but out of its turn
+		Assert.False(enemy.has_capital.value);
 		Assert.Contains($"PlaceCapitalEvent:0,{mine.ID.value}", log);
 		Assert.Equal(SBMFR_Team.turn_state_capital_placement, T(1).current_turn_state.value);
 		T(1).endTurn(); // the timer's way: a capital on a random tile of its own
@@ -151,6 +165,19 @@ public class MatchTests
 		T(1).TRY_placeCapital(T(1).my_Tiles[0], false);
 		T(2).TRY_placeCapital(T(2).my_Tiles[0], false);
 		Assert.Equal((1, true, SBMFR_Team.turn_state_deploy), (vars.turn_number.value, T(1).is_my_turn.value, T(1).current_turn_state.value));
+	}
+
+	[Fact]
+	public void a_team_with_no_tile_left_for_its_capital_is_passed_over_in_the_capitals_round()
+	{
+		using Game game = host();
+		SceneBuilder.values(T(2), ("start_of_game_n_capitals", 2));
+		SBMFR_MainGame.instance.startGame();
+		foreach (SBMFR_Tile x in T(0).my_Tiles) x.has_capital.value = true;
+		T(0).endTurn();
+		T(1).TRY_placeCapital(T(1).my_Tiles[0], false);
+		T(2).TRY_placeCapital(T(2).my_Tiles[0], false);
+		Assert.Equal((false, true, SBMFR_Team.turn_state_capital_placement), (T(0).is_my_turn.value, T(2).is_my_turn.value, T(2).current_turn_state.value));
 	}
 
 	[Fact]
@@ -260,6 +287,7 @@ public class MatchTests
 		t0.TRY_fortify(tile("Ashford"), tile("Carrow"), 1, false); // only through Brimley or neutral Glenmoor
 		t0.TRY_fortify(tile("Ashford"), tile("Fenwick"), 5, false);
 		t0.TRY_fortify(tile("Brimley"), tile("Glenmoor"), 2, false);
+		t0.TRY_fortify(tile("Fenwick"), tile("Ashford"), -2, false);
 		Assert.Equal((5, 1, 4, 3, 3), (tile("Ashford").n_troops.value, tile("Carrow").n_troops.value, tile("Fenwick").n_troops.value, tile("Brimley").n_troops.value, tile("Glenmoor").n_troops.value));
 		Assert.Equal(0, t0.n_fortifies_this_turn.value);
 		t0.TRY_makeAlliance(1);
@@ -338,6 +366,10 @@ public class MatchTests
 		Assert.False(t0.TRY_deploy(tile("Ashford"), 1));
 		t0.handleForceTradeInState(); // the best: one of each, 10 (fixed) beats 8, 4 (progressive) and 4 (geometric)
 		Assert.Equal((SBMFR_Team.turn_state_deploy, 10 + 3, 2), (t0.current_turn_state.value, t0.deployable_troops.value, t0.territory_card_IDs.Count));
+		SceneBuilder.values(t0, ("allow_fixed_trade_in", false), ("allow_progressive_trade_in", false));
+		t0.territory_card_IDs.SET_items(new[] { -1, 0, 3, 6, 1 });
+		t0.handleForceTradeInState(); // geometric alone: every set pays the same, the one without the wild is traded
+		Assert.Equal(new[] { -1, 1 }, t0.territory_card_IDs.ToArray().OrderBy(x => x));
 	}
 
 	[Fact]
