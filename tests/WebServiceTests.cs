@@ -27,7 +27,7 @@ public class WebServiceTests
 	internal static void useTheStandIn() => Environment.SetEnvironmentVariable("SBMFR_WEBSITE_ROOT_URL", root_url);
 
 	[Fact]
-	public void the_first_start_creates_an_account_the_next_keeps_it_refresh_shows_it_and_after_delete_shows_no_name_and_nothing_throws()
+	public void the_first_start_creates_one_account_the_next_keeps_it_refresh_shows_it_and_after_delete_shows_no_name_and_nothing_throws()
 	{
 		using Service service = new Service();
 		using Printed printed_all = new Printed();
@@ -38,6 +38,10 @@ public class WebServiceTests
 		{
 			Assert.True(game.until(() => File.Exists(key_path) && File.ReadAllText(key_path) != ""));
 			key = File.ReadAllText(key_path);
+			// one account on a first start: no second one overwrites its key a moment later
+			game.until(() => service.log.Count(x => x.StartsWith("POST /createUser")) > 1, 1);
+			Assert.Single(service.log, x => x.StartsWith("POST /createUser"));
+			Assert.Equal(key, File.ReadAllText(key_path));
 		}
 		string username = ask("getUsernameFromSecretKey", key);
 		Assert.Matches("^[A-Z][a-z]+[A-Z][a-z]+[0-9]+$", username);
