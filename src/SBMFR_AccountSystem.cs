@@ -145,11 +145,10 @@ public partial class SBMFR_AccountSystem : Node
         refreshUI();
     }
 
-    public void EventReceiver_OncreateUserButtonPressed()
+    public async void EventReceiver_OncreateUserButtonPressed()
     {
-        // createUser is not awaited, so refreshUI may read the old key and show the previous
-        // username.
-        createUser(create_user_username_LineEdit.Text);
+        // createUser is awaited, so refreshUI reads the new key and shows the new username.
+        await createUser(create_user_username_LineEdit.Text);
         refreshUI();
     }
 
