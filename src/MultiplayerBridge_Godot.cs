@@ -129,7 +129,7 @@ public partial class MultiplayerBridge_Godot : Node
 		// before the disconnect drops the link.
 		instance.RpcId(_id, nameof(RPC_receiveKickMessage), _reason);
 		await Task.Delay(50);
-		instance.Multiplayer.MultiplayerPeer.DisconnectPeer(_id);
+		instance.Multiplayer.MultiplayerPeer?.DisconnectPeer(_id);
 	}
 
 	#endregion
