@@ -16,19 +16,21 @@ public partial class SBMFR_ServerBrowser : Node
 	[Export] private Label refresh_in_Label;
 
 	[Export] private ObservableBool show_community_servers;
+	private int n_refreshes = 0;
 	public static SBMFR_ServerBrowser instance {get; private set;}
 	public override void _EnterTree()
 	{
 		base._EnterTree();
 		instance = this;
 		// Opening the browser refreshes the list right away instead of waiting for the timer.
-		PRIVATE_root_state.OnUpdate_true += (ObservableBool a) => {TRY_refresh();};
+		PRIVATE_root_state.OnUpdate_true += EventReceiver_OnVariableUpdate_root_state_true;
 		MultiplayerBridge_Godot.is_enabled.OnUpdate_true += EventReceiver_OnenableMultiplayerBridge_Godot;
 		PrototypingAssets.Onframe += EventReceiver_OnFrame;
 	}
 	public override void _ExitTree()
 	{
 		base._ExitTree();
+		PRIVATE_root_state.OnUpdate_true -= EventReceiver_OnVariableUpdate_root_state_true;
 		MultiplayerBridge_Godot.is_enabled.OnUpdate_true -= EventReceiver_OnenableMultiplayerBridge_Godot;
 		PrototypingAssets.Onframe -= EventReceiver_OnFrame;
 	}
@@ -49,6 +51,10 @@ public partial class SBMFR_ServerBrowser : Node
 		timeLeft /= 1000; //convert miliseconds to seconds
 		// Rounding up shows 1 rather than 0 while any part of a second remains.
 		refresh_in_Label.Text = "Refreshing In: " + Mathf.CeilToInt(timeLeft); //"Ceil to int" means "round up"
+	}
+	void EventReceiver_OnVariableUpdate_root_state_true(ObservableBool _root_state)
+	{
+		TRY_refresh();
 	}
 	void EventReceiver_OnenableMultiplayerBridge_Godot(ObservableBool _is_enabled)
 	{
@@ -86,6 +92,7 @@ public partial class SBMFR_ServerBrowser : Node
 			GlobalFunctions.destroyNode(thisUI);
 		}
 		instantiated_uis.Clear();
+		int this_refresh = ++n_refreshes;
 		using HttpClient client = new HttpClient();
 		HttpResponseMessage response = null;
 		if(show_community_servers.value)
@@ -97,6 +104,9 @@ public partial class SBMFR_ServerBrowser : Node
 			response = await client.GetAsync(SBMFR_Website.official_servers_url);
 		}
 		string receivedData = await response.Content.ReadAsStringAsync();
+		// A refresh started while this one waited has cleared the list and adds the rows itself.
+		if(this_refresh != n_refreshes)
+		{return;}
 		int shiftDownCounter = 0;
 		foreach(string thisLine in receivedData.Split('\n'))
 		{
