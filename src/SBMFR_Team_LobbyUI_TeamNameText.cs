@@ -32,8 +32,8 @@ public partial class SBMFR_Team_LobbyUI_TeamNameText : Node
     {
         foreach (var item in my_Texts)
         {
-            // The first null label stops the loop, so labels after it keep their old text.
-            if(item == null) { return; }
+            // A null label is skipped, so labels after it still get the name.
+            if(item == null) { continue; }
             // team_name is looked up again for each label, with the same player lookup every time.
             item.Text = team_name;
         }
