@@ -5,9 +5,15 @@ public partial class PrototypingAssets_QuitApplicationButton : Button
 	public override void _EnterTree()
 	{
 		base._EnterTree();
-		// Subscribed on each tree entry with no matching removal, so re-entering the tree adds
-		// another handler.
+		// Subscribed on each tree entry and removed in _ExitTree, so re-entering the tree keeps one
+		// handler.
 		Pressed += EventReceiver_OnButtonPressed;
+	}
+
+	public override void _ExitTree()
+	{
+		base._ExitTree();
+		Pressed -= EventReceiver_OnButtonPressed;
 	}
 	
 	private void EventReceiver_OnButtonPressed()

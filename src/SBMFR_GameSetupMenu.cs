@@ -16,6 +16,13 @@ public partial class SBMFR_GameSetupMenu : Node
         MultiplayerBridge_Godot.is_enabled.OnUpdate += MultiplayerBridge_GodotEventReceiver_OnVariableUpdate_is_enabled;
     }
 
+    public override void _ExitTree()
+    {
+        base._ExitTree();
+
+        MultiplayerBridge_Godot.is_enabled.OnUpdate -= MultiplayerBridge_GodotEventReceiver_OnVariableUpdate_is_enabled;
+    }
+
     public override void _Ready()
     {
         base._Ready();

@@ -12,8 +12,13 @@ public partial class SBMFR_LobbyMenu : Node
         instance = this;
         // The argument is ignored: any team-settings panel opening or closing triggers a full
         // recalculation.
-        SBMFR_Team_SettingsUI.Onopen += ( a => recalculateRootState() );
-        SBMFR_Team_SettingsUI.Onclose += ( a => recalculateRootState() );
+        SBMFR_Team_SettingsUI.Onopen += Team_SettingsUIEventReceiver_Onopen_or_close;
+        SBMFR_Team_SettingsUI.Onclose += Team_SettingsUIEventReceiver_Onopen_or_close;
+    }
+    public override void _ExitTree()
+    {
+        SBMFR_Team_SettingsUI.Onopen -= Team_SettingsUIEventReceiver_Onopen_or_close;
+        SBMFR_Team_SettingsUI.Onclose -= Team_SettingsUIEventReceiver_Onopen_or_close;
     }
     public override void _Ready()
     {
@@ -38,6 +43,10 @@ public partial class SBMFR_LobbyMenu : Node
         { disableUI(); }
         if (SBMFR_Team_SettingsUI.all_instances_enabled.Count > 0)
         { disableUI(); }
+    }
+    private void Team_SettingsUIEventReceiver_Onopen_or_close(SBMFR_Team_SettingsUI _Team_SettingsUI)
+    {
+        recalculateRootState();
     }
     private void EventReceiver_OnVariableUpdate_game_started_true(ObservableBool _game_started)
     {

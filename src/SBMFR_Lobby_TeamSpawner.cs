@@ -19,9 +19,14 @@ public partial class SBMFR_Lobby_TeamSpawner : Node
 	{
 		instance = this;
 
-		// Subscribes on every tree entry and never unsubscribes, so re-entering adds another
+		// Subscribes on every tree entry and unsubscribes in _ExitTree, so re-entering keeps one
 		// handler.
 		SBMFR_MainGameVariables.instance.n_Teams.OnUpdate += EventReceiver_OnVariableUpdate_n_Teams;
+	}
+
+	public override void _ExitTree()
+	{
+		SBMFR_MainGameVariables.instance.n_Teams.OnUpdate -= EventReceiver_OnVariableUpdate_n_Teams;
 	}
 
 	private void EventReceiver_OnVariableUpdate_n_Teams( ObservableInt _n_Teams )

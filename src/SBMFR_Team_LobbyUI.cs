@@ -26,8 +26,7 @@ public partial class SBMFR_Team_LobbyUI : Node
     }
     public override void _ExitTree ()
     {
-        // Only the menu handler is removed; the team ID handler stays attached to its
-        // ObservableInt.
+        PRIVATE_team_ID.OnUpdate -= EventReceiver_OnVariableUpdate_team_ID;
         SBMFR_LobbyMenu.instance.root_state.OnUpdate -= LobbyMenuEventReceiver_OnVariableUpdate_root_state;
     }
 

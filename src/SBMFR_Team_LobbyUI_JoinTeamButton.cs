@@ -16,15 +16,14 @@ public partial class SBMFR_Team_LobbyUI_JoinTeamButton : Node
         SBMFR_HumanPlayer.OnVariableUpdate_my_Team_ID_STATIC += EventReceiver_OnVariableUpdate_my_Team_ID;
         SBMFR_HumanPlayer.all_instances.OnUpdate += EventReceiver_OnHumanPlayerListUpdate;
         
-        // The lambda is never removed in _ExitTree, so each time the node re-enters the tree
-        // another handler is added and one press announces the team again.
-        my_Button.Pressed += () => OnJoinTeamButtonPressed?.Invoke(my_Team);
+        my_Button.Pressed += EventReceiver_OnButtonPressed;
     }
     public override void _ExitTree ()
     {
         my_Team.team_ID.OnUpdate -= EventReceiver_OnVariableUpdate_team_ID;
         SBMFR_HumanPlayer.OnVariableUpdate_my_Team_ID_STATIC -= EventReceiver_OnVariableUpdate_my_Team_ID;
         SBMFR_HumanPlayer.all_instances.OnUpdate -= EventReceiver_OnHumanPlayerListUpdate;
+        my_Button.Pressed -= EventReceiver_OnButtonPressed;
     }
     public override void _Ready()
     {
@@ -38,6 +37,10 @@ public partial class SBMFR_Team_LobbyUI_JoinTeamButton : Node
         // The button is disabled while any human player holds this team, so a held team cannot be
         // picked.
         my_Button.Disabled = player != null;
+    }
+    void EventReceiver_OnButtonPressed()
+    {
+        OnJoinTeamButtonPressed?.Invoke(my_Team);
     }
     void EventReceiver_OnHumanPlayerListUpdate()
     {
