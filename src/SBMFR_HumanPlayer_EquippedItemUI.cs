@@ -13,12 +13,13 @@ public partial class SBMFR_HumanPlayer_EquippedItemUI : Node
     private ObservableString equipped_item => my_Player.equipped_item;
     public override void _EnterTree()
     {
-        equipped_item.OnUpdate += (_)=>refreshUI();
+        equipped_item.OnUpdate += EventReceiver_OnVariableUpdate_equipped_item;
         SBMFR_HumanPlayer.OnVariableUpdate_item_target_STATIC += EventReceiver_OnVariableUpdate_item_target_STATIC;
         SBMFR_Team.OnVariableUpdate_purchased_items_STATIC += EventReceiver_OnVariableUpdate_purchased_items_STATIC;
     }
     public override void _ExitTree()
     {
+        equipped_item.OnUpdate -= EventReceiver_OnVariableUpdate_equipped_item;
         SBMFR_HumanPlayer.OnVariableUpdate_item_target_STATIC -= EventReceiver_OnVariableUpdate_item_target_STATIC;
         SBMFR_Team.OnVariableUpdate_purchased_items_STATIC -= EventReceiver_OnVariableUpdate_purchased_items_STATIC;
     }
@@ -44,6 +45,7 @@ public partial class SBMFR_HumanPlayer_EquippedItemUI : Node
     /// this player's own team.
     /// </summary>
     private void EventReceiver_OnVariableUpdate_purchased_items_STATIC(SBMFR_Team _Team) => refreshUI();
+    private void EventReceiver_OnVariableUpdate_equipped_item(ObservableString _equipped_item) => refreshUI();
     private void EventReceiver_OnVariableUpdate_item_target_STATIC(SBMFR_HumanPlayer _Player) 
     {
         if(_Player != my_Player)

@@ -69,7 +69,7 @@ public partial class SBMFR_Team_MainGameUI : Node
 		all_instances.Add(this);
 		// Rows are re-laid out whenever the team ID changes, since the vertical slot depends on
 		// it.
-		my_Team.team_ID.OnUpdate += (_team_id) => { updateElementPositions(); };
+		my_Team.team_ID.OnUpdate += EventReceiver_OnVariableUpdate_team_ID;
 		// OnVariableUpdate Events
 		SBMFR_MainGameVariables.instance.game_started.OnUpdate += EventReceiver_OnVariableUpdate_game_started;
 		SBMFR_MainGameVariables.instance.current_time.OnUpdate += EventReceiver_OnVariableUpdate_current_time;
@@ -79,6 +79,7 @@ public partial class SBMFR_Team_MainGameUI : Node
 		// Unsubscribing here stops the shared game variables from calling into a panel that has
 		// left the tree.
 		all_instances.Remove(this);
+		my_Team.team_ID.OnUpdate -= EventReceiver_OnVariableUpdate_team_ID;
 		SBMFR_MainGameVariables.instance.game_started.OnUpdate -= EventReceiver_OnVariableUpdate_game_started;
 		SBMFR_MainGameVariables.instance.current_time.OnUpdate -= EventReceiver_OnVariableUpdate_current_time;
 	}
@@ -99,6 +100,7 @@ public partial class SBMFR_Team_MainGameUI : Node
 		updateElements_timer.Timeout += () => { updateElements(); }; // (!) do NOT Debug updateElements_timer IT IS ON A TIMER!!!
 	}
 	void EventReceiver_OnVariableUpdate_game_started(ObservableBool _game_started) { PRIVATE_root_state.value = _game_started; }
+	void EventReceiver_OnVariableUpdate_team_ID(ObservableInt _team_ID) { updateElementPositions(); }
 	#endregion
 	#region ---- FUNCTIONS : Called from a Timer ----
 	private void updateElementPositions()
