@@ -62,9 +62,8 @@ public partial class SBMFR_BackgroundImage: Node{
         var level_editor_path = IO.Path.Combine(OS.GetUserDataDir(), _map_ID, "LevelEditor.png");
 
         Texture2D texture;
-        if (FileAccess.FileExists(main_game_path)){
-            texture = LoadTextureFromUserDir(main_game_path);
-
+        texture = LoadTextureFromUserDir(main_game_path);
+        if (texture != null){
             main_game_Sprite3D.Texture = texture;
 
             x_scale.value = texture.GetWidth();
@@ -75,9 +74,8 @@ public partial class SBMFR_BackgroundImage: Node{
             main_game_Sprite3D.Texture = null;
         }
 
-        if (FileAccess.FileExists(level_editor_path)){
-            texture = LoadTextureFromUserDir(level_editor_path);
-
+        texture = LoadTextureFromUserDir(level_editor_path);
+        if (texture != null){
             level_editor_Sprite3D.Texture = texture;
 
             x_scale.value = texture.GetWidth();

@@ -319,6 +319,11 @@ public class BoardTests
 		Assert.DoesNotContain("LevelEditorPicture", game.screen());
 		SBMFR_LevelEditor.instance.enable();
 		Assert.Contains("  picture LevelEditorPicture: 2x2\n", game.screen());
+		// a game picture that is no PNG shows as none, and the editor's still loads
+		File.WriteAllText(Path.Combine(Game.user_data_dir, "Preset", "MainGame.png"), "not a picture");
+		SBMFR_Map.instance.loadMap(true);
+		Assert.DoesNotContain("MainGamePicture", game.screen());
+		Assert.Contains("  picture LevelEditorPicture: 2x2\n", game.screen());
 	}
 
 	[Fact]
