@@ -96,9 +96,9 @@ public partial class SBMFR_BackgroundImage: Node{
             y_scale.value /= 10f;
         }
 
-        // Flips the vertical scale after shrinking, so the loop above only ever sees positive
-        // values.
-        y_scale.value *= -1f;
+        // Makes the vertical scale negative after shrinking, so the loop above only ever shrinks
+        // positive values, and a load with no picture keeps the last picture's orientation.
+        y_scale.value = -Mathf.Abs(y_scale.value);
 
         GlobalFunctions.print("sending over the main game texture...", this);
         // Sends an empty array rather than null when there is no picture, which the receiver
