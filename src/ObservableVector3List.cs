@@ -2,6 +2,7 @@ using Godot;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 public partial class ObservableVector3List : Node, IList<Vector3>
@@ -100,13 +101,14 @@ public partial class ObservableVector3List : Node, IList<Vector3>
 
 	public void importFromString(string _string)
 	{
-		// Entries are parsed with float.Parse under the current culture, and any non-numeric entry
-		// throws. Empty entries, as from ",," or a trailing comma, are dropped before parsing.
+		// Entries are parsed with float.Parse under the invariant culture, as exportToString writes
+		// them, and any non-numeric entry throws. Empty entries, as from ",," or a trailing comma,
+		// are dropped before parsing.
 		var new_float_arr = new float[] { };
 		new_float_arr =
 				_string.
 				Split(',', StringSplitOptions.RemoveEmptyEntries).
-				Select(x => { return float.Parse(x); })
+				Select(x => { return float.Parse(x, CultureInfo.InvariantCulture); })
 				.ToArray();
 
 		var new_List = new List<Vector3>();
@@ -135,6 +137,7 @@ public partial class ObservableVector3List : Node, IList<Vector3>
 			if (returned_string.Length == 0)
 			{
 				returned_string = String.Format(
+					CultureInfo.InvariantCulture,
 					"{0},{1},{2}",
 					item.X,
 					item.Y,
@@ -144,6 +147,7 @@ public partial class ObservableVector3List : Node, IList<Vector3>
 			else
 			{
 				returned_string += String.Format(
+					CultureInfo.InvariantCulture,
 					",{0},{1},{2}",
 					item.X,
 					item.Y,

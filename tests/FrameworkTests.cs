@@ -1,5 +1,6 @@
 using Godot;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -28,6 +29,28 @@ public class FrameworkTests
 		{
 			PrototypingAssets.current_language_index.value = 0;
 		}
+	}
+
+	[Fact]
+	public void a_saved_list_of_points_is_restored_on_a_comma_decimal_locale()
+	{
+		using Game game = new Game();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			ObservableVector3List points()
+			{
+				ObservableVector3List list = SceneBuilder.fill(new ObservableVector3List());
+				SceneBuilder.set(list, "player_prefs_string", "points");
+				SceneBuilder.set(list, "write_player_prefs", true);
+				game.main.AddChild(list);
+				return list;
+			}
+			points().SET_items(new[] { new Vector3(0.5f, 1, -2.25f) });
+			Assert.Equal(new[] { new Vector3(0.5f, 1, -2.25f) }, points());
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Fact]
