@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Godot;
 using static GlobalFunctions;
 
@@ -124,9 +125,9 @@ public partial class SBMFR_Bonus : Node
             foreach(string boarderpointsSplitedString_i in boarderpointsSplitedString)
             {
                 float temp;
-                // A number that fails to parse becomes 0, so the point count per border stays the
-                // same.
-                bool result = float.TryParse(boarderpointsSplitedString_i, out temp);
+                // Numbers are read with a dot decimal, as addBorder writes them. A number that fails
+                // to parse becomes 0, so the point count per border stays the same.
+                bool result = float.TryParse(boarderpointsSplitedString_i, NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
                 if(result)
                 {
                     boarderpointsSplited.Add(temp);
@@ -147,11 +148,11 @@ public partial class SBMFR_Bonus : Node
                 // writes.
                 if(boarder_new == "")
                 {
-                    boarder_new = point.X.ToString() + "," + point.Y.ToString() + "," + point.Z.ToString();
+                    boarder_new = point.X.ToString(CultureInfo.InvariantCulture) + "," + point.Y.ToString(CultureInfo.InvariantCulture) + "," + point.Z.ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    boarder_new = boarder_new + "," + point.X.ToString() + "," + point.Y.ToString() + "," + point.Z.ToString();
+                    boarder_new = boarder_new + "," + point.X.ToString(CultureInfo.InvariantCulture) + "," + point.Y.ToString(CultureInfo.InvariantCulture) + "," + point.Z.ToString(CultureInfo.InvariantCulture);
                 }
                     
             }
@@ -214,11 +215,11 @@ public partial class SBMFR_Bonus : Node
         {
             if(i==0)
             {
-                _positions_string = _positions_string+ _positions[i].X.ToString() + "," + _positions[i].Y.ToString() + "," + _positions[i].Z.ToString();
+                _positions_string = _positions_string+ _positions[i].X.ToString(CultureInfo.InvariantCulture) + "," + _positions[i].Y.ToString(CultureInfo.InvariantCulture) + "," + _positions[i].Z.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
-                _positions_string = _positions_string+ "," + _positions[i].X.ToString() + "," + _positions[i].Y.ToString() + "," + _positions[i].Z.ToString();
+                _positions_string = _positions_string+ "," + _positions[i].X.ToString(CultureInfo.InvariantCulture) + "," + _positions[i].Y.ToString(CultureInfo.InvariantCulture) + "," + _positions[i].Z.ToString(CultureInfo.InvariantCulture);
             }
             
         }

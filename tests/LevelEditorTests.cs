@@ -172,6 +172,17 @@ public class LevelEditorTests
 		Assert.Empty(handles);
 		run(game, "press ResetBorders");
 		Assert.Equal("", west.borders_string.value);
+		// on a comma-decimal locale the numbers keep their dot, as the borders are read
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			place(game, (0.5f, 0), (1, 0));
+			Assert.Equal("0.5,0,0,1,0,0", west.borders_string.value);
+			west.shiftVisuals(new Vector3(1, 0, 0.25f));
+			Assert.Equal("1.5,0,0.25,2,0,0.25", west.borders_string.value);
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 
 		run(game, "press selectNextBonus");
 		Assert.Same(east, SBMFR_LevelEditor_BonusMode.instance.selected_bonus);
