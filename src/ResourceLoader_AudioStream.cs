@@ -62,6 +62,14 @@ public partial class ResourceLoader_AudioStream : Node
 				}
 			}
 			
+			foreach(AudioStreamPlayer3D item in my_AudioStreamPlayer3Ds)
+			{
+				if (item != null)
+				{
+					item.Stream = loaded_AudioStream;
+				}
+			}
+			
 			if (debugging)
 			{
 				GlobalFunctions.print("Loaded audio stream from: " + path, this);

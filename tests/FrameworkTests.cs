@@ -84,6 +84,14 @@ public class FrameworkTests
 		game.main.GetNode<Button>("HUD/Quit").EmitSignalPressed();
 		Assert.True(player.Playing);
 		Assert.True(game.tree.QuitRequested);
+
+		// a sound's 3D players get it too
+		ResourceLoader_AudioStream sound = new ResourceLoader_AudioStream();
+		AudioStreamPlayer3D player_3d = new AudioStreamPlayer3D();
+		SceneBuilder.set(sound, "path", "res://Audio/deploy.wav");
+		SceneBuilder.get<Godot.Collections.Array<AudioStreamPlayer3D>>(sound, "my_AudioStreamPlayer3Ds").Add(player_3d);
+		game.main.AddChild(sound);
+		Assert.Same(sound.loaded_AudioStream, player_3d.Stream);
 	}
 
 	[Fact]
