@@ -110,13 +110,8 @@ public partial class PrototypingAssets_LineRenderer : Node
             Vector3 end = positions[i + 1];
             
             // Two equal consecutive points give a zero direction, so the side falls back to world
-            // right and the box collapses to a flat quad.
+            // right, the up offset is zero and the box collapses to a line.
             Vector3 dir = (end - start).Normalized();
-            
-            // The vertical offset always follows world up and never tilts with the segment. A
-            // segment along the Y axis therefore gets a box whose top and bottom faces lie along
-            // the segment.
-            Vector3 up = Vector3.Up * halfWidth;
             
             // Crossing the segment direction with world up gives the sideways offset. For a
             // vertical segment the cross product is near zero, so world right is used instead.
@@ -125,6 +120,10 @@ public partial class PrototypingAssets_LineRenderer : Node
                 side = Vector3.Right;
             
             side = side.Normalized() * halfWidth;
+            
+            // The vertical offset is square to both the side and the segment: world up for a flat
+            // segment, tilting with a steep one, so a vertical segment keeps its depth too.
+            Vector3 up = side.Cross(dir).Normalized() * halfWidth;
             
             // Building the 8 corners of the width of the line (Properly!)
             
