@@ -76,6 +76,23 @@ public partial class ObservableString_UIManager : Node
             // Unsubscribes so a removed manager is not refreshed by a string that outlives it.
             my_ObservableString.OnUpdate -= EventReceiver_OnUpdate;
         }
+
+        // The controls are linked up again on the next entry, so each submit sets the value once.
+        foreach (LineEdit this_LineEdit in my_LineEdits)
+        {
+            if (this_LineEdit != null)
+            {
+                this_LineEdit.TextSubmitted -= updateFromLineEdit;
+            }
+        }
+
+        foreach (OptionButton this_OptionButton in my_OptionButtons)
+        {
+            if (this_OptionButton != null)
+            {
+                this_OptionButton.ItemSelected -= updateFromOptionButton;
+            }
+        }
     }
 
     public override void _Ready()
