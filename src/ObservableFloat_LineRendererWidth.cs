@@ -46,6 +46,8 @@ public partial class ObservableFloat_LineRendererWidth : Node
 
 	private void updateLineRenderers()
 	{
+		// Without a float (the enter method logged it) there is no width to give.
+		if (my_ObservableFloat == null) return;
 		float value = this.my_ObservableFloat.value;
 		foreach (PrototypingAssets_LineRenderer r in my_LineRenderers)
 		{
