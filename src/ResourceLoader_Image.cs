@@ -45,9 +45,10 @@ public partial class ResourceLoader_Image : Node
 		// control.
 		loaded_texture = GD.Load<Texture2D>(path);
 		
-		// Null entries in these arrays are not skipped and would throw.
+		// Null entries in these arrays, as an empty slot, are skipped.
 		foreach (var Item in my_TextureButtons)
 		{
+			if (Item == null) continue;
 			// Scale plus ignoring texture size lets the image stretch to the control's layout size
 			// instead of forcing its own.
 			Item.StretchMode = TextureButton.StretchModeEnum.Scale;
@@ -57,6 +58,7 @@ public partial class ResourceLoader_Image : Node
 		
 		foreach (var Item in my_TextureRects)
 		{
+			if (Item == null) continue;
 			Item.StretchMode = TextureRect.StretchModeEnum.Scale;
 			Item.ExpandMode = TextureRect.ExpandModeEnum.IgnoreSize;
 			Item.Texture = loaded_texture;
