@@ -57,13 +57,14 @@ public partial class SBMFR_LevelEditor_BonusMode : Node
         PRIVATE_enable_behaviour.OnUpdate_true += delegate { just_enabled_behaviour = true; SBMFR_LevelEditor.instance.invokeEvent_OnswitchModes(); };
         // Leaving the mode clears the selection, which also hides that bonus's editor UI.
         PRIVATE_enable_behaviour.OnUpdate_false += delegate { selected_bonus = null; };
-        SBMFR_LevelEditor.Ondisable += delegate { PRIVATE_enable_behaviour.value = false; };
+        SBMFR_LevelEditor.Ondisable += EventReceiver_Ondisable;
         SBMFR_LevelEditor.OnswitchModes += EventReceiver_OnswitchModes;
         SBMFR_Bonus.OnselfDestructFromLevelEditorUI += BonusEventReceiver_OnselfDestruct;
         PrototypingAssets.Onframe += EventReceiver_Onframe;
     }
     public override void _ExitTree()
     {
+        SBMFR_LevelEditor.Ondisable -= EventReceiver_Ondisable;
         SBMFR_LevelEditor.OnswitchModes -= EventReceiver_OnswitchModes;
         SBMFR_Bonus.OnselfDestructFromLevelEditorUI -= BonusEventReceiver_OnselfDestruct;
         PrototypingAssets.Onframe -= EventReceiver_Onframe;
@@ -79,6 +80,10 @@ public partial class SBMFR_LevelEditor_BonusMode : Node
             just_enabled_behaviour = false;
             return;
         }
+        PRIVATE_enable_behaviour.value = false;
+    }
+    private void EventReceiver_Ondisable()
+    {
         PRIVATE_enable_behaviour.value = false;
     }
     private void EventReceiver_OnVariableUpdate_enable_behaviour_true(ObservableBool _enable_behaviour)
