@@ -62,9 +62,8 @@ public partial class SBMFR_BackgroundImage: Node{
         var level_editor_path = IO.Path.Combine(OS.GetUserDataDir(), _map_ID, "LevelEditor.png");
 
         Texture2D texture;
-        if (FileAccess.FileExists(main_game_path)){
-            texture = LoadTextureFromUserDir(main_game_path);
-
+        texture = LoadTextureFromUserDir(main_game_path);
+        if (texture != null){
             main_game_Sprite3D.Texture = texture;
 
             x_scale.value = texture.GetWidth();
@@ -75,9 +74,8 @@ public partial class SBMFR_BackgroundImage: Node{
             main_game_Sprite3D.Texture = null;
         }
 
-        if (FileAccess.FileExists(level_editor_path)){
-            texture = LoadTextureFromUserDir(level_editor_path);
-
+        texture = LoadTextureFromUserDir(level_editor_path);
+        if (texture != null){
             level_editor_Sprite3D.Texture = texture;
 
             x_scale.value = texture.GetWidth();
@@ -98,9 +96,9 @@ public partial class SBMFR_BackgroundImage: Node{
             y_scale.value /= 10f;
         }
 
-        // Flips the vertical scale after shrinking, so the loop above only ever sees positive
-        // values.
-        y_scale.value *= -1f;
+        // Makes the vertical scale negative after shrinking, so the loop above only ever shrinks
+        // positive values, and a load with no picture keeps the last picture's orientation.
+        y_scale.value = -Mathf.Abs(y_scale.value);
 
         GlobalFunctions.print("sending over the main game texture...", this);
         // Sends an empty array rather than null when there is no picture, which the receiver
