@@ -1,7 +1,6 @@
 using Godot;
 using System;
 using Godot.Collections;
-using System.IO;
 
 public partial class SBMFR : Node
 {

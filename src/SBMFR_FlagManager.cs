@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 #if TOOLS
-using System.Runtime.CompilerServices;
 #endif
 
 #pragma warning disable CS0169

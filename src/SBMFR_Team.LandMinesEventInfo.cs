@@ -1,9 +1,4 @@
 using Godot;
-using System.Web;
-using System.Collections.Concurrent;
-using System.Runtime.CompilerServices;
-using System.Net.Http;
-using System.Text.Json;
 
 public partial class SBMFR_Team : Node
 {
