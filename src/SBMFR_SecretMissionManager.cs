@@ -47,9 +47,9 @@ public partial class SBMFR_SecretMissionManager : Node
 		if(SBMFR_Bonus.all_instances.Count >= 2)
 		{
 			//NOTE: More "if" statements should be added if more secret missions are made (the inclusive maximum value must go up)
-			((SBMFR_Team)_Team).secret_mission_ID.value = GlobalFunctions.randomInt(0, n_secret_missions);
+			_Team.secret_mission_ID.value = GlobalFunctions.randomInt(0, n_secret_missions);
 
-			if(((SBMFR_Team)_Team).secret_mission_ID.value == 0)
+			if(_Team.secret_mission_ID.value == 0)
 			{
 				SBMFR_Bonus firstRandom = GlobalFunctions.GetRandomItem(SBMFR_Bonus.all_instances.ToList());
 				// Excluding the first pick guarantees two different bonuses, which is why at least
@@ -59,30 +59,30 @@ public partial class SBMFR_SecretMissionManager : Node
 				// after assignment changes which bonuses count.
 				int indexOfFirstRandom = SBMFR_Bonus.all_instances.IndexOf(firstRandom);
 				int indexOfSecondRandom = SBMFR_Bonus.all_instances.IndexOf(secondRandom);
-				((SBMFR_Team)_Team).secret_mission_0_data_string.value = indexOfFirstRandom.ToString() + "," + indexOfSecondRandom.ToString();
+				_Team.secret_mission_0_data_string.value = indexOfFirstRandom.ToString() + "," + indexOfSecondRandom.ToString();
 			}
 		}
 		else
 		{
 			//NOTE: More "if" statements should be added if more secret missions are made (the inclusive maximum value must go up)
-			((SBMFR_Team)_Team).secret_mission_ID.value = GlobalFunctions.randomInt(1, n_secret_missions);
+			_Team.secret_mission_ID.value = GlobalFunctions.randomInt(1, n_secret_missions);
 		}
 	}
 	public bool hasCompletedSecretMission(SBMFR_Team _Team)
 	{
 		//if there is no secret mission
-		if(((SBMFR_Team)_Team).secret_mission_ID.value == -1)
+		if(_Team.secret_mission_ID.value == -1)
 		{
 			return false;
 		}
-		else if(((SBMFR_Team)_Team).secret_mission_ID.value == 0)
+		else if(_Team.secret_mission_ID.value == 0)
 		{
 			// Each stored index must still be valid in all_instances, otherwise the lookup below
 			// throws.
-			int[] task_indexes = ((SBMFR_Team)_Team).secret_mission_0_data_string.value.Split(",").Select(x => int.Parse(x)).ToArray();
+			int[] task_indexes = _Team.secret_mission_0_data_string.value.Split(",").Select(x => int.Parse(x)).ToArray();
 			foreach(int thisIndex in task_indexes)
 			{
-				if(!((SBMFR_Team)_Team).hasBonus(SBMFR_Bonus.all_instances[thisIndex]))
+				if(!_Team.hasBonus(SBMFR_Bonus.all_instances[thisIndex]))
 				{
 					return false;
 				}

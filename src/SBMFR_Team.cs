@@ -490,7 +490,7 @@ public partial class SBMFR_Team : Node
 		float _r = (float)PRIVATE_geometric_trade_r;
 
 		//formula for geometric rate
-		return Mathf.RoundToInt((float)_a * Mathf.Pow((float)_r, _n));
+		return Mathf.RoundToInt(_a * Mathf.Pow(_r, _n));
 	}
 	/// <summary>
 	/// Uses the comma-separated start list, then adds the increment for each trade beyond it.
