@@ -133,7 +133,7 @@ public partial class SBMFR_Team : Node
 		EventInfo_OndetonateLandMines _EventInfo = new();
 		_EventInfo.Team = this;
 		_EventInfo.Tile = _Tile;
-		_EventInfo.n = n_landmines;
+		_EventInfo.n_landmines = n_landmines;
 		SBMFR_Team.OndetonateLandMines?.Invoke(_EventInfo);
 	}
 	public int drawTerritoryCard()

@@ -10,8 +10,8 @@ public partial class SBMFR_Team : Node
 		public SBMFR_Team Team;
 		public SBMFR_Tile Tile;
 		/// <summary>
-		/// Count of mines involved; the name stands as given.
+		/// Count of mines involved.
 		/// </summary>
-		public int n;
+		public int n_landmines;
 	}
 }
