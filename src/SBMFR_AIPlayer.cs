@@ -22,11 +22,11 @@ public partial class SBMFR_AIPlayer : Node {
 		if( n_attacks_this_turn.value >= max_attacks_per_turn.value ){ my_Team.TRY_enterFortifyState(); return; }
 		// A neutral team never attacks: it moves on to fortify at once.
 		if( PRIVATE_ai_type.value == ai_type_neutral ){ my_Team.TRY_enterFortifyState(); return; }
-		List<SBMFR_Tile> T0 = my_Team.my_Tiles;
-		List<SBMFR_Tile> T1 = new List<SBMFR_Tile>();
-		foreach( SBMFR_Tile T2 in T0 ){ if( my_Team.GET_attackCandidates( T2, false ).Count > 0 ){ T1.Add( T2 ); } }
-		if( T1.Count <= 0 ){ my_Team.TRY_enterFortifyState(); return; }
-		SBMFR_Tile start_Tile = GlobalFunctions.GetRandomItem<SBMFR_Tile>( T1 );
+		List<SBMFR_Tile> my_Tiles = my_Team.my_Tiles;
+		List<SBMFR_Tile> start_candidates = new List<SBMFR_Tile>();
+		foreach( SBMFR_Tile Tile in my_Tiles ){ if( my_Team.GET_attackCandidates( Tile, false ).Count > 0 ){ start_candidates.Add( Tile ); } }
+		if( start_candidates.Count <= 0 ){ my_Team.TRY_enterFortifyState(); return; }
+		SBMFR_Tile start_Tile = GlobalFunctions.GetRandomItem<SBMFR_Tile>( start_candidates );
 		SBMFR_Tile end_Tile = GlobalFunctions.GetRandomItem<SBMFR_Tile>( my_Team.GET_attackCandidates( start_Tile, false ) );
 		// Sends all but one troop, leaving one behind on the starting tile.
 		my_Team.TRY_attack( start_Tile, end_Tile, (int)start_Tile.n_troops - 1, SBMFR_Team.attack_method_true_random );
@@ -53,10 +53,10 @@ public partial class SBMFR_AIPlayer : Node {
 		Dictionary<SBMFR_Tile, int> targets = new Dictionary<SBMFR_Tile, int>();
 		// Deploy candidates that can attack get every troop; only when none can does the spread
 		// fall back to all candidates.
-		List<SBMFR_Tile> longs = deploy_candidates.Where( x => my_Team.GET_attackCandidates( x, true ).Count > 0 ).ToList();
+		List<SBMFR_Tile> attacking_candidates = deploy_candidates.Where( x => my_Team.GET_attackCandidates( x, true ).Count > 0 ).ToList();
 		for( int n1 = 0; n1 < my_Team.deployable_troops.value; n1++ ){
 			SBMFR_Tile Tile;
-			if( longs.Count > 0 ){ Tile = GlobalFunctions.GetRandomItem<SBMFR_Tile>( longs ); }
+			if( attacking_candidates.Count > 0 ){ Tile = GlobalFunctions.GetRandomItem<SBMFR_Tile>( attacking_candidates ); }
 			else { Tile = GlobalFunctions.GetRandomItem<SBMFR_Tile>( deploy_candidates ); }
 			// Troops are tallied per tile first so each tile gets one deploy call, e.g. 5 troops
 			// over two tiles might become 3 and 2.
@@ -94,12 +94,12 @@ public partial class SBMFR_AIPlayer : Node {
 	public override void _EnterTree(){
 		// A repeating one-second timer drives the whole AI, so it makes at most one move per
 		// second.
-		Timer T0 = new Timer();
-		T0.WaitTime = 1.00;
-		T0.Autostart = true;
-		T0.OneShot = false;
-		AddChild( T0 );
-		T0.Timeout += () => {
+		Timer timer = new Timer();
+		timer.WaitTime = 1.00;
+		timer.Autostart = true;
+		timer.OneShot = false;
+		AddChild( timer );
+		timer.Timeout += () => {
 			doLogic();
 			return;
 		};
