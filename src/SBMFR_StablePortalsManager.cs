@@ -61,10 +61,10 @@ public partial class SBMFR_StablePortalsManager : Node
 		{
 			// The candidate list is rebuilt every cycle, so a tile that just got a portal can't be
 			// picked again. When no free tile is left, the remaining cycles do nothing.
-			var	short_candidates	=	stable_portal_candidates;
+			var	candidates	=	stable_portal_candidates;
 
-			if (short_candidates.Count > 0){
-				var	chosen_tile	=	GlobalFunctions.GetRandomItem(short_candidates);
+			if (candidates.Count > 0){
+				var	chosen_tile	=	GlobalFunctions.GetRandomItem(candidates);
 
 				addStablePortal(chosen_tile);
 			}

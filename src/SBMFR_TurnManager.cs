@@ -51,7 +51,7 @@ public partial class SBMFR_TurnManager : Node
 		// Turn order goes by team_ID upward; after the highest ID, play returns to team 0. This
 		// assumes IDs run 0..max with no gaps.
 		int max_Team_ID = SBMFR_Team.all_instances.Max(x => x.team_ID.value);
-		int new_Team_value = 0;
+		int next_Team_ID = 0;
 		if(_Team.team_ID.value == max_Team_ID)
 		{
 
@@ -68,7 +68,7 @@ public partial class SBMFR_TurnManager : Node
 		}
 		else
 		{
-			new_Team_value = _Team.team_ID.value + 1;
+			next_Team_ID = _Team.team_ID.value + 1;
 		}
 		
 		// During replay no win check runs and no next turn is started.
@@ -78,7 +78,7 @@ public partial class SBMFR_TurnManager : Node
 			if(SBMFR_MainGame.instance.endGameCheck()) return;
 
 		
-			SBMFR_Team.GET_Team(new_Team_value).startTurn();
+			SBMFR_Team.GET_Team(next_Team_ID).startTurn();
 		}
 	}
 }
