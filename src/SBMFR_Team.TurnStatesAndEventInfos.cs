@@ -71,14 +71,14 @@ public partial class SBMFR_Team : Node
 			// Fields are read back by position, so the order here must match exportToString
 			// exactly. Input without a ':' throws IndexOutOfRangeException, as does a record with
 			// fewer than seven comma-separated values; a non-integer value throws FormatException.
-			string _dub = str.Split(":")[1];
-			attack_start_ID = int.Parse(_dub.Split(",")[0]);
-			attack_target_ID = int.Parse(_dub.Split(",")[1]);
-			n_troops = int.Parse(_dub.Split(",")[2]);
-			initial_n_troops_start = int.Parse(_dub.Split(",")[3]);
-			initial_n_troops_target = int.Parse(_dub.Split(",")[4]);
-			final_n_troops_start = int.Parse(_dub.Split(",")[5]);
-			final_n_troops_target = int.Parse(_dub.Split(",")[6]);
+			string info = str.Split(":")[1];
+			attack_start_ID = int.Parse(info.Split(",")[0]);
+			attack_target_ID = int.Parse(info.Split(",")[1]);
+			n_troops = int.Parse(info.Split(",")[2]);
+			initial_n_troops_start = int.Parse(info.Split(",")[3]);
+			initial_n_troops_target = int.Parse(info.Split(",")[4]);
+			final_n_troops_start = int.Parse(info.Split(",")[5]);
+			final_n_troops_target = int.Parse(info.Split(",")[6]);
 		}
 		#endregion
 	}
@@ -114,14 +114,14 @@ public partial class SBMFR_Team : Node
 		{
 			// Reads fields in export order, which is Team_ID, capture_start_ID, Tile_ID. That is
 			// not the declaration order, so keep both methods in step when adding fields.
-			string _dub = _string.Split(":")[1];
-			Team_ID = int.Parse(_dub.Split(",")[0]);
-			capture_start_ID = int.Parse(_dub.Split(",")[1]);
-			Tile_ID = int.Parse(_dub.Split(",")[2]);
-			n_troops = int.Parse(_dub.Split(",")[3]);
+			string info = _string.Split(":")[1];
+			Team_ID = int.Parse(info.Split(",")[0]);
+			capture_start_ID = int.Parse(info.Split(",")[1]);
+			Tile_ID = int.Parse(info.Split(",")[2]);
+			n_troops = int.Parse(info.Split(",")[3]);
 			// bool.Parse accepts the "True"/"False" text that interpolating a bool produces in
 			// exportToString, and throws on anything else.
-			move_warlord = bool.Parse(_dub.Split(",")[4]);
+			move_warlord = bool.Parse(info.Split(",")[4]);
 		}
 		#endregion
 	}
@@ -150,10 +150,10 @@ public partial class SBMFR_Team : Node
 		}
 		public void importFromString(string _string)
 		{
-			string _dub = _string.Split(":")[1];
-			team_ID = int.Parse(_dub.Split(",")[0]);
-			tile_ID = int.Parse(_dub.Split(",")[1]);
-			n_troops = int.Parse(_dub.Split(",")[2]);
+			string info = _string.Split(":")[1];
+			team_ID = int.Parse(info.Split(",")[0]);
+			tile_ID = int.Parse(info.Split(",")[1]);
+			n_troops = int.Parse(info.Split(",")[2]);
 		}
 		#endregion
 	}
@@ -177,8 +177,8 @@ public partial class SBMFR_Team : Node
 		// EXPORT AND IMPORT FUNCTIONALITY
 		public string exportToString()
 		{
-			// This record has no matching import in this struct, so the field order here is the
-			// only definition of the format.
+			// The matching import is in the other part of this partial struct, and it reads the
+			// fields back in this order.
 			return $"FortifyEvent:{fortify_start_ID},{fortify_target_ID},{n_troops},{move_warlord}";
 		}
 		#endregion
