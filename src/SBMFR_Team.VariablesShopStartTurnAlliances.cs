@@ -542,24 +542,24 @@ public partial class SBMFR_Team : Node
 		// counts only while it is in the tree.
 		all_instances.Add(this);
 
-		deployable_troops.OnUpdate += (AA) =>
+		deployable_troops.OnUpdate += (_) =>
 		{
 			SBMFR_Team.OnVariableUpdate_deployable_troops_STATIC?.Invoke(this);
 		};
-		current_turn_state.OnUpdate += (AA) =>
+		current_turn_state.OnUpdate += (_) =>
 		{
 			SBMFR_Team.OnVariableUpdate_current_turn_state_STATIC?.Invoke(this);
 		};
 		territory_card_IDs.OnUpdate += EventReceiver_OnVariableUpdate_territory_card_IDs;
-		purchased_items.OnUpdate += (AA) =>
+		purchased_items.OnUpdate += (_) =>
 		{
 			SBMFR_Team.OnVariableUpdate_purchased_items_STATIC?.Invoke(this);
 		};
-		alliance_string.OnUpdate += (AA) =>
+		alliance_string.OnUpdate += (_) =>
 		{
 			SBMFR_Team.OnVariableUpdate_alliance_string_STATIC?.Invoke(this);
 		};
-        purchased_technologies.OnUpdate += (AA) =>
+        purchased_technologies.OnUpdate += (_) =>
 		{
             SBMFR_Team.OnVariableUpdate_purchased_technologies_STATIC?.Invoke(this);
         };
@@ -650,7 +650,7 @@ public partial class SBMFR_Team : Node
 			TRY_tradeGeometric(best_Cards);
 		}
 	}
-	private void EventReceiver_OnVariableUpdate_territory_card_IDs(ObservableIntList x)
+	private void EventReceiver_OnVariableUpdate_territory_card_IDs(ObservableIntList _territory_card_IDs)
 	{
         // During replay playback the turn state comes from the recording. Changing it here would
         // send the replay off its recorded course.
@@ -730,8 +730,8 @@ public partial class SBMFR_Team : Node
 
 	public int GET_shopPrice(string _item_type)
 	{
-		SBMFR_ItemData item_type = SBMFR.instance.GET_ItemData(_item_type);
-		if (item_type == null)
+		SBMFR_ItemData item_data = SBMFR.instance.GET_ItemData(_item_type);
+		if (item_data == null)
 		{
 			if (debugging)
 			{
@@ -740,7 +740,7 @@ public partial class SBMFR_Team : Node
 			// int.MaxValue as the price makes any credit check fail for unknown items.
 			return int.MaxValue;
 		}
-		int shop_index = SBMFR.instance.all_ItemData.IndexOf(item_type);
+		int shop_index = SBMFR.instance.all_ItemData.IndexOf(item_data);
 		// Prices in shop_prices_string are ordered by the position in all_ItemData. The string
 		// must have at least as many entries as all_ItemData, or the index goes out of range.
 		return shop_prices_string.value.Split(",").Select(x => int.Parse(x)).ToArray()[shop_index];

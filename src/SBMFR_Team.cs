@@ -179,17 +179,17 @@ public partial class SBMFR_Team : Node
 		{
 			_in.defender_dice_weights =_target.my_Team.dice_weights;
 		}
-		SBMFR_BattleSimulator.BattleSimulatorOutput _bo = SBMFR_BattleSimulator.doBattle(_in);
+		SBMFR_BattleSimulator.BattleSimulatorOutput _out = SBMFR_BattleSimulator.doBattle(_in);
 
 
 		//apply the results
-		int _start_troops_lost = _n_troops - _bo.remaining_attackers;
+		int _start_troops_lost = _n_troops - _out.remaining_attackers;
 		// Attacker loss is taken from the whole tile, not from the committed troops. Example: a
 		// tile with 10 troops attacks with 4 and 3 survive, so 1 is lost and the tile keeps 9,
 		// whereas remaining_attackers alone would give 3.
-		int _start_final_troops = _from.n_troops - _start_troops_lost;//note that this is different from _bo.remaining_attackers. this is because _n_troops can be different from _from.n_troops. ex: overattack
+		int _start_final_troops = _from.n_troops - _start_troops_lost;//note that this is different from _out.remaining_attackers. this is because _n_troops can be different from _from.n_troops. ex: overattack
 		_from.n_troops.value = _start_final_troops;
-		_target.n_troops.value = _bo.remaining_defenders;
+		_target.n_troops.value = _out.remaining_defenders;
 
 		//create the event object.
 		EventInfo_Onattack _attackEvent = new EventInfo_Onattack();
@@ -228,7 +228,7 @@ public partial class SBMFR_Team : Node
 
 		//placing up here so that the code above is able to check the n_troops of the previous owner of the tile (such as to catch nukes that send unit count to zero etc)
 		//capture if you won
-		if(_bo.remaining_defenders <= 0)
+		if(_out.remaining_defenders <= 0)
 		{
 			//TAKE A RANDOM TROOP FROM THE PREVIOUS OWNER FOR EVERY PROPAGANDA THAT THE CAPTURING PLAYER HAS IF THEY DON'T HAVE NATIONAL UNITY
 			//this bonus is logged into the SBMFR_BattleLog
