@@ -70,7 +70,7 @@ public partial class SBMFR_ChatSystem: Node {
         //now do the emote message buttons
         for (int i = 0; i < 16; i ++) {
             int row = i%8;
-            int col = (int)(i/8);
+            int col = i/8;
 
             // Each emote page holds 16 pictures in two rows of 8; page 1, slot 9 gives index 25,
             // placed at column 1, row 1, which is offset (30,30).
@@ -85,10 +85,10 @@ public partial class SBMFR_ChatSystem: Node {
                 var new_button_component = GlobalFunctions.GetComponent<TextureButton>(new_button);
 
                 //set the texture corresponding the message
-                ((TextureButton)new_button_component).TextureNormal = emote_messages[sprite_index];
+                new_button_component.TextureNormal = emote_messages[sprite_index];
 
                 //set on action to flip a flag in here
-                ((TextureButton)new_button_component).Pressed += () => EventReceiver_OnpressEmoteMessageButton(sprite_index);
+                new_button_component.Pressed += () => EventReceiver_OnpressEmoteMessageButton(sprite_index);
 
                 //set the button position according to the start point! :D                
                 ((Control)new_button).Position = emote_message_start_point + new Vector2(30*row, 30*col);
@@ -111,11 +111,11 @@ public partial class SBMFR_ChatSystem: Node {
 
                 //set the text on the button according to the message                
                 var new_button_component = GlobalFunctions.GetComponent<Godot.Button>(new_button);
-                ((Godot.Button)new_button_component).Text = text_messages[message_index];
-                ((Godot.Button)new_button_component).Pressed += () =>  EventReceiver_OnpressTextMessageButton(message_index);
+                new_button_component.Text = text_messages[message_index];
+                new_button_component.Pressed += () =>  EventReceiver_OnpressTextMessageButton(message_index);
 
                 //set the button position according to the start point :D
-                ((Control)new_button_component).Position = text_message_start_point + new Vector2(0,35*i);
+                new_button_component.Position = text_message_start_point + new Vector2(0,35*i);
 
                 //finally, add it to the instantiated list :D
                 instantiated_button_GameObjects.Add(new_button);
