@@ -101,21 +101,21 @@ public partial class SBMFR_BattleLogUI : Node
 		{
 			foreach (string _text in server_log)
 			{
-				Label instantiated_text = instantiatedText(_text);
+				instantiatedText(_text);
 			}
 		}
 		else if (human_mode)
 		{
 			foreach (string _text in human_log)
 			{
-				Label instantiated_text = instantiatedText(_text);
+				instantiatedText(_text);
 			}
 		}
 		else if (debug_mode)
 		{
 			foreach (string _text in debug_log)
 			{
-				Label instantiated_text = instantiatedText(_text);
+				instantiatedText(_text);
 			}
 		}
 
@@ -130,7 +130,7 @@ public partial class SBMFR_BattleLogUI : Node
 			bool visible = true;
 			// The shift is added to the index, so a negative shift scrolls older lines off the
 			// top; only results from 0 to 11 are shown, giving twelve rows at most.
-			int shifted_count = i + (int)PRIVATE_log_shift.value;
+			int shifted_count = i + PRIVATE_log_shift.value;
 			if (shifted_count < 0)
 			{
 				visible = false;
@@ -148,8 +148,8 @@ public partial class SBMFR_BattleLogUI : Node
 		{
 			// Matches the visibility window: row 0 sits at y=60, and with shift -2 the third line
 			// (i=2) lands at y=60, the first two above it and hidden.
-			float num = 60 + 30 * (i + PRIVATE_log_shift);
-			Vector2 pos = new(0, num);
+			float y = 60 + 30 * (i + PRIVATE_log_shift);
+			Vector2 pos = new(0, y);
 			instantiated_Texts[i].Position = pos;
 		}
 		return;
