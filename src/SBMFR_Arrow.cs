@@ -28,7 +28,7 @@ public partial class SBMFR_Arrow : Node3D {
 		LookAt( end_Tile.ui_position );
 		// Speed covers the full start-to-end distance in exactly the lifetime, e.g. 10 units over
 		// 2 seconds gives 5 units per second.
-		PRIVATE_movement_speed = (float)( start_Tile.ui_position.value.DistanceTo( end_Tile.ui_position ) / PRIVATE_life_time );
+		PRIVATE_movement_speed = start_Tile.ui_position.value.DistanceTo( end_Tile.ui_position ) / PRIVATE_life_time;
 		GlobalFunctions.destroyNode( this, PRIVATE_life_time );
 	}
 
@@ -44,7 +44,7 @@ public partial class SBMFR_Arrow : Node3D {
 		var origin = GlobalPosition;
 		var t = GlobalTransform;
 		// Moves along the local negative Z axis, the direction LookAt turned toward the end tile.
-		GlobalPosition = origin - ( t.Basis.Z * (float)( _EventInfo.delta_time * PRIVATE_movement_speed ) );
+		GlobalPosition = origin - ( t.Basis.Z * ( _EventInfo.delta_time * PRIVATE_movement_speed ) );
 	}
 
 }
