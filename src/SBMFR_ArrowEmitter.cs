@@ -19,12 +19,12 @@ public partial class SBMFR_ArrowEmitter : Node
     private SBMFR_Arrow createArrow(SBMFR_Tile _from, SBMFR_Tile _to){
         // create arrow
         Node arrow_cover = arrow_prefab.Instantiate();
-        var a = GlobalFunctions.GetComponent<SBMFR_Arrow>(arrow_cover);
-        AddChild(a);
+        var arrow = GlobalFunctions.GetComponent<SBMFR_Arrow>(arrow_cover);
+        AddChild(arrow);
         // hook it up
-        a.start_Tile = _from;
-        a.end_Tile = _to;
-        return a;
+        arrow.start_Tile = _from;
+        arrow.end_Tile = _to;
+        return arrow;
     }
 
     private void EventReceiver_OnFortify(SBMFR_Team.EventInfo_Onfortify _EventInfo){
