@@ -38,7 +38,7 @@ public partial class SBMFR_Team_MainGameUI : Node
 	[Export] CanvasItem assassin_target_indicator;
 
 	[Export] Label text_message_Text; float text_message_Text_hide_time = 0f;
-	[Export] TextureRect emote_message_TextureRect; float emote_message_RawImage_hide_time = 0f;
+	[Export] TextureRect emote_message_TextureRect; float emote_message_TextureRect_hide_time = 0f;
 	public void displayTextMessage(int _index)
 	{
 		string message = SBMFR_ChatSystem.instance.text_messages[_index];
@@ -54,7 +54,7 @@ public partial class SBMFR_Team_MainGameUI : Node
 		Texture2D emote_texture = SBMFR_ChatSystem.instance.emote_messages[_index];
 		emote_message_TextureRect.Texture = emote_texture;
 		emote_message_TextureRect.Visible = true;
-		emote_message_RawImage_hide_time = (float)SBMFR_MainGameVariables.instance.current_time + 2f; // +2f keeps the message on the screen for 2 seconds
+		emote_message_TextureRect_hide_time = (float)SBMFR_MainGameVariables.instance.current_time + 2f; // +2f keeps the message on the screen for 2 seconds
 	}
 
 
@@ -87,7 +87,7 @@ public partial class SBMFR_Team_MainGameUI : Node
 	{
 		// Strict greater-than: at exactly the hide time the emote is still shown, and with a hide
 		// time of 0 nothing is hidden until time passes zero.
-		if ((float)_current_time > emote_message_RawImage_hide_time) { emote_message_TextureRect.Visible = false; }
+		if ((float)_current_time > emote_message_TextureRect_hide_time) { emote_message_TextureRect.Visible = false; }
 		if ((float)_current_time > text_message_Text_hide_time) { text_message_Text.Visible = false; }
 	}
 
