@@ -10,7 +10,7 @@ public partial class SBMFR_TerritoryCard:TextureButton{
 	/// Collects the tile IDs of every selected card across all live instances; gives an empty list
 	/// when nothing is selected.
 	/// </summary>
-	public static List<int> selected_card_IDs {get=> all_instances.Where(x=>x.is_selected==true).ToList() is var @in && @in.Count==0 ? new() : @in.Select(x=> x.my_Tile_ID).ToList(); }
+	public static List<int> selected_card_IDs {get=> all_instances.Where(x=>x.is_selected==true).ToList() is var selected && selected.Count==0 ? new() : selected.Select(x=> x.my_Tile_ID).ToList(); }
 	public static Vector2 start_position {get => new(100f,500f); }
 	
 	bool is_hovering;
