@@ -27,7 +27,7 @@ public partial class SBMFR_Team_TechnologyUI : Node {
 			refreshUI();
 		};
 
-		my_Team.purchased_technologies.OnUpdate += ObservableList => {
+		my_Team.purchased_technologies.OnUpdate += _ => {
 			refreshUI();
 		};
 	}
