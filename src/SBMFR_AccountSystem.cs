@@ -3,9 +3,7 @@ using System.Threading.Tasks;
 using System;
 using System.Net.Http;
 using System.Text;
-using System.Net;
 using System.IO;
-using System.Runtime.InteropServices;
 
 public partial class SBMFR_AccountSystem : Node
 {

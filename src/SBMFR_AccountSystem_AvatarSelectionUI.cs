@@ -1,7 +1,6 @@
 using Godot;
 using Godot.Collections;
 using System;
-using System.Linq;
 
 public partial class SBMFR_AccountSystem_AvatarSelectionUI : Node
 {

@@ -1,5 +1,4 @@
 using Godot;
-using System.Net.Http;
 
 public partial class SBMFR_Website : Node 
 {
