@@ -113,8 +113,7 @@ public partial class SBMFR_AccountSystem : Node
         // The avatar index is looked up by username, so this makes two requests. int.Parse throws
         // if the body is not a plain integer.
         string _avatar_index = await (await client.GetAsync(SBMFR_Website.get_avatar_index_url + await GET_username())).Content.ReadAsStringAsync();
-        int _output = int.Parse(_avatar_index);
-        return _output;
+        return int.Parse(_avatar_index);
     }
 
     public async void SET_avatar_index(int _new_value)
