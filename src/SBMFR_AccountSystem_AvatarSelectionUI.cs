@@ -68,10 +68,10 @@ public partial class SBMFR_AccountSystem_AvatarSelectionUI : Node
             instantiated_buttons.Add(_instantiatedButton);
 
             float width = _instantiatedButton.Size.X;
-            int _pageIndex = i % AVATAR_MENU_ITEMS;
+            int _slotIndex = i % AVATAR_MENU_ITEMS;
             // Fourteen buttons per row, six rows per page: slot 15 sits at column 1, row 1, offset
             // 120 by 180 from the start point.
-            _instantiatedButton.Position = button_start_point + new Vector2(width * (_pageIndex % 14),180*(_pageIndex / 14));
+            _instantiatedButton.Position = button_start_point + new Vector2(width * (_slotIndex % 14),180*(_slotIndex / 14));
             root.AddChild(_instantiatedButton);
         }
     }
