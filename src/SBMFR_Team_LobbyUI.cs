@@ -35,11 +35,11 @@ public partial class SBMFR_Team_LobbyUI : Node
         foreach (Godot.CanvasItem item in ui_elements)
         {
             // Every exported element must be a Node2D; any other CanvasItem makes this cast throw.
-            Node2D item2 = (Node2D)(item);
+            Node2D item_Node2D = (Node2D)(item);
             // Each element shifts down 40 pixels per team number, so team 2 moves 80. The shift is
             // added, not set, so every later team ID update moves the elements again from where
             // they already are.
-            item2.Position += new Vector2(0, _team_ID.value * 40);
+            item_Node2D.Position += new Vector2(0, _team_ID.value * 40);
         }
     }
     void LobbyMenuEventReceiver_OnVariableUpdate_root_state(ObservableBool _root_state)
