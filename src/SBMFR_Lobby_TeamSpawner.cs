@@ -50,14 +50,14 @@ public partial class SBMFR_Lobby_TeamSpawner : Node
 		{
 			SBMFR_Team Team = null;
 
-			var prefab = team_prefab.Instantiate();
+			var team_instance = team_prefab.Instantiate();
 			// The true argument asks for readable names, so duplicated team nodes get distinct
 			// names.
-			AddChild(prefab, true);
-			Team = GlobalFunctions.GetComponent<SBMFR_Team>(prefab);
+			AddChild(team_instance, true);
+			Team = GlobalFunctions.GetComponent<SBMFR_Team>(team_instance);
 
 			Team.team_ID.value = i;
-			instantiated_Teams.Add(prefab);
+			instantiated_Teams.Add(team_instance);
 		}
 	}
 
