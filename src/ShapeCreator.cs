@@ -26,9 +26,8 @@ public class ShapeCreator
             return mesh;
 
         var arrays = mesh.SurfaceGetArrays(0);
-        List<Vector3> vertexArray = new List<Vector3>((Vector3[])arrays[0]);
-        // Index 12 is read as the surface's index array.
-        List<int> faceIndexArray = new List<int>((int[])arrays[12]);
+        List<Vector3> vertexArray = new List<Vector3>((Vector3[])arrays[(int)Mesh.ArrayType.Vertex]);
+        List<int> faceIndexArray = new List<int>((int[])arrays[(int)Mesh.ArrayType.Index]);
 
         int _n_points = vertexArray.Count;
 
