@@ -67,7 +67,7 @@ public partial class SBMFR_Tile_MaterialManager: Node{
         SBMFR_LevelEditor_GraphMode.OnVariableUpdate_selected_Tile += GraphModeEventReceiver_OnVariableUpdate_selected_Tile;
         SBMFR_Bonus.OnVariableUpdate_my_Tile_IDs_STATIC += BonusEventReceiver_OnVariableUpdate_my_Tile_IDs_STATIC;
         SBMFR_MainGameVariables.instance.show_bonuses.OnUpdate += EventReceiver_OnVariableUpdate_show_bonuses;
-        SBMFR_Team.OnVariableUpdate_alliance_string_STATIC += EventReceiver_oNVariableUpdate_alliance_string_STATIC;
+        SBMFR_Team.OnVariableUpdate_alliance_string_STATIC += EventReceiver_OnVariableUpdate_alliance_string_STATIC;
         SBMFR_Team.OnVariableUpdate_purchased_technologies_STATIC += EventReceiver_OnVariableUpdate_purchased_technologies_STATIC;
         
     }
@@ -83,7 +83,7 @@ public partial class SBMFR_Tile_MaterialManager: Node{
         SBMFR_LevelEditor_GraphMode.OnVariableUpdate_selected_Tile -= GraphModeEventReceiver_OnVariableUpdate_selected_Tile;
         SBMFR_Bonus.OnVariableUpdate_my_Tile_IDs_STATIC -= BonusEventReceiver_OnVariableUpdate_my_Tile_IDs_STATIC;
         SBMFR_MainGameVariables.instance.show_bonuses.OnUpdate -= EventReceiver_OnVariableUpdate_show_bonuses;
-        SBMFR_Team.OnVariableUpdate_alliance_string_STATIC -= EventReceiver_oNVariableUpdate_alliance_string_STATIC;
+        SBMFR_Team.OnVariableUpdate_alliance_string_STATIC -= EventReceiver_OnVariableUpdate_alliance_string_STATIC;
         SBMFR_Team.OnVariableUpdate_purchased_technologies_STATIC -= EventReceiver_OnVariableUpdate_purchased_technologies_STATIC;
     }
 
@@ -97,7 +97,7 @@ public partial class SBMFR_Tile_MaterialManager: Node{
         updateMaterial();
     }
 
-    private void EventReceiver_oNVariableUpdate_alliance_string_STATIC(SBMFR_Team _Team){
+    private void EventReceiver_OnVariableUpdate_alliance_string_STATIC(SBMFR_Team _Team){
         updateMaterial();
     }
 
