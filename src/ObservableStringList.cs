@@ -17,33 +17,33 @@ public partial class ObservableStringList : Node, IList<string>
 		/// </summary>
 		public string exportToString(string _delimiter = ",")
 	{
-		string r = "";
+		string result = "";
 		bool first = true;
-		foreach (string i in items)
+		foreach (string item in items)
 		{
 			if (first)
 			{
-				r = i;
+				result = item;
 				first = false;
 			}
 			else
 			{
-				r = r + _delimiter + i;
+				result = result + _delimiter + item;
 			}
 		}
-		return r;
+		return result;
 	}
 
 	public void importFromString(string _string, string _delimeter = ",")
 	{
-		List<string> f = new List<string>();
+		List<string> result = new List<string>();
 		// An empty string still yields one empty item, and items that contain the delimiter split
 		// into extra items on the next import.
-		foreach (string p in _string.Split(_delimeter))
+		foreach (string entry in _string.Split(_delimeter))
 		{
-			f.Add(p);
+			result.Add(entry);
 		}
-		SET_items(f);
+		SET_items(result);
 	}
 
 	/// <summary>
@@ -111,16 +111,16 @@ public partial class ObservableStringList : Node, IList<string>
 
 	public int CountOf(string _item)
 	{
-		int r = 0;
-		foreach (string i in items)
+		int count = 0;
+		foreach (string item in items)
 		{
-			if (i == _item)
+			if (item == _item)
 			{
-				r++;
+				count++;
 			}
 		}
 
-		return r;
+		return count;
 	}
 
 	public bool IsReadOnly { get { return false; } } // read only is false - you can modify this list and its contents
@@ -171,15 +171,15 @@ public partial class ObservableStringList : Node, IList<string>
 	public bool Remove(string item)
 	{
 		// Listeners are told only when an item was actually removed.
-		bool r = items.Remove(item);
-		if (r)
+		bool removed = items.Remove(item);
+		if (removed)
 		{
 			if (my_VariableSettings.synchronise_immediately)
 				synchronize();
 			OnUpdate?.Invoke(this);
 		}
 
-		return r;
+		return removed;
 	}
 	public void RemoveAt(int index)
 	{
@@ -223,10 +223,10 @@ public partial class ObservableStringList : Node, IList<string>
 	{
 		// The content is copied before clearing, so passing this list's own items does not empty
 		// it while reading.
-		List<string> old_items = new List<string>(_content);
+		List<string> content = new List<string>(_content);
 
 		items.Clear();
-		items.AddRange(old_items);
+		items.AddRange(content);
 
 		if (my_VariableSettings.synchronise_immediately)
 			synchronize();
