@@ -101,8 +101,8 @@ public partial class ObservableBoolList : Node, IList<bool>
         List<bool> result = new List<bool>();
         // Empty text yields an empty list, whereas Split on "" would return one empty entry and so
         // add a single false.
-        string[] items = _string == "" ? new string[0] : _string.Split(_delimiter);
-        foreach (string item in items)
+        string[] entries = _string == "" ? new string[0] : _string.Split(_delimiter);
+        foreach (string item in entries)
         {
             // Only the exact lowercase text "true" counts as true; any other entry, including
             // "True" or surrounding spaces, becomes false.

@@ -266,10 +266,10 @@ public partial class ObservableVector3List : Node, IList<Vector3>
 
 	public bool Remove(Vector3 item)
 	{
-		var _bool = items.Remove(item);
+		var removed = items.Remove(item);
 
 		// Events fire only when something was actually removed.
-		if (_bool == true)
+		if (removed == true)
 		{
 			if (my_VariableSettings.synchronise_immediately == true)
 			{
@@ -278,7 +278,7 @@ public partial class ObservableVector3List : Node, IList<Vector3>
 			OnUpdate?.Invoke(this);
 		}
 
-		return _bool;
+		return removed;
 	}
 
 	public void AddRange(IEnumerable<Vector3> _items)
