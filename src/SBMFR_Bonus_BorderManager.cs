@@ -101,14 +101,14 @@ public partial class SBMFR_Bonus_BorderManager:Node {
 		if (my_Bonus.borders_string.Count<=0) {return;}
 		// Each "|"-separated chunk becomes its own line renderer, with comma-separated x,y,z
 		// triples inside it.
-		var temp_chunk=my_Bonus.borders_string.value.Split("|");
-		foreach (var sss in temp_chunk) {
+		var chunks=my_Bonus.borders_string.value.Split("|");
+		foreach (var chunk in chunks) {
 			var liner=line_renderer_prefab.Instantiate() as PrototypingAssets_LineRenderer;
 			AddChild(liner);
 			var positions=new List<Vector3>();
 			// Invariant culture keeps "." as the decimal separator on every locale. Malformed
 			// numbers throw here.
-			var temp_floats=sss.Split(",").Select((x)=>float.Parse(x,CultureInfo.InvariantCulture)).ToArray();
+			var temp_floats=chunk.Split(",").Select((x)=>float.Parse(x,CultureInfo.InvariantCulture)).ToArray();
 			// Integer division drops leftover values, so 7 floats give 2 points and the 7th is
 			// ignored.
 			for (var i=0;i<temp_floats.Length/3;i++) {
