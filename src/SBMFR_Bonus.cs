@@ -124,13 +124,13 @@ public partial class SBMFR_Bonus : Node
             string[] boarderpointsSplitedString = boarder.Split(",");
             foreach(string boarderpointsSplitedString_i in boarderpointsSplitedString)
             {
-                float temp;
+                float coordinate;
                 // Numbers are read with a dot decimal, as addBorder writes them. A number that fails
                 // to parse becomes 0, so the point count per border stays the same.
-                bool result = float.TryParse(boarderpointsSplitedString_i, NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
+                bool result = float.TryParse(boarderpointsSplitedString_i, NumberStyles.Float, CultureInfo.InvariantCulture, out coordinate);
                 if(result)
                 {
-                    boarderpointsSplited.Add(temp);
+                    boarderpointsSplited.Add(coordinate);
                 }
                 else
                 {
