@@ -119,7 +119,7 @@ public partial class SBMFR_BackgroundImage: Node{
     [Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = false)]
     public void ReceiveMainGameTexture(byte[] pngBytes){
         // Peer 1 is the host in Godot multiplayer, so pictures from any other peer are ignored.
-        if (Multiplayer.GetRemoteSenderId() != 1){
+        if (Multiplayer.GetRemoteSenderId() != MultiplayerPeer.TargetPeerServer){
             GlobalFunctions.printWarning("why is this happening... returning", this);
             return;
         }
