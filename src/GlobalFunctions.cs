@@ -1,7 +1,6 @@
 using Godot;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 /*
 	Helpers that every script uses: logging, finding nodes by type, random picks and a few small

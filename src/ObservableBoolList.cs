@@ -1,9 +1,7 @@
 using Godot;
-using Godot.Collections;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 
 public partial class ObservableBoolList : Node, IList<bool>
 {

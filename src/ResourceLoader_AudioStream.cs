@@ -1,6 +1,5 @@
 using Godot;
 using System;
-using System.IO;
 
 public partial class ResourceLoader_AudioStream : Node
 {

@@ -1,7 +1,6 @@
 using Godot;
 using System;
 using System.Linq;
-using System.Collections.Generic;
 
 public partial class SBMFR_LevelEditor_Handle : Node3D
 {

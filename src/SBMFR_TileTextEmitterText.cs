@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Godot;
 
 [ScriptPath("res://SBMFR/Tile/TextEmitter/SBMFR_TileTextEmitterText.cs")]

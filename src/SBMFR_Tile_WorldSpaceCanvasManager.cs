@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Godot;
 
 [ScriptPath("res://SBMFR/Tile/SBMFR_Tile_WorldSpaceCanvasManager.cs")]
