@@ -290,9 +290,9 @@ public static class GlobalFunctions
 	/// Every choice of `length` items by position, in order, e.g. [a, b, c] with length 2 gives
 	/// [a, b], [a, c], [b, c]. Equal items at different positions count as different items.
 	/// </summary>
-	public static List<List<T>> GetCombinations<T>(IEnumerable<T> item, int length)
+	public static List<List<T>> GetCombinations<T>(IEnumerable<T> _items, int length)
 	{
-		List<T> items = new List<T>(item);
+		List<T> items = new List<T>(_items);
 		List<List<T>> combinations = new List<List<T>>();
 		if (length < 0 || length > items.Count)
 		{

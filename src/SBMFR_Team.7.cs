@@ -586,7 +586,7 @@ public partial class SBMFR_Team : Node
 		// Every 3-card combination of the hand is scored below. The sort ranks combinations by
 		// number of wilds, most first, and Reverse walks them fewest-wilds first, so ties on score
 		// keep the combination that spends the fewest wilds.
-		var combinations_list = (GlobalFunctions.GetCombinations(item: territory_card_IDs, length: 3));
+		var combinations_list = (GlobalFunctions.GetCombinations(_items: territory_card_IDs, length: 3));
 
 		var sorted_list = combinations_list.OrderByDescending(x => (SBMFR_TerritoryCard.GET_n_wilds(x.ToArray())));
 
