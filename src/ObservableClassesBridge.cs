@@ -102,7 +102,7 @@ public partial class ObservableClassesBridge : Node
 			ObservableBoolList x => (nameof(RPC_synchronizeBoolList), x.ToArray()),
 			ObservableIntList x => (nameof(RPC_synchronizeIntList), x.ToArray()),
 			ObservableStringList x => (nameof(RPC_synchronizeStringList), x.ToArray()),
-			ObservableVector3List x => (nameof(RPC_synchronizeVector3List), (object)x.ToArray()),
+			ObservableVector3List x => (nameof(RPC_synchronizeVector3List), x.ToArray()),
 			_ => (null, null)
 		};
 		if (method == null) return;
