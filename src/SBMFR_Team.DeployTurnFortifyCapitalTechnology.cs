@@ -1028,8 +1028,8 @@ public partial class SBMFR_Team : Node
 	/// </summary>
 	public void resetMainGameVariablesForReplaySystem()
 	{
-		this.capture_start_ID.value = -1;
-		this.capture_end_ID.value = -1;
+		this.capture_start_ID.value = PrototypingAssets_Tile.null_ID;
+		this.capture_end_ID.value = PrototypingAssets_Tile.null_ID;
 		this.is_my_turn.value = false;
 		this.defeated_index.value = -1;
 		this.killer_ID.value = -1;

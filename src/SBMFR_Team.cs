@@ -719,8 +719,8 @@ public partial class SBMFR_Team : Node
         }
 
 
-        capture_end_ID.value = -1;
-        capture_start_ID.value = -1;
+        capture_end_ID.value = PrototypingAssets_Tile.null_ID;
+        capture_start_ID.value = PrototypingAssets_Tile.null_ID;
         n_captures_this_turn.value += 1;
         current_turn_state.value = turn_state_attack;
 
